@@ -1,0 +1,19 @@
+namespace dradaria.agent.framework.AssetDiscovery
+{
+    public static class SSHCredentialKeys
+    {
+        public const string TABLE_NAME = "Login_Info";
+        /// <summary>
+        /// Column list for Login_Info.
+        /// </summary>
+        public static readonly string[] FIELDS = 
+        { FIELD_USERNAME, FIELD_PASSWORD };
+        /// <summary>
+        /// Both username and password are keys.
+        /// </summary>
+        public static readonly CimKey[] KEYS = 
+        { new CimKey(FIELD_USERNAME, true), new CimKey(FIELD_PASSWORD, true) };
+        public const string FIELD_USERNAME = "UserName";
+        public const string FIELD_PASSWORD = "Password";
+    }
+}

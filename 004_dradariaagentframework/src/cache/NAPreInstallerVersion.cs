@@ -1,0 +1,9 @@
+namespace dradaria.agent.framework.cache
+{
+    class NAPreInstallerVersion : QuavoTiaVersion
+    {
+        public NAPreInstallerVersion() : base()
+        {
+        }
+    }
+}
