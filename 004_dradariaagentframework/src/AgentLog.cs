@@ -94,7 +94,7 @@ namespace dradaria.agent.framework
             {
                 // Any failure during the search is swallowed, so the appender chosen by the other
                 // constructor stays in place.
-                var myLogger = (Logger)_log.Logger;
+                var myLogger = (log4net.Repository.Hierarchy.Logger)_log.Logger;
 
                 IAppender appender = log4net.LogManager.GetRepository().GetAppenders().FirstOrDefault(x => x is RollingFileAppender && x.Name.Equals(myLogger.Name));
 
@@ -127,7 +127,7 @@ namespace dradaria.agent.framework
            
             // The log must wrap a log4net Logger; the cast throws for wrappers such as
             // AgentConsoleILogImplementation, whose Logger property throws.
-            var myLogger = (Logger)(((log4net.Core.ILoggerWrapper)_log).Logger);
+            var myLogger = (log4net.Repository.Hierarchy.Logger)(((log4net.Core.ILoggerWrapper)_log).Logger);
             _appender = GetAppender(myLogger.Name);
 
             // The regular layout is what ResetTraceLayout restores after each trace call, so it

@@ -5,11 +5,8 @@ using System.Windows.Forms;
 using System.Security.Cryptography;
 using log4net;
 
-using dradaria.agent.framework.conf;
 using dradaria.agent.framework.rpc;
 using dradaria.agent.framework.exception;
-using dradaria.agent.framework.system;
-using dradaria.agent.nasafe.lib;
 
 namespace dradaria.agent.framework {
     /// <summary>

@@ -1,4 +1,3 @@
-using dradaria.agent.framework.core;
 
 namespace dradaria.agent.framework
 {

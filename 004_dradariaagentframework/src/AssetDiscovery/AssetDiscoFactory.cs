@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using dradaria.core.nfoundation;
 using dradaria.agent.framework.util;
 
 namespace dradaria.agent.framework.AssetDiscovery

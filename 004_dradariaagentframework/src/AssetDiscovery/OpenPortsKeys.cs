@@ -2,7 +2,6 @@ namespace dradaria.agent.framework.AssetDiscovery{
 #region using
 
 
-using dradaria.agent.cim;
 
 
 #endregion

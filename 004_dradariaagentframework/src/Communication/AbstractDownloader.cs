@@ -10,12 +10,10 @@ using dradaria.agent.framework.Communication.APC;
 using dradaria.agent.framework.Communication.APC.ClientSide;
 using dradaria.agent.framework.Communication.DataStructures;
 using dradaria.agent.framework.Communication.SIS;
-using dradaria.agent.framework.CryptoTools;
 using dradaria.agent.framework.util;
 using log4net;
 using SISRepository.Xmls;
 using dradaria.agent.framework.Communication;
-using dradaria.agent.framework.Communication.SoftwareUpdate.Configuration;
 namespace dradaria.agent.framework.Communication
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using dradaria.agent.framework.Communication.DataStructures;
 using dradaria.agent.framework.util;
-using SISRepository;
 using SISRepository.Xmls;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Resources;
 using System.Text;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using dradaria.agent.framework.pal;
 using dradaria.agent.framework.rpc;
 using dradaria.agent.framework.util;
 

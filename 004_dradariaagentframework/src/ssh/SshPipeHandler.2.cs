@@ -3,15 +3,6 @@ using System;
 namespace dradaria.agent.framework.ssh
 {
 	/// <summary>
-	/// Values are explicit: 0 for password and 1 for key.
-	/// </summary>
-	public  enum SshConnectType
-	{
-		Password = 0,
-		Key = 1,
-	}
-
-	/// <summary>
 	/// A factory over process creation so that process launches can be substituted.
 	/// </summary>
 	public interface IProcessFactory

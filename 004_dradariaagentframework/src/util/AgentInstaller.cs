@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using dradaria.agent.framework.util;
-using dradaria.agent.framework.logging;
 using System.IO;
 using log4net;
 using System.ServiceProcess;

@@ -1,4 +1,3 @@
-using dradaria.agent.framework.contracts.v49.fileBackup;
 
 namespace dradaria.agent.framework.util
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using log4net;
-using dradaria.SqliteHelper;
 
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using System.Security.Cryptography;
-using dradaria.agent.framework.logging;
 
 namespace dradaria.agent.framework.util
 {

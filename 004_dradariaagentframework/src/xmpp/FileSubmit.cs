@@ -9,14 +9,9 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using Ionic.Zip;
-using dradaria.agent.framework.entity;
 using dradaria.agent.framework.rpc;
-using dradaria.agent.framework.serializable;
 using dradaria.agent.framework.util;
-using dradaria.agent.framework.winservice;
-using dradaria.agent.patching;
 using Microsoft.Win32;
-using dradaria.winservicehandler;
 using System.Threading;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 
-using dradaria.agent.framework.config;
 
 namespace dradaria.agent.framework.Communication.APC
 {

@@ -1,7 +1,6 @@
 using System;
 using dradaria.agent.framework.Communication.APC;
 using dradaria.agent.framework.Communication.DataStructures;
-using dradaria.agent.framework.Repository;
 
 namespace dradaria.agent.framework.Communication.APC
 {

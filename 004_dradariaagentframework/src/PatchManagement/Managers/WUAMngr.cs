@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using CommandPromptManagerInterface;
 using System.Security.Cryptography;
 using dradaria.agent.framework.PatchManagement.PMEWrapper;
 using dradaria.agent.framework.util;
 using Microsoft.Win32;
-using NASafeInvokeProvider;
 using dradaria.agent.framework.PatchManagement.Objects;
 
 namespace dradaria.agent.framework.PatchManagement.Managers

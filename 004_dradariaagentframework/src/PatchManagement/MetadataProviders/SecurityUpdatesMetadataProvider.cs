@@ -1,9 +1,6 @@
 using System.Linq;
 using dradaria.agent.framework.PatchManagement.Objects;
-using dradaria.agent.framework.PatchManagement.XmlFiles.SecurityUpdates;
-using dradaria.agent.framework.PatchManagement.XmlFiles.BulkDeployment;
 using dradaria.agent.framework.util;
-using XmlMarshaller;
 
 namespace dradaria.agent.framework.PatchManagement.MetadataProviders
 {

@@ -1,4 +1,3 @@
-using dradaria.agent.framework.PatchManagement.Utilities.RegistryTools;
 using System;
 using System.Collections.Generic;
 

@@ -1,9 +1,7 @@
 using System.Text.RegularExpressions;
 using System.Management;
 
-using dradaria.agent.framework.wmi.utility;
 using dradaria.agent.framework.util;
-using SVMConstants = dradaria.agent.svmframework.common.Constants;
 
 namespace dradaria.agent.framework.wmi.common
 {

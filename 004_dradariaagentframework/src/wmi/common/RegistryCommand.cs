@@ -4,7 +4,6 @@ using System.Management;
 using dradaria.agent.framework.exception;
 using System.Text;
 using dradaria.agent.framework.util;
-using dradaria.agent.framework.Util;
 
 namespace dradaria.agent.framework.wmi.common
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.IO;
-using Contracts;
 using dradaria.agent.framework.util;
 using System.Reflection;
 using dradaria.agent.framework.Communication.DataStructures;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using dradaria.agent.framework.model;
 using dradaria.agent.framework.Configuration;
 using dradaria.agent.framework.util;
 using System.IO;

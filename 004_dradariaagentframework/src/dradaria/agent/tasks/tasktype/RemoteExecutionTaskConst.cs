@@ -1,4 +1,3 @@
-using dradaria.nobjects.shared.monitor.model.asset;
 
 /*PROGRAM DESCRIPTION: This class describes functions associated with constants values
  */
