@@ -12,6 +12,7 @@ using log4net.Appender;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using dradaria.agent.framework.util;
+using dradaria.corelib.text;
 
 namespace dradaria.agent.framework
 {
@@ -412,10 +413,10 @@ namespace dradaria.agent.framework
         /// <param name="args"></param>
         public void ErrorFormat(string format, params object[] args)
         {
-            // The whole args array goes through GetFormatedMsg as a single object, and the result
-            // is passed on as one argument rather than as the original array.
+            // The arguments are passed on as the array, as the other levels do, so every
+            // placeholder finds its argument.
             if (this.IsErrorEnabled)
-                _log.ErrorFormat(format, this.GetFormatedMsg(args));
+                _log.ErrorFormat(format, args);
         }
 
         /// <summary>
@@ -1117,6 +1118,9 @@ namespace dradaria.agent.framework
                 }
                 return;
             }
+
+            // log4net itself is configured from the same file, once, before any AgentLog writes.
+            log4net.Config.XmlConfigurator.Configure(new FileInfo(configFile));
 
             //read the log4net file for default configration for N-Agent and save that to a dictionary for retrival.
             string loggerName = string.Empty;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using dradaria.agent.framework.Configuration;
 using dradaria.agent.framework.serverproxy;
 

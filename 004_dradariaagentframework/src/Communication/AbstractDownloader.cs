@@ -686,7 +686,7 @@ namespace dradaria.agent.framework.Communication
                 try
                 {
                     string delFilePath = System.IO.Path.Combine(
-                       ApplianceConfig.Instance.DeployType == DeployType.Agent ?
+                       ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent ?
                        Utility.GetTempFolder() : Utility.GetRepositoryFolder(),
                        GENERIC_FILES_CATALOG_RESOURCE_PATH);
                     // Deleting the local catalog first makes the validity check below fail, which
@@ -786,7 +786,7 @@ namespace dradaria.agent.framework.Communication
             try
             {
                 GenericFilesXml genericFilesXml = new GenericFilesXml(
-                     ApplianceConfig.Instance.DeployType == DeployType.Agent ?
+                     ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent ?
                      Utility.GetTempFolder() : Utility.GetRepositoryFolder());
 
 
@@ -840,7 +840,7 @@ namespace dradaria.agent.framework.Communication
                 //
                 // CRITICAL: Since repository xml is used to determine if various things are up to date, we should ensure it is up to date when making queries on it.
                 //
-                if (ApplianceConfig.Instance.DeployType != DeployType.Agent)
+                if (ApplianceConfig.Instance.DeployType != ApplianceConfig.AgentDeployType.agent)
                     return false;
 
                 const string repositoryXMLFileName = "/Repository.xml";

@@ -203,7 +203,7 @@ namespace dradaria.agent.framework.Communication
 		private readonly object _lockAVD = new object();
 		private GenericFileContentHelper()
 		{
-			genericFilesFolder = ((ApplianceConfig.Instance.DeployType == ApplianceDeploymentTypes.AGENT) ? Utility.GetTempFolder() : Utility.GetRepositoryFolder());
+			genericFilesFolder = ((ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent) ? Utility.GetTempFolder() : Utility.GetRepositoryFolder());
 		}
 		private void PopulateAllComponents(IAgentLog logger, bool isAVD = false)
 		{

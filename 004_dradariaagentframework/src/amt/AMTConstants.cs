@@ -2,6 +2,7 @@ using System;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using dradaria.agent.framework.util;
+using dradaria.corelib.text;
 
 
 namespace dradaria.agent.framework.amt

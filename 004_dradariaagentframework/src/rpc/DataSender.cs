@@ -701,7 +701,7 @@ namespace dradaria.agent.framework.rpc
                 int applianceId = 0;
                 // Only a standalone deployment sends its own asset discovery appliance id; other
                 // deployments send 0.
-                if (ApplianceConfig.Instance.DeployType == ApplianceConfig.DeploymentType.Standalone)
+                if (ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.Standalone)
                     applianceId = DiscoveryConfig.Instance.AssetDiscoApplianceID;
                 bool sendNetworkPath = false;
                 if (Logger.IsDebugEnabled) Logger.DebugFormat("SubmitNonScanTaskResponse: applianceId:{0}, taskId:{1}, SchedulerType:{2} jobCompleted:{3}", applianceId.ToString(), taskId.ToString(), response.SchedulerType, jobCompleted.ToString());
@@ -717,7 +717,7 @@ namespace dradaria.agent.framework.rpc
                 {
                     if (Logger.IsDebugEnabled) Logger.Debug("SubmitNonScanTaskResponse(): TYPE_ASSET_TASK_SIMPLE: Retreived last logged in user scan task result for sending, taskId= " + taskId);
                     int applianceId = 0;
-                    if (ApplianceConfig.Instance.DeployType == ApplianceConfig.DeploymentType.Standalone)
+                    if (ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.Standalone)
                         applianceId = DiscoveryConfig.Instance.AssetDiscoApplianceID;
                     invalidTaskIdList = ServerProxy.Instance.submitAssetDiscoTask(repValues, applianceId, taskId, jobCompleted, errorMsg, false);
                 }

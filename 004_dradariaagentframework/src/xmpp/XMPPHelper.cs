@@ -109,16 +109,16 @@ namespace dradaria.agent.framework.xmpp
 
             myBindNode.AppendChild(myResNode);      
 
-            if (framework.config.ApplianceConfig.Instance.PrimaryBoshConfig)
+            if (ApplianceConfig.Instance.PrimaryBoshConfig)
             {
                 // The resource carries the agent tag, the BOSH path and the port joined by ';',
                 // picked by the PrimaryBoshConfig flag, so the server can tell which endpoint this
                 // session uses.
-                myResNode.AppendChild(doc.CreateTextNode("branovik-agent;" + framework.config.ApplianceConfig.Instance.DirectBoshUrlPath1 + ";" + framework.config.ApplianceConfig.Instance.DirectBoshPort1));
+                myResNode.AppendChild(doc.CreateTextNode("branovik-agent;" + ApplianceConfig.Instance.DirectBoshUrlPath1 + ";" + ApplianceConfig.Instance.DirectBoshPort1));
             }
             else
             {
-                myResNode.AppendChild(doc.CreateTextNode("branovik-agent;" + framework.config.ApplianceConfig.Instance.DirectBoshUrlPath2 + ";" + framework.config.ApplianceConfig.Instance.DirectBoshPort2));
+                myResNode.AppendChild(doc.CreateTextNode("branovik-agent;" + ApplianceConfig.Instance.DirectBoshUrlPath2 + ";" + ApplianceConfig.Instance.DirectBoshPort2));
             }
 
             strValue = doc.OuterXml;

@@ -62,7 +62,7 @@ namespace dradaria.agent.framework.Communication.DataStructures
 		{
 			get
 			{
-				if (ApplianceConfig.Instance.DeployType == DeployType.RMM)
+				if (ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.RMM)
 				{
 					if (resourcePath.StartsWith("http:") ||
 						resourcePath.StartsWith("https:"))

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+
+namespace dradaria.agent.framework.util
+{
+    /// <summary>
+    /// The agent's folders and small helpers. The binaries' folder is the application base
+    /// directory; every other folder (names from Keys) sits beside it under its parent, the
+    /// appliance base directory. No returned folder ends with a separator.
+    /// </summary>
+    public static class Utility
+    {
+        public static string ApplianceBaseDirectory
+        {
+            get { return Path.GetDirectoryName(GetBinFolder()); }
+        }
+
+        public static string GetBinFolder()
+        {
+            return Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        }
+
+        public static string GetConfigFolder()
+        {
+            return Path.Combine(ApplianceBaseDirectory, Keys.AgentConfigDirectory);
+        }
+
+        public static string GetLogFolder()
+        {
+            return Path.Combine(ApplianceBaseDirectory, Keys.AgentLogDirectory);
+        }
+
+        public static string GetTempFolder()
+        {
+            return Path.Combine(ApplianceBaseDirectory, Keys.AgentTempDirectory);
+        }
+
+        public static string GetRepositoryFolder()
+        {
+            return Path.Combine(ApplianceBaseDirectory, Keys.AgentRepositoryDirectory);
+        }
+
+        public static string GetPatchManagementFolder()
+        {
+            return Path.Combine(ApplianceBaseDirectory, "PatchManagement");
+        }
+
+        /// <summary>
+        /// The full form of a path, so one file is recorded under one spelling.
+        /// </summary>
+        public static string SanitizePath(string path)
+        {
+            return Path.GetFullPath(path);
+        }
+
+        /// <summary>
+        /// Creates the folders that lead to filePath.
+        /// </summary>
+        public static void CreateDirectoriesAsNeeded(string filePath)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+        }
+    }
+}
