@@ -26,14 +26,14 @@ namespace AutomationManager.Workflow.Utilities
             };
         }
 
-        public static Type GetTypeByLiteral(string literal)
+        public static Type GetTypeByLiteral(this string literal)
         {
             // Throws KeyNotFoundException for a literal not in the table; lookup is
             // case-sensitive.
             return _typeNamesDictionary[literal];
         }
 
-        public static string GetLiteralByType(Type type)
+        public static string GetLiteralByType(this Type type)
         {
             // Returns the first key in enumeration order, so for string this can be either
             // "string" or "String". Throws for unmapped types.
