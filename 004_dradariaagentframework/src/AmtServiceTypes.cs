@@ -32,3 +32,150 @@ public delegate void SubscribeForGeneralAlertCompletedEventHandler(object sender
 
 [GeneratedCode("wsdl", "2.0.50727.42")]
 public delegate void UpdateEventFilterCompletedEventHandler(object sender, UpdateEventFilterCompletedEventArgs e);
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class ReadEventLogRecordsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal ReadEventLogRecordsCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class RemoveEventFilterCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal RemoveEventFilterCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class SetAlertCommunityStringCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal SetAlertCommunityStringCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class SetEventLogTimestampClockCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal SetEventLogTimestampClockCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class SubscribeForAlertCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal SubscribeForAlertCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class SubscribeForGeneralAlertCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal SubscribeForGeneralAlertCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}
+
+[GeneratedCode("wsdl", "2.0.50727.42")]
+public partial class UpdateEventFilterCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal UpdateEventFilterCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public uint Result
+    {
+        get
+        {
+            RaiseExceptionIfNecessary();
+            return ((uint)(this.results[0]));
+        }
+    }
+}

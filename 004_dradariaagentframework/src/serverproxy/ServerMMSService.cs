@@ -242,5 +242,252 @@ namespace dradaria.agent.framework.serverproxy {
         public event AppliancePingCompletedEventHandler AppliancePingCompleted;
         
         public event ApplianceUpgradeStatusSendCompletedEventHandler ApplianceUpgradeStatusSendCompleted;
+
+        /// <summary>
+        /// Bearer token sent as "Authorization: Bearer ..." with every call while it is set.
+        /// </summary>
+        public string BearerToken { get; set; }
+
+        protected override System.Net.WebRequest GetWebRequest(System.Uri uri) {
+            System.Net.WebRequest request = base.GetWebRequest(uri);
+            if (!string.IsNullOrEmpty(this.BearerToken)) {
+                request.Headers["Authorization"] = "Bearer " + this.BearerToken;
+            }
+            return request;
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("SessionHelloReturn")]
+        public int SessionHello(int applianceID) {
+            object[] results = this.Invoke("SessionHello", new object[] {applianceID});
+            return ((int)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("SessionQuitReturn")]
+        public bool SessionQuit(int sessionID) {
+            object[] results = this.Invoke("SessionQuit", new object[] {sessionID});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        public void KeepAlive(int sessionID) {
+            this.Invoke("KeepAlive", new object[] {sessionID});
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("AppliancePingReturn")]
+        public bool AppliancePing(int applianceID) {
+            object[] results = this.Invoke("AppliancePing", new object[] {applianceID});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("TaskListReturn")]
+        public T_TaskConfig[] TaskList(int sessionID, bool changedOnly) {
+            object[] results = this.Invoke("TaskList", new object[] {sessionID, changedOnly});
+            return ((T_TaskConfig[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("TaskSubmitReturn")]
+        public int[] TaskSubmit(int sessionID, T_Data[] data, out int[] malformedData) {
+            object[] results = this.Invoke("TaskSubmit", new object[] {sessionID, data});
+            malformedData = ((int[])(results[1]));
+            return ((int[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("TaskSubmitWithStateReturn")]
+        public int[] TaskSubmitWithState(int sessionID, T_DataWithState[] data, out int[] malformedData) {
+            object[] results = this.Invoke("TaskSubmitWithState", new object[] {sessionID, data});
+            malformedData = ((int[])(results[1]));
+            return ((int[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("AssetDiscoJobSubmit1Return")]
+        public int[] AssetDiscoJobSubmit1(int sessionID, T_AssetData[] assetResult, int applianceID, int jobID, bool jobCompleted, string errorMessage, bool isFullScan) {
+            object[] results = this.Invoke("AssetDiscoJobSubmit1", new object[] {sessionID, assetResult, applianceID, jobID, jobCompleted, errorMessage, isFullScan});
+            return ((int[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("AssetDiscoJobSubmit2Return")]
+        public int[] AssetDiscoJobSubmit2(int sessionID, T_AssetData[] assetResult, int applianceID, int jobID, bool jobCompleted, string errorMessage, bool isFullScan, string scheduleType, out bool successfulSubmission) {
+            object[] results = this.Invoke("AssetDiscoJobSubmit2", new object[] {sessionID, assetResult, applianceID, jobID, jobCompleted, errorMessage, isFullScan, scheduleType});
+            successfulSubmission = ((bool)(results[1]));
+            return ((int[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("TopologyJobSubmitReturn")]
+        public int[] TopologyJobSubmit(int sessionID, string json, int jobID, int applianceID, bool jobCompleted, string errorMessage, out bool sendNetworkPath) {
+            object[] results = this.Invoke("TopologyJobSubmit", new object[] {sessionID, json, jobID, applianceID, jobCompleted, errorMessage});
+            sendNetworkPath = ((bool)(results[1]));
+            return ((int[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("RemoteExecutionTaskListReturn")]
+        public T_RemoteExecutionTask[] RemoteExecutionTaskList(int sessionID, bool isStartup, bool isXmpp) {
+            object[] results = this.Invoke("RemoteExecutionTaskList", new object[] {sessionID, isStartup, isXmpp});
+            return ((T_RemoteExecutionTask[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("RemoteExecutionTaskSubmitReturn")]
+        public int[] RemoteExecutionTaskSubmit(int sessionID, T_RemoteExecutionTaskResult[] resultArray, int jobID) {
+            object[] results = this.Invoke("RemoteExecutionTaskSubmit", new object[] {sessionID, resultArray, jobID});
+            return ((int[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("RemediationActionListReturn")]
+        public T_Action[] RemediationActionList(int sessionID) {
+            object[] results = this.Invoke("RemediationActionList", new object[] {sessionID});
+            return ((T_Action[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("RemediationActionReportReturn")]
+        public bool RemediationActionReport(int sessionID, T_ActionReport[] resultArray, int jobID, bool jobCompleted, string errorMessage) {
+            object[] results = this.Invoke("RemediationActionReport", new object[] {sessionID, resultArray, jobID, jobCompleted, errorMessage});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        public void ApplianceUpgradeStatusSend(int sessionID, T_UpgradeStatusInfo upgradeStatusInfo, string jobID, bool jobCompleted, string errorMessage) {
+            this.Invoke("ApplianceUpgradeStatusSend", new object[] {sessionID, upgradeStatusInfo, jobID, jobCompleted, errorMessage});
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ManagementTaskListReturn")]
+        public T_ManagementTask[] ManagementTaskList(int sessionID, bool isStartup) {
+            object[] results = this.Invoke("ManagementTaskList", new object[] {sessionID, isStartup});
+            return ((T_ManagementTask[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceCheckConfigReturn")]
+        public T_CheckConfig[] ApplianceCheckConfig(int sessionID) {
+            object[] results = this.Invoke("ApplianceCheckConfig", new object[] {sessionID});
+            return ((T_CheckConfig[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceGetConfigReturn")]
+        public T_Config[] ApplianceGetConfig(int sessionID, string[] configTypes) {
+            object[] results = this.Invoke("ApplianceGetConfig", new object[] {sessionID, configTypes});
+            return ((T_Config[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceGetConfig1Return")]
+        public T_Config[] ApplianceGetConfig1(int sessionID, string[] configTypes, T_Config[] inputParameters) {
+            object[] results = this.Invoke("ApplianceGetConfig1", new object[] {sessionID, configTypes, inputParameters});
+            return ((T_Config[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ComponentStatusUpdateReturn")]
+        public string ComponentStatusUpdate(int sessionID, T_Config[] configUpdate) {
+            object[] results = this.Invoke("ComponentStatusUpdate", new object[] {sessionID, configUpdate});
+            return ((string)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ModuleListAllReturn")]
+        public T_MMS_Module[] ModuleListAll(int sessionID) {
+            object[] results = this.Invoke("ModuleListAll", new object[] {sessionID});
+            return ((T_MMS_Module[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceLogSubmitReturn")]
+        public bool ApplianceLogSubmit(int sessionID, string logType, byte[] contents) {
+            object[] results = this.Invoke("ApplianceLogSubmit", new object[] {sessionID, logType, contents});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceRegistrationReturn")]
+        public bool ApplianceRegistration(T_ApplianceRegistration registration, out int applianceID, out int waitMinutes, out string jwt, out string message) {
+            object[] results = this.Invoke("ApplianceRegistration", new object[] {registration});
+            applianceID = ((int)(results[1]));
+            waitMinutes = ((int)(results[2]));
+            jwt = ((string)(results[3]));
+            message = ((string)(results[4]));
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("GetTaskStateStatusPriorityReturn")]
+        public T_TasksStateStatusPriority[] GetTaskStateStatusPriority(int sessionID) {
+            object[] results = this.Invoke("GetTaskStateStatusPriority", new object[] {sessionID});
+            return ((T_TasksStateStatusPriority[])(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceRestartedReturn")]
+        public bool ApplianceRestarted(int sessionID) {
+            object[] results = this.Invoke("ApplianceRestarted", new object[] {sessionID});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("QuarantinedItemsSubmitReturn")]
+        public bool QuarantinedItemsSubmit(int sessionID, T_QuarantinedItem[] items) {
+            object[] results = this.Invoke("QuarantinedItemsSubmit", new object[] {sessionID, items});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("CheckAssetJobOrTaskValidityReturn")]
+        public bool CheckAssetJobOrTaskValidity(int sessionID, int taskID, string taskType) {
+            object[] results = this.Invoke("CheckAssetJobOrTaskValidity", new object[] {sessionID, taskID, taskType});
+            return ((bool)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        public void PatchSubmitTableData(int sessionID, string tableName, T_KeyValuePair[][] submission) {
+            this.Invoke("PatchSubmitTableData", new object[] {sessionID, tableName, submission});
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("ApplianceActionUpdateReturn")]
+        public string ApplianceActionUpdate(int sessionID, T_ApplianceAction[] actionDetail) {
+            object[] results = this.Invoke("ApplianceActionUpdate", new object[] {sessionID, actionDetail});
+            return ((string)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        public void EventDataSubmit(int sessionID, T_EventData[] dataArray) {
+            this.Invoke("EventDataSubmit", new object[] {sessionID, dataArray});
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        public void MspaEvent(int sessionID, int status) {
+            this.Invoke("MspaEvent", new object[] {sessionID, status});
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("AcquireTokenReturn")]
+        public string AcquireToken(int sessionID) {
+            object[] results = this.Invoke("AcquireToken", new object[] {sessionID});
+            return ((string)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        [return: System.Xml.Serialization.SoapElementAttribute("RenewTokenReturn")]
+        public string RenewToken(int sessionID) {
+            object[] results = this.Invoke("RenewToken", new object[] {sessionID});
+            return ((string)(results[0]));
+        }
+
+        [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://www.branovik.com/mickey", ResponseNamespace="http://www.branovik.com/mickey")]
+        public void ConfirmTokenReceived(string jti) {
+            this.Invoke("ConfirmTokenReceived", new object[] {jti});
+        }
     }
 }
