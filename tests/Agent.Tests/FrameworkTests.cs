@@ -33,6 +33,9 @@ namespace Agent.Tests
             discovery.AsigraDLL = null;
             discovery.LastWSUSSyncTime = syncTime;
             discovery.Save();
+            StatePriority.Instance.SetValue(5, 40);
+            StatePriority.Instance.SetValue(4, 30);
+            StatePriority.Instance.Save();
             CredentialsConfig.Instance.AMTUserName = "amt-user";
             CredentialsConfig.Instance.Save();
 
@@ -42,17 +45,22 @@ namespace Agent.Tests
             discovery.WSUSVersionsSupported = null;
             discovery.AsigraDLL = "other";
             discovery.LastWSUSSyncTime = DateTime.MinValue;
+            StatePriority.Instance.SetValue(5, 1);
             CredentialsConfig.Instance.AMTUserName = null;
             discovery.Load();
+            StatePriority.Instance.Load();
             CredentialsConfig.Instance.Load();
 
             Assert.True(File.Exists(ConfigFile("DiscoveryConfig.xml")));
+            Assert.True(File.Exists(ConfigFile("StatePriorityConfig.xml")));
             Assert.Equal(1234, discovery.PingTimeOut);
             Assert.Equal(77L, discovery.WUATimeOutInMins);
             Assert.True(discovery.DumpResultToFile);
             Assert.Equal("3.2 <&>", discovery.WSUSVersionsSupported);
             Assert.Null(discovery.AsigraDLL);
             Assert.Equal(syncTime, discovery.LastWSUSSyncTime);
+            Assert.Equal(40, StatePriority.Instance.GetOrder(5));
+            Assert.Equal(30, StatePriority.Instance.GetOrder(4));
             Assert.Equal("amt-user", CredentialsConfig.Instance.AMTUserName);
         }
 

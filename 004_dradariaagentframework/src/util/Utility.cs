@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace dradaria.agent.framework.util
@@ -43,6 +44,23 @@ namespace dradaria.agent.framework.util
         public static string GetPatchManagementFolder()
         {
             return Path.Combine(ApplianceBaseDirectory, "PatchManagement");
+        }
+
+        /// <summary>
+        /// Local time now as Keys.DATE_FORMAT_STRING ("yyyy-MM-dd HH:mm:ss"), the form of
+        /// LocalScanTime.
+        /// </summary>
+        public static string GetCurrentTimeString()
+        {
+            return DateTime.Now.ToString(Keys.DATE_FORMAT_STRING, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Whole seconds from the local time given in ticks until now (a task's DataDelay).
+        /// </summary>
+        public static long getElapsedTime(long ticks)
+        {
+            return (DateTime.Now.Ticks - ticks) / TimeSpan.TicksPerSecond;
         }
 
         /// <summary>
