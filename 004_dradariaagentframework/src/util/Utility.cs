@@ -6,8 +6,8 @@ namespace dradaria.agent.framework.util
 {
     /// <summary>
     /// The agent's folders and small helpers. The binaries' folder is the application base
-    /// directory; every other folder (names from Keys) sits beside it under its parent, the
-    /// appliance base directory. No returned folder ends with a separator.
+    /// directory; every other folder (named as in Keys, plus PatchManagement) sits beside it under
+    /// its parent, the appliance base directory. No returned folder ends with a separator.
     /// </summary>
     public static class Utility
     {
