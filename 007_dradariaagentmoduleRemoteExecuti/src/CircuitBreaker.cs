@@ -187,7 +187,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 foreach (string host in hosts)
                 {
                     //abort all the tasks when agent stop
-                    if (StatusMachine.Instance.Status == AgentStatus.Stopping)
+                    if (StatusMachine.Instance.Status == AgentStatus.Stop)
                     {
                         break;
                     }

@@ -1,10 +1,14 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using dradaria.agent.framework;
 using dradaria.agent.framework.amt;
 using dradaria.agent.framework.Communication;
 using dradaria.agent.framework.Communication.APC;
 using dradaria.agent.framework.Communication.APC.ServerSide;
+using dradaria.agent.framework.serverproxy;
+using dradaria.agent.framework.StateEvaluation;
 using dradaria.agent.framework.util;
 using log4net;
 using Xunit;
@@ -14,6 +18,7 @@ namespace Agent.Tests
     /// <summary>
     /// Settings files under the config folder beside the binaries, and logging through log4net.
     /// </summary>
+    [Collection("StatePriority")]
     public class SettingsAndLoggingTests
     {
         private static string ConfigFile(string name)
@@ -157,6 +162,122 @@ namespace Agent.Tests
             Assert.Equal("Connect/Authenticate OK", ReturnString.ODBC_ConnectionSuccessful);
             Assert.Equal("AG_ERR_AMT_428", AMTConstants.ConvertStatusToString(AMTConstants.INTEL_PT_STATUS.PT_STATUS_SUCCESS));
             Assert.Equal("AG_ERR_AMT_434PT_STATUS_NOT_FOUND", AMTConstants.ConvertStatusToString(AMTConstants.INTEL_PT_STATUS.PT_STATUS_NOT_FOUND));
+        }
+    }
+
+    /// <summary>
+    /// A module's response evaluated against its task's thresholds. StatePriority ranks states 5,
+    /// 4, 3 in that order (a lower order outranks a higher one).
+    /// </summary>
+    [Collection("StatePriority")]
+    public class TaskAndStateTests
+    {
+        public enum ServiceScanDetails { Service, Load, Version }
+
+        public TaskAndStateTests()
+        {
+            StatePriority.Instance.SetValue(5, 1);
+            StatePriority.Instance.SetValue(4, 2);
+            StatePriority.Instance.SetValue(3, 3);
+        }
+
+        private static Threshold Range(decimal low, decimal high, int state)
+        {
+            return new Threshold { valueLow = low, valueHigh = high, state = state };
+        }
+
+        private static Threshold Text(string eval, bool isMatch, string text, int state)
+        {
+            return new Threshold { valueStringEval = eval, valueLow = isMatch ? 1 : 0, valueString = text, state = state };
+        }
+
+        /// <summary>
+        /// Load: 0-80 normal (3), 80-90 warning (4), 90-100 failed (5); Service: "Running" is
+        /// normal, anything else failed.
+        /// </summary>
+        private static DTORequest Request(int lastState)
+        {
+            Dictionary<string, ThresholdParams> thresholds = new Dictionary<string, ThresholdParams>();
+            thresholds["Load"] = new ThresholdParams { ScanDetail_Name = "Load", Monitoringtypeon = true, Processforstate = true,
+                ThresholdTypeSelection = ThresholdParams.ThresholdType.Decimal,
+                ThresholdValues = new List<Threshold> { Range(0, 80, 3), Range(80, 90, 4), Range(90.0001m, 100, 5) } };
+            thresholds["Service"] = new ThresholdParams { ScanDetail_Name = "Service", Monitoringtypeon = true, Processforstate = true,
+                ThresholdTypeSelection = ThresholdParams.ThresholdType.String,
+                ThresholdValues = new List<Threshold> { Text("match", true, "Running", 3), Text("match", false, "Running", 5) } };
+            DTORequest request = new DTORequest(42, 7, new Hashtable(), thresholds);
+            request.LastState = lastState;
+            return request;
+        }
+
+        [Fact]
+        public void GenerateTDataBuildsTheStatusModulesTData()
+        {
+            ScanDetailCollection<ServiceScanDetails> scanDetails = new ScanDetailCollection<ServiceScanDetails>(42);
+            scanDetails.ScanDetailPrefix = "AV_";
+            scanDetails[ServiceScanDetails.Service] = "Running";
+            scanDetails[ServiceScanDetails.Load] = 85;
+            scanDetails[ServiceScanDetails.Version] = null;
+
+            T_Data data = scanDetails.GenerateTData();
+
+            Assert.Equal(42, data.TaskID);
+            Assert.Matches(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2}$", data.LocalScanTime);
+            Assert.Equal(new[] { "AV_Service=Running", "AV_Load=85" }, Array.ConvertAll(data.Cooked, c => c.ScanDetail + "=" + c.CookedData));
+        }
+
+        /// <summary>
+        /// The first item (normal) seeds the task state; the second (warning) outranks it.
+        /// </summary>
+        [Fact]
+        public void ProcessCookedGivesItemAndTaskStatesByThresholdsAndPriority()
+        {
+            ScanDetailCollection<ServiceScanDetails> scanDetails = new ScanDetailCollection<ServiceScanDetails>(42);
+            scanDetails[ServiceScanDetails.Service] = "Running";
+            scanDetails[ServiceScanDetails.Load] = " 85 ";
+            DTOResponse response = new DTOResponse(new T_Data[] { scanDetails.GenerateTData() });
+            DTORequest request = Request(3);
+
+            new ThresholdEngine().ProcessCooked(request, response);
+
+            T_DataWithState result = Assert.Single(response.GetDataWithState());
+            Assert.Equal(42, result.TaskID);
+            Assert.Equal(new[] { "Service=Running:3", "Load=85:4" }, Array.ConvertAll(result.Cooked, c => c.ScanDetail + "=" + c.CookedData + ":" + c.State));
+            Assert.Equal(4, result.TaskState);
+            Assert.Equal(4, request.CurrentState);
+        }
+
+        /// <summary>
+        /// Decimal bounds are inclusive, so a shared bound matches two ranges and keeps the last
+        /// state; a value in no range is unknown (8); "does not match" fires on other text.
+        /// </summary>
+        [Theory]
+        [InlineData("Load", "80", 4, 4)]
+        [InlineData("Load", "120", 3, 8)]
+        [InlineData("Service", "Stopped", 3, 5)]
+        public void ThresholdRulesGiveTheItemState(string scanDetail, string cooked, int lastState, int state)
+        {
+            Assert.Equal(state, new ThresholdEngine().GetStateByThreshold(scanDetail, cooked, Request(lastState)));
+        }
+
+        /// <summary>
+        /// An error response takes its state from the code in front (204 keeps the last state), a
+        /// connection error from ApplianceConfig.ConnectionErrorState ("Failed"), and a code that
+        /// does not parse is unknown.
+        /// </summary>
+        [Theory]
+        [InlineData("205 not able to get the Installation status", 5)]
+        [InlineData("204 WMI query timed out", 7)]
+        [InlineData("AG_ERR_WMI_005 Access denied", 5)]
+        [InlineData("[099]|||||IPMI: ERROR: no Unit of Measure", 8)]
+        public void ErrorResponsesMapToTaskStates(string error, int state)
+        {
+            DTORequest request = Request(7);
+            DTOResponse response = new DTOResponse("42", Utility.GetCurrentTimeString(), error);
+
+            new ThresholdEngine().ProcessCooked(request, response);
+
+            Assert.Equal(state, Assert.Single(response.GetDataWithState()).TaskState);
+            Assert.Equal(state, request.CurrentState);
         }
     }
 }

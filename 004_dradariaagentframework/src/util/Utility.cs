@@ -78,5 +78,16 @@ namespace dradaria.agent.framework.util
         {
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
         }
+
+        /// <summary>
+        /// The number in value, read with the culture's separators; 0 (logged) when it is not one.
+        /// </summary>
+        public static decimal LocalizedDecimalTryParse(string value, CultureInfo culture, AgentLog logger)
+        {
+            decimal result;
+            if (!decimal.TryParse(value, NumberStyles.Any, culture, out result) && logger != null && logger.IsWarnEnabled)
+                logger.WarnFormat("LocalizedDecimalTryParse: [{0}] is not a number in culture {1}", value, culture.Name);
+            return result;
+        }
     }
 }

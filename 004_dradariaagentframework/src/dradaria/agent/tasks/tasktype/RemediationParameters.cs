@@ -1,4 +1,5 @@
 using dradaria.agent.framework.serverproxy;
+using dradaria.agent.framework;
 
 namespace dradaria.agent.tasks.tasktype
 {
