@@ -499,12 +499,12 @@ namespace WUAScanner
         // CreationDate is parsed with the current culture and is used as the installed date when
         // there is no history.
         dt = DateTime.Parse(patch.CreationDate).ToUniversalTime();
-        st = UpdateStatus.STATUS_INSTALLED;
+        st = UpdateStatus.Installed;
 
       }
       else
       {
-        st = UpdateStatus.STATUS_NOT_INSTALLED;
+        st = UpdateStatus.NotInstalled;
       }
 
       List<UpdateHistoryRecord> histObj = null;
@@ -530,33 +530,33 @@ namespace WUAScanner
         {
           // For an installed update, only orcSucceededWithErrors changes the status; the date
           // comes from the newest history record.
-          st = history.ResultCode == OperationResultCode.orcSucceededWithErrors ? UpdateStatus.STATUS_INSTALLED_WITH_ERRORS : UpdateStatus.STATUS_INSTALLED;
+          st = history.ResultCode == OperationResultCode.orcSucceededWithErrors ? UpdateStatus.InstalledWithError : UpdateStatus.Installed;
         }
         else
         {
           switch (history.ResultCode)
           {
             case OperationResultCode.orcAborted:
-              st = UpdateStatus.STATUS_INSTALLATION_ABORTED;
+              st = UpdateStatus.Aborted;
               break;
 
             case OperationResultCode.orcFailed:
-              st = UpdateStatus.STATUS_INSTALLATION_FAILED;
+              st = UpdateStatus.Failed;
               break;
 
             case OperationResultCode.orcNotStarted:
-              st = UpdateStatus.STATUS_NOT_INSTALLED;
+              st = UpdateStatus.NotInstalled;
               // A not-started or unrecognised result leaves no meaningful date, so it is cleared.
               dt = null;
               break;
 
             case OperationResultCode.orcInProgress:
-              st = UpdateStatus.STATUS_INSTALLATION_INPROGRESS;
+              st = UpdateStatus.InProgress;
               break;
 
             default:
               dt = null;
-              st = UpdateStatus.STATUS_NOT_INSTALLED;
+              st = UpdateStatus.NotInstalled;
               break;
           }
         }

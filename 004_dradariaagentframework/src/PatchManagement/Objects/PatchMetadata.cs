@@ -2,8 +2,11 @@ using dradaria.agent.framework.PatchManagement.Managers;
 using dradaria.agent.framework.WindowsUpdate;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
+using WUApiLib;
 
 namespace dradaria.agent.framework.PatchManagement.Objects
 {
@@ -19,6 +22,97 @@ namespace dradaria.agent.framework.PatchManagement.Objects
     /// XmlSerializer per call is costly.
     /// </summary>
     private static readonly XmlSerializer Serializer = new XmlSerializer(typeof (PatchMetadata));
+
+    public PatchMetadata() { }
+
+    /// <summary>
+    /// The metadata of a Windows Update Agent update; its files (GetFileInfo) only when
+    /// includeFileInfo is set, otherwise an empty file list. Lists are joined with commas, but Kbid
+    /// is the first KB; CreationDate has the form ThirdPartyPatch writes.
+    /// </summary>
+    public PatchMetadata(IUpdate update, bool includeFileInfo) : base(update.Identity.UpdateID)
+    {
+      Revision = update.Identity.RevisionNumber.ToString(CultureInfo.InvariantCulture);
+      Title = update.Title;
+      Kbid = update.KBArticleIDs.Cast<string>().FirstOrDefault();
+      Description = update.Description;
+      Severity = update.MsrcSeverity;
+      CreationDate = update.LastDeploymentChangeTime.ToString("yyyy-MM-dd HH:mm:ss.fff", DateTimeFormatInfo.InvariantInfo) + " +0000";
+      Type = update.Type.ToString();
+      IsInstalled = update.IsInstalled;
+      SizeNeededInBytes = update.MaxDownloadSize.ToString(CultureInfo.InvariantCulture);
+      InfoUrls = string.Join(",", update.MoreInfoUrls.Cast<string>());
+      Eula = update.EulaText;
+      DeadlineSupported = update.Deadline != null;
+      UninstallSupported = update.IsUninstallable;
+      Removable = update.IsUninstallable;
+      switch (update.InstallationBehavior.RebootBehavior)
+      {
+        case InstallationRebootBehavior.irbAlwaysRequiresReboot:
+          RestartBehaviour = "Always Requires Reboot";
+          break;
+        case InstallationRebootBehavior.irbCanRequestReboot:
+          RestartBehaviour = "Can Request Reboot";
+          break;
+        default:
+          RestartBehaviour = "Never Reboots";
+          break;
+      }
+      MayRequestUserInput = update.InstallationBehavior.CanRequestUserInput;
+      ExclusiveInstall = update.InstallationBehavior.Impact == InstallationImpact.iiRequiresExclusiveHandling;
+      LanguagesSupported = string.Join(",", update.Languages.Cast<string>());
+      SupersedingUpdates = string.Join(",", update.SupersededUpdateIDs.Cast<string>());
+
+      var categories = update.Categories.Cast<ICategory>().ToList();
+      var classification = categories.FirstOrDefault(c => c.Type == "UpdateClassification");
+      if (classification != null)
+      {
+        Classification = classification.Name;
+        ClassificationGuid = classification.CategoryID;
+      }
+      var products = categories.Where(c => c.Type == "Product").ToList();
+      Product = string.Join(",", products.Select(c => c.Name));
+      ProductGuid = string.Join(",", products.Select(c => c.CategoryID));
+      products.ForEach(c => AddProduct(ToProductMetadata(c)));
+
+      if (includeFileInfo)
+      {
+        IndexedFileInfo = GetFileInfo(update);
+      }
+    }
+
+    /// <summary>
+    /// The files to download, indexed from 1 in install order: one per bundled update (its first
+    /// download), or for a driver one per download of the update itself, as the installer copies
+    /// them into the update agent's cache.
+    /// </summary>
+    public static List<IndexedFileInfo> GetFileInfo(IUpdate update)
+    {
+      var files = new List<IndexedFileInfo>();
+      if (update.Type == UpdateType.utDriver)
+      {
+        foreach (IUpdateDownloadContent content in update.DownloadContents)
+        {
+          files.Add(new IndexedFileInfo(files.Count + 1) { DownloadUrl = content.DownloadUrl });
+        }
+        return files;
+      }
+      foreach (IUpdate bundledUpdate in update.BundledUpdates)
+      {
+        var contents = bundledUpdate.DownloadContents;
+        files.Add(new IndexedFileInfo(files.Count + 1)
+        {
+          DownloadUrl = contents.Count > 0 ? contents[0].DownloadUrl : null,
+          SizeNeededInBytes = (long)bundledUpdate.MaxDownloadSize
+        });
+      }
+      return files;
+    }
+
+    private static ProductMetadata ToProductMetadata(ICategory category)
+    {
+      return category == null ? null : new ProductMetadata { Id = category.CategoryID, Name = category.Name, Parent = ToProductMetadata(category.Parent) };
+    }
 
     /// <summary>
     /// Field-by-field comparison with ordinal, case-sensitive string checks; two null strings count

@@ -61,7 +61,7 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
             switch (patch.ClassificationGuid)
             {
                 case "0fa1201d-4330-4fa8-8ae9-b877473b6441":
-                    patch.Classification = utils.ConvertCategoryToString(Category.SecurityUpdates);
+                    patch.Classification = utils.ConvertCategoryToString(Category.Security);
                     break;
                 default:
                     _logger.WarnFormat("SUS::FillClassification => Unexpected patch ClassificationGuid: {0}", patch.ClassificationGuid);
