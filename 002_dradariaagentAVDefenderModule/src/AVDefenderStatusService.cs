@@ -162,14 +162,14 @@ namespace dradaria.agent.AVDefenderModule
         {
             try
             {
-                string installDate = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", "DisplayName", "Security Manager AV Defender", "InstallDate");
+                string installDate = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", "DisplayName", "Security Manager AV Defender", "InstallDate");
 
                 if (string.IsNullOrEmpty(installDate))
                 {
                     // The second display name holds a raw yyyyMMdd value; it is parsed and turned
                     // back into a current-culture date string so both names reach the same
                     // Convert.ToDateTime below.
-                    var installDateRaw = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", "DisplayName", "Endpoint Security by Branovik", "InstallDate");
+                    var installDateRaw = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", "DisplayName", "Endpoint Security by Branovik", "InstallDate");
 
                     if (!string.IsNullOrEmpty(installDateRaw)) {
                         installDate = DateTime.ParseExact(installDateRaw, "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture).ToString ();

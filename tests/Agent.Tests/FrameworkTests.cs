@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using dradaria.agent.framework;
 using dradaria.agent.framework.amt;
+using dradaria.agent.framework.AssetDiscovery;
 using dradaria.agent.framework.Communication;
 using dradaria.agent.framework.Communication.APC;
 using dradaria.agent.framework.Communication.APC.ServerSide;
+using dradaria.agent.framework.serverproxy;
 using dradaria.agent.framework.util;
 using log4net;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Agent.Tests
@@ -157,6 +163,177 @@ namespace Agent.Tests
             Assert.Equal("Connect/Authenticate OK", ReturnString.ODBC_ConnectionSuccessful);
             Assert.Equal("AG_ERR_AMT_428", AMTConstants.ConvertStatusToString(AMTConstants.INTEL_PT_STATUS.PT_STATUS_SUCCESS));
             Assert.Equal("AG_ERR_AMT_434PT_STATUS_NOT_FOUND", AMTConstants.ConvertStatusToString(AMTConstants.INTEL_PT_STATUS.PT_STATUS_NOT_FOUND));
+        }
+    }
+
+    /// <summary>
+    /// The util library: zip folders, schedules, checksums, reverse reading, tokens, CIM tables,
+    /// the registry and launched processes.
+    /// </summary>
+    public class UtilTests
+    {
+        private static readonly AgentLog Log = new AgentLog(LogManager.GetLogger(typeof(UtilTests)));
+
+        private static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "util-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void FolderZipsAndExtractsAgainAndEachReactiveZipReportsItsOwnFailures()
+        {
+            string folder = NewFolder();
+            try
+            {
+                string source = Path.Combine(folder, "source");
+                Directory.CreateDirectory(Path.Combine(source, "sub"));
+                File.WriteAllText(Path.Combine(source, "a.txt"), "first file");
+                File.WriteAllText(Path.Combine(source, "sub", "b.log"), "second file");
+                string zip = Path.Combine(folder, "backup.zip");
+                string target = Path.Combine(folder, "target");
+                FileIOHelper helper = new FileIOHelper();
+                int count = 0;
+
+                Assert.True(helper.CompressZipFileOrDirectory(zip, source, ref count, Log));
+                Assert.True(helper.UnCompressZip(zip, target, Log));
+                Assert.Equal("first file", File.ReadAllText(Path.Combine(target, "a.txt")));
+                Assert.Equal("second file", File.ReadAllText(Path.Combine(target, "sub", "b.log")));
+
+                string message;
+                Dictionary<string, string> first = helper.CompresstoStreamReactive(source, new List<string> { "a.txt", "gone.log" }, out message, new MemoryStream(), Log);
+                Assert.Equal(new[] { Path.Combine(source, "gone.log") }, first.Keys.ToArray());
+                MemoryStream stream = new MemoryStream();
+                Dictionary<string, string> second = helper.CompresstoStreamReactive(source, new List<string> { "../backup.zip", "a.txt" }, out message, stream, Log);
+                Assert.Null(message);
+                Assert.StartsWith("403 - ../backup.zip", second.Values.Single());
+                Assert.True(stream.Length > 0);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void CronGivesTheDaysAndTimeOfAScheduleThatIsOnForItsDuration()
+        {
+            NotificationTypeCronparser cron = new NotificationTypeCronparser("0 30 22 * * 1,3,x");
+            Assert.True(cron.ParseCron());
+            Assert.Equal(new[] { 30, 22 }, new[] { cron.GetMinute, cron.GetHour });
+            Assert.Equal(new[] { 1, 3 }, cron.GetDays);
+            Assert.False(new NotificationTypeCronparser("0 30 22 * *").ParseCron());
+
+            DateTime start = DateTime.Now.AddMinutes(-30);
+            string startDay = ((int)start.DayOfWeek).ToString();
+            string otherDay = (((int)start.DayOfWeek + 3) % 7).ToString();
+            Assert.True(NotificationTypeScheduleHelper.IsScheduleOn(startDay, start.Hour, start.Minute, 1));
+            Assert.False(NotificationTypeScheduleHelper.IsScheduleOn(otherDay, start.Hour, start.Minute, 1));
+        }
+
+        [Fact]
+        public void Sha1DigestMatchesWhateverItsCaseAndDashes()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "abc");
+                Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", SHA1Helper.ComputeFileChecksum(file));
+                Assert.True(SHA1Helper.VerifySha1(file, "a9993e364706816aba3e25717850c26c9cd0d89d", Log));
+                Assert.True(SHA1Helper.VerifySha1(file, "A9-99-3E-36-47-06-81-6A-BA-3E-25-71-78-50-C2-6C-9C-D0-D8-9D", Log));
+                Assert.False(SHA1Helper.VerifySha1(file, "a9993e364706816aba3e25717850c26c9cd0d89e", Log));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ReverseReaderGivesTheLastLineFirst()
+        {
+            ReverseStreamReader reader = new ReverseStreamReader(new MemoryStream(Encoding.ASCII.GetBytes("ab\r\ncd\nef")));
+            Assert.Equal("ef", reader.ReadLine());
+            Assert.Equal("cd", reader.ReadLine());
+            Assert.Equal("ab", reader.ReadLine());
+            Assert.Null(reader.ReadLine());
+        }
+
+        [Fact]
+        public void JwtGivesItsIdAndExpiryFromUnpaddedUrlSafeParts()
+        {
+            JwtDecoder token = JwtDecoder.ReadToken("eyJhbGciOiJub25lIiwidHlwIjoiSldUIn0.eyJqdGkiOiJpZD4-PyIsImV4cCI6MTcwMDAwMDAwMH0.sig");
+            Assert.Equal("id>>?", token.Id);
+            Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc), token.ValidTo);
+        }
+
+        [Fact]
+        public void CimValuesOverwriteAndATableHoldsOneRecordPerKey()
+        {
+            Dictionary<string, string> row = new Dictionary<string, string>();
+            CimHelper.AddDataValue(row, "fqdn", "dc1");
+            CimHelper.AddDataValue(row, "fqdn", "DC1.corp");
+            CimHelper.AddDataValue(row, "serverguid", null);
+            Assert.Equal("DC1.corp", row["fqdn"]);
+            Assert.Equal("", row["serverguid"]);
+
+            Dictionary<string, string> repeat = new Dictionary<string, string> { { "fqdn", "dc1.CORP" }, { "serverguid", "" }, { "isprimary", "True" } };
+            List<T_CimData> tables = new List<T_CimData>();
+            CimHelper.AddCimDataTable(tables, "domaincontroller", new[] { "fqdn", "isprimary", "serverguid" },
+                new[] { new CimKey("fqdn", false), new CimKey("serverguid") }, new[] { row, repeat }, false);
+            CimHelper.AddCimDataTable(tables, "codedropresults", new[] { "name" }, new CimKey[0], new Dictionary<string, string>[0], false);
+
+            Assert.Equal("domaincontroller", tables.Single().CimTableName);
+            Assert.Equal(new[] { "DC1.corp", "", "" }, tables.Single().CimRecords.Single().CimValueFields);
+        }
+
+        [Fact]
+        public void RegistryReadsTheSixtyFourBitViewAndGivesNoSubkeysForAMissingKey()
+        {
+            string path = @"Software\AgentTests\RegistryUtil";
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path + @"\Uninstall\{A}"))
+                {
+                    key.SetValue("DisplayName", "Other Product");
+                }
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path + @"\Uninstall\{B}"))
+                {
+                    key.SetValue("DisplayName", "Security Manager AV Defender");
+                    key.SetValue("DisplayVersion", "5.2.1");
+                    key.SetValue("CurrentState", 112, RegistryValueKind.DWord);
+                }
+                RegistryUtil.Hive hive = RegistryUtil.Hive.HKEY_CURRENT_USER;
+
+                Assert.Equal("5.2.1", RegistryUtil.GetDataBy_KeyValueNameAndValueData64(hive, path + @"\Uninstall", "DisplayName", "Security Manager AV Defender", "DisplayVersion"));
+                Assert.Null(RegistryUtil.GetDataBy_KeyValueNameAndValueData64(hive, path + @"\Uninstall", "DisplayName", "Absent", "DisplayVersion"));
+                Assert.Equal(112L, RegistryUtil.ReadRegKey64Numeric(hive, path + @"\Uninstall\{B}", "CurrentState"));
+                Assert.Null(RegistryUtil.ReadRegKey64Numeric(hive, path + @"\Uninstall\{B}", "DisplayName"));
+                Assert.True(RegistryUtil.RegistryKeyExists(hive, path + @"\Uninstall"));
+                Assert.Empty(RegistryUtil.GetSubKeyNames(hive, path + @"\Missing"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(path, false);
+            }
+        }
+
+        [Fact]
+        public void LaunchedCommandGivesItsExitCodeAndOutputsOrIsKilledAtTheTimeout()
+        {
+            ProcessLauncher launcher = new ProcessLauncher();
+
+            ProcessLauncher.ProcessExecutionResult result = launcher.LaunchProcess(null, "echo out; echo err >&2; exit 3", 30, Log);
+            Assert.Equal(3, result.ExitCode);
+            Assert.Equal("out", result.ProcessOutput.Trim());
+            Assert.Equal("err", result.ProcessErrorOutput.Trim());
+
+            DateTime started = DateTime.Now;
+            Assert.Equal(-1, launcher.LaunchProcess(null, "sleep 20", 1, Log).ExitCode);
+            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(10));
+
+            Assert.Null(launcher.LaunchProcess(Path.Combine(Path.GetTempPath(), "no-such-program"), "", 5, Log));
         }
     }
 }

@@ -32,26 +32,25 @@ namespace dradaria.agent.framework.util
         public bool Wait(int millisecondsTimeout)
         {
             if (completed) return true;
-            // Reset clears any Set still pending from Stop; completed is checked first so an
-            // earlier Completed is not lost.
-            this.eventTrigger.Reset();
+            // The event is cleared by Reset, not here: a Completed landing between the check
+            // above and a clear here would be lost.
             return this.eventTrigger.WaitOne(millisecondsTimeout, false);
         }
 
         public bool Wait()
         {
             if (completed) return true;
-            this.eventTrigger.Reset();
             // -1 means wait with no timeout.
             return this.eventTrigger.WaitOne(-1, false);
         }
 
         /// <summary>
-        /// Clears only the flag; the event is cleared by the next Wait.
+        /// Clears the flag and any signal still pending from an earlier Completed or Stop.
         /// </summary>
         public void Reset()
         {
             this.completed = false;
+            this.eventTrigger.Reset();
         }
 
         /// <summary>

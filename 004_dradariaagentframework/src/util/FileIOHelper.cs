@@ -459,7 +459,7 @@ namespace dradaria.agent.framework.util
                 if (dirInfo.Exists)
                 {
                     FileInfo[] files = dirInfo.GetFiles(filter);
-                    var fileInfo = new DateCompare();
+                    var fileInfo = new FileInfoComparator(true);
                     Array.Sort(files, fileInfo);
                     return files;                    
                 }
@@ -722,6 +722,7 @@ namespace dradaria.agent.framework.util
         {
             int move = 0;
             returnMessage = null;
+            failedZipEntries = new Dictionary<string, string>();
 
             ZipLogger = logger;
 

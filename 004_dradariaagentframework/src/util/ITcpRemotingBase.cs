@@ -1,4 +1,4 @@
-using NUSPublic;
+using dradaria.agent.framework.Communication.APC;
 
 namespace dradaria.agent.framework.util
 {

@@ -22,7 +22,7 @@ namespace dradaria.agent.framework.util
         /// product ID, product name) to probe at that path.
         /// </summary>
         private static Dictionary<string, Dictionary<string, Dictionary<string, string>>> MSLicenseListProbe = new Dictionary<string, Dictionary<string, Dictionary<string, string>>>();
-        private static AgentLog Logger = new AgentLog(log4net.LogManager.GetLogger(typeof(LicenseUtil)), null, null);
+        private static AgentLog Logger = new AgentLog(log4net.LogManager.GetLogger(typeof(MSLicenseConfig)), null, null);
         private static string ErrorMessage = null;
         /// <summary> MS License config instance. </summary>
         private static readonly MSLicenseConfig instance = new MSLicenseConfig();

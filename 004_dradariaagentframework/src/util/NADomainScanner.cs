@@ -35,11 +35,10 @@ namespace dradaria.agent.framework.util
         }
 
         /// <summary>
-        /// The base type passed here is PortProbe, while the builder reports ADDomain as the
-        /// collector type; the two values differ.
+        /// The base type is the one the builder reports, ADDomain.
         /// </summary>
         public NADomainScanner()
-            : base(AssetDiscoFactory.AssetCollectorType.PortProbe)
+            : base(AssetDiscoFactory.AssetCollectorType.ADDomain)
         {
         }
 

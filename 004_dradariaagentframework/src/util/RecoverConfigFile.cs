@@ -925,7 +925,7 @@ namespace dradaria.agent.framework.util
         /// The path is recomputed on every call from which executable is present, so it can change
         /// if the bin folder changes between calls.
         /// </summary>
-        private static string GetConnectionStringFile() 
+        internal static string GetConnectionStringFile() 
         {
             bool isAgent = false;
             var version = ProbeOragent(out isAgent);

@@ -6,10 +6,11 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Security.AccessControl;
 using System.Text;
+using Microsoft.Win32;
 
 namespace dradaria.agent.framework.util
 {
-public class RegUtil
+public class RegistryUtil
 {
 	
 	// If the function fails, the return value is a nonzero error code.
@@ -188,7 +189,7 @@ public class RegUtil
     /// <returns>0 if successful, anything else is an error returned by Win32</returns>
 	// Get key info and number of values.
 	private static int GetKeyInfo(
-		RegUtil.Hive hive, 
+		RegistryUtil.Hive hive, 
 		String keyPath, 
 		ref int numKeys,
 		ref int numValues,
@@ -263,7 +264,7 @@ public class RegUtil
     /// <param name="keyPath"></param>
     /// <returns></returns>
     public static String[] GetAllSubKeyNames(
-		RegUtil.Hive hive, 
+		RegistryUtil.Hive hive, 
 		String keyPath)
 	{
 		int err=ERROR_NONE;
@@ -282,7 +283,7 @@ public class RegUtil
     /// <param name="bUse64Bit"></param>
     /// <returns></returns>
 	public static String[] GetAllSubKeyNames(
-		RegUtil.Hive hive, 
+		RegistryUtil.Hive hive, 
 		String keyPath, 
 		out int err,
 		bool bUse64Bit)
@@ -364,7 +365,7 @@ public class RegUtil
     /// <param name="hive"></param>
     /// <param name="keyPath"></param>
     /// <returns></returns>
-    public static String[] GetAllSubKeyValueNames(RegUtil.Hive hive, String keyPath)
+    public static String[] GetAllSubKeyValueNames(RegistryUtil.Hive hive, String keyPath)
 	{
 		int err=ERROR_NONE;
 	    bool bUse64Bit = true;
@@ -379,7 +380,7 @@ public class RegUtil
     /// <param name="err"></param>
     /// <param name="bUse64Bit"></param>
     /// <returns></returns>
-	public static String[] GetAllSubKeyValueNames(RegUtil.Hive hive, String keyPath, 
+	public static String[] GetAllSubKeyValueNames(RegistryUtil.Hive hive, String keyPath, 
 		out int err, bool bUse64Bit)
 	{
 		err = ERROR_NONE;
@@ -451,11 +452,11 @@ public class RegUtil
 	}
 
     public static String ReadRegistryValue(		
-		RegUtil.Hive hive, 
+		RegistryUtil.Hive hive, 
 		String keyPath,
 		String valueName)
 	{
-		RegUtil.RegType regType;
+		RegistryUtil.RegType regType;
 		int win32Error;
 		// Always reads the 64-bit view and drops the type and error code.
 		bool bUse64Bit = true;
@@ -463,10 +464,10 @@ public class RegUtil
 	}
 
     public static String ReadRegistryValue(		
-					RegUtil.Hive hive, 
+					RegistryUtil.Hive hive, 
 					String keyPath,
 					String valueName,
-					out RegUtil.RegType regType,
+					out RegistryUtil.RegType regType,
 					out int win32Error,
 					bool bUse64Bit)
 	{
@@ -474,7 +475,7 @@ public class RegUtil
 		IntPtr data = IntPtr.Zero;
 		UInt32 dataLength = 0;
 		UInt32 valueType;
-		regType = RegUtil.RegType.REG_NONE;
+		regType = RegistryUtil.RegType.REG_NONE;
 		win32Error = ERROR_NONE;
         UIntPtr hiveVal = new UIntPtr(Convert.ToUInt32(hive));
         RegSAM moreFlags = (RegSAM)(KEY_READ | (bUse64Bit ? KEY_WOW64_64KEY : (int)RegSAM.WOW64_32Key));
@@ -501,7 +502,7 @@ public class RegUtil
 					if (win32Error == ERROR_NONE)
 					{
 						int length = (int)dataLength;
-						switch ((RegUtil.RegType)valueType)
+						switch ((RegistryUtil.RegType)valueType)
 						{
 							// Only DWORD and string types produce text; every other type returns
 							// null while regType still reports the type.
@@ -551,7 +552,7 @@ public class RegUtil
 								data = IntPtr.Zero;
 								// Registry strings are stored as UTF-16 without a BOM, so the
 								// detection heuristics decide how the bytes are read.
-								RegUtil.DetectTextEncoding(sValue, out value);
+								RegistryUtil.DetectTextEncoding(sValue, out value);
 								if ((value != null) && (value.Length > 0))
 								{
 									// Stored strings usually end with a terminating NUL; one
@@ -566,7 +567,7 @@ public class RegUtil
 							break;
                             }
                     // Set only when the size query succeeded, even if the type yielded no text.
-                    regType = (RegUtil.RegType)valueType;
+                    regType = (RegistryUtil.RegType)valueType;
 					}
 				}
 				catch(Exception)
@@ -777,6 +778,86 @@ public class RegUtil
         //* Return default ANSI (Western) encoding if nothing else worked
         text = System.Text.Encoding.Default.GetString(b);
         return System.Text.Encoding.Default;
+    }
+
+    //----------------------------------------------------------------------------
+    //      Reads through Microsoft.Win32.RegistryKey (the "64" ones in the 64-bit view)
+    //----------------------------------------------------------------------------
+
+    private static RegistryKey OpenKey(Hive hive, String keyPath, RegistryView view)
+    {
+        // Hive values are the predefined handles, which RegistryHive numbers the same way.
+        using (RegistryKey baseKey = RegistryKey.OpenBaseKey((RegistryHive)hive, view))
+        {
+            return baseKey.OpenSubKey(keyPath);
+        }
+    }
+
+    /// <summary>Strings and numbers as text, as ReadRegistryValue gives them; other types and a missing value give null.</summary>
+    private static String ReadText(Hive hive, String keyPath, String valueName, RegistryView view)
+    {
+        using (RegistryKey key = OpenKey(hive, keyPath, view))
+        {
+            object value = key == null ? null : key.GetValue(valueName);
+            return value is String || value is int || value is long ? value.ToString() : null;
+        }
+    }
+
+    /// <summary>Reads a value under HKEY_LOCAL_MACHINE in the process's own view.</summary>
+    public static String ReadRegKey(String keyPath, String valueName)
+    {
+        return ReadText(Hive.HKEY_LOCAL_MACHINE, keyPath, valueName, RegistryView.Default);
+    }
+
+    public static String ReadRegKey64(Hive hive, String keyPath, String valueName)
+    {
+        return ReadText(hive, keyPath, valueName, RegistryView.Registry64);
+    }
+
+    /// <summary>A DWORD or QWORD value; null when it is missing or of another type.</summary>
+    public static long? ReadRegKey64Numeric(Hive hive, String keyPath, String valueName)
+    {
+        using (RegistryKey key = OpenKey(hive, keyPath, RegistryView.Registry64))
+        {
+            object value = key == null ? null : key.GetValue(valueName);
+            return value is int || value is long ? Convert.ToInt64(value) : (long?)null;
+        }
+    }
+
+    /// <summary>The subkey names, or an empty array when the key does not exist.</summary>
+    public static String[] GetSubKeyNames(Hive hive, String keyPath)
+    {
+        using (RegistryKey key = OpenKey(hive, keyPath, RegistryView.Registry64))
+        {
+            return key == null ? new String[0] : key.GetSubKeyNames();
+        }
+    }
+
+    public static bool RegistryKeyExists(Hive hive, String keyPath)
+    {
+        using (RegistryKey key = OpenKey(hive, keyPath, RegistryView.Registry64))
+        {
+            return key != null;
+        }
+    }
+
+    /// <summary>
+    /// Finds the first subkey of parentKey whose value matchValueName equals matchValueData (an
+    /// Uninstall entry by DisplayName, say) and returns its value wantedValueName; null when none
+    /// matches.
+    /// </summary>
+    public static String GetDataBy_KeyValueNameAndValueData64(Hive hive, String parentKey,
+        String matchValueName, String matchValueData, String wantedValueName)
+    {
+        foreach (String subKey in GetSubKeyNames(hive, parentKey))
+        {
+            String keyPath = parentKey + "\\" + subKey;
+            if (String.Equals(ReadRegKey64(hive, keyPath, matchValueName), matchValueData))
+            {
+                return ReadRegKey64(hive, keyPath, wantedValueName);
+            }
+        }
+        return null;
     }
 };
 }

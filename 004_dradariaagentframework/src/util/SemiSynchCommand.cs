@@ -179,10 +179,10 @@ namespace dradaria.agent.framework.util
             m_currThread = new Thread(new ThreadStart(ExecuteAsynch));
             m_currThread.IsBackground = true;
             m_currThread.Name = this.m_CommandName;
-            m_currThread.Start();
             m_IsRunning = true;
             m_Success = true;
             m_LastError = "Success";
+            m_currThread.Start();
             // Taken after the thread starts, so thread creation is not counted.
             m_StartTicks = Environment.TickCount;
             try

@@ -78,5 +78,15 @@ namespace dradaria.agent.framework.util
         {
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
         }
+
+        /// <summary>
+        /// Creates a folder for the agent's own files with the process's default permissions: the
+        /// restricting ACL is a Windows feature, and Mono keeps no ACLs.
+        /// </summary>
+        public static bool CreateFolderWithPermissions(string path, IAgentLog logger)
+        {
+            Directory.CreateDirectory(path);
+            return Directory.Exists(path);
+        }
     }
 }
