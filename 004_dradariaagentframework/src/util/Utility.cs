@@ -89,5 +89,15 @@ namespace dradaria.agent.framework.util
                 logger.WarnFormat("LocalizedDecimalTryParse: [{0}] is not a number in culture {1}", value, culture.Name);
             return result;
         }
+
+        /// <summary>
+        /// Creates a folder for the agent's own files with the process's default permissions: the
+        /// restricting ACL is a Windows feature, and Mono keeps no ACLs.
+        /// </summary>
+        public static bool CreateFolderWithPermissions(string path, IAgentLog logger)
+        {
+            Directory.CreateDirectory(path);
+            return Directory.Exists(path);
+        }
     }
 }
