@@ -917,6 +917,8 @@ namespace dradaria.agent.framework.cache
                                 // result in a file is sent under that one ID. An empty array
                                 // throws here, and the catch below deletes the file.
                                 lProxy.submitRemoteExectionTask(lData, lData[0].RemoteExecutionTaskID.Value);
+                                // As in DataSender, a failed submit is known by the status the proxy left.
+                                lStatus = StatusMachine.Instance.Status;
 
                                 if (lMessage.Contains("8400"))
                                 {

@@ -830,7 +830,7 @@ namespace dradaria.agent.framework.rpc
                     {
                         if (Logger.IsInfoEnabled) Logger.InfoFormat("The current agent status is {0}. Can not send data to central server.", StatusMachine.Instance.Status);
                         DataPersistenceManager.getInstance().submitToCacheRemoteExec_WLock(ref RemoteExResult);
-                        DataPersistenceManager.getInstance().submitToCacheRemoteExec(ref scanTaskQueue);
+                        DataPersistenceManager.getInstance().submitToCacheRemoteExec(ref nonScanTaskQueue);
                         if (Logger.IsDebugEnabled) Logger.DebugFormat("Serialized responses to cache files for task {0}.", strData);
                     }
                     else
@@ -844,7 +844,7 @@ namespace dradaria.agent.framework.rpc
                         {
                             if (Logger.IsErrorEnabled) Logger.Error("Data submit was failed. Try to save data to cache file...");
                             DataPersistenceManager.getInstance().submitToCacheRemoteExec_WLock(ref RemoteExResult);
-                            DataPersistenceManager.getInstance().submitToCacheRemoteExec(ref scanTaskQueue);
+                            DataPersistenceManager.getInstance().submitToCacheRemoteExec(ref nonScanTaskQueue);
                             if (Logger.IsDebugEnabled) Logger.DebugFormat("Serialized responses to cache files for task {0}.", strData);
                         }
                     }

@@ -777,6 +777,7 @@ namespace dradaria.agent.framework.rpc
                 if (notNormalStatusCounter == 1)
                 {
                     startTimeNotNormalStatus = DateTime.Now;
+                    return;
                 }
                 else
                 {
@@ -1004,7 +1005,7 @@ namespace dradaria.agent.framework.rpc
                                             Logger.InfoFormat("Raising event StatusBackToNormal (from {0}).", status);
                                         }
                                         status = AgentStatus.Normal;
-                                        StatusBackToNormal();
+                                        StatusBackToNormal?.Invoke();
                                     }
                                 }
                                 else
