@@ -333,11 +333,24 @@ namespace ManagementServer
             return new XmlReflectionMember { MemberName = name, MemberType = type.IsByRef ? type.GetElementType() : type, SoapAttributes = new SoapAttributes(attributes) };
         }
 
+        static readonly Dictionary<string, XmlSerializer> serializers = new Dictionary<string, XmlSerializer>();
+
+        /// <summary>
+        /// One serializer per message, built on its first use (building one takes a while).
+        /// </summary>
         static XmlSerializer Serializer(string element, IEnumerable<XmlReflectionMember> members)
         {
-            SoapReflectionImporter importer = new SoapReflectionImporter();
-            importer.IncludeTypes(typeof(ServerMMSService));
-            return XmlSerializer.FromMappings(new XmlMapping[] { importer.ImportMembersMapping(element, Ns, members.ToArray(), true, true, false) })[0];
+            lock (serializers)
+            {
+                if (!serializers.TryGetValue(element, out XmlSerializer serializer))
+                {
+                    SoapReflectionImporter importer = new SoapReflectionImporter();
+                    importer.IncludeTypes(typeof(ServerMMSService));
+                    serializer = XmlSerializer.FromMappings(new XmlMapping[] { importer.ImportMembersMapping(element, Ns, members.ToArray(), true, true, false) })[0];
+                    serializers[element] = serializer;
+                }
+                return serializer;
+            }
         }
     }
 }

@@ -281,3 +281,320 @@ namespace Agent.Tests
         }
     }
 }
+
+namespace Agent.Tests
+{
+    using System.Diagnostics;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text.RegularExpressions;
+    using System.Threading;
+    using dradaria.agent.framework.cache;
+    using dradaria.agent.framework.rpc;
+
+    /// <summary>
+    /// The management server stand-in (stubs/ManagementServer, built beside the tests) under mono
+    /// on a free loopback port, with a folder of its own. The agent is pointed at it through its
+    /// settings and started as the host would start it.
+    /// </summary>
+    public class ManagementServerFixture : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "ManagementServer-" + Guid.NewGuid().ToString("N"));
+        private readonly int port;
+        private Process server;
+
+        public ManagementServerFixture()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            ServerConfig.Instance.Protocol = "http";
+            ServerConfig.Instance.ServerIP = "127.0.0.1";
+            ServerConfig.Instance.Port = port;
+            // A new server knows none of the sessions an earlier one gave.
+            ServerConfig.Instance.AgentSessionId = -1;
+            ServerConfig.Instance.AssetDiscoSessionId = -1;
+            ServerConfig.Instance.InterDiscoSessionId = -1;
+            ServerConfig.Instance.Save();
+            ApplianceConfig.Instance.ApplianceID = 101;
+            // Short waits after a busy server and before a batch of results is sent.
+            ApplianceConfig.Instance.ServerBusyWaitTime = 1000;
+            ApplianceConfig.Instance.DataSubmitWaitTime = 100;
+            ApplianceConfig.Instance.Save();
+            DiscoveryConfig.Instance.AssetDiscoApplianceID = 102;
+            DiscoveryConfig.Instance.InterfaceDiscoApplianceID = 103;
+            DiscoveryConfig.Instance.Save();
+            // Each result queued while the server is unreachable goes to a cache file at once.
+            DataPersistenceConfig.Instance.MaxQueueSize = 1;
+            DataPersistenceConfig.Instance.DataBlockSize = 1;
+            DataPersistenceConfig.Instance.Save();
+
+            Start();
+            CriticalThreads.Instance.Start();
+            StatusMachine.Instance.Start();
+        }
+
+        public void Start()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ManagementServer.exe"), port, Folder));
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            ManualResetEvent listening = new ManualResetEvent(false);
+            server = Process.Start(info);
+            server.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("ManagementServer on")) listening.Set(); };
+            server.BeginOutputReadLine();
+            Assert.True(listening.WaitOne(30000), "the management server stand-in did not start");
+        }
+
+        public void Stop()
+        {
+            server.Kill();
+            server.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited)
+                Stop();
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    [CollectionDefinition("ServerLink", DisableParallelization = true)]
+    public class ServerLinkCollection : ICollectionFixture<ManagementServerFixture>
+    {
+    }
+
+    /// <summary>
+    /// The agent's link to the management server: sessions and status, result submits, the offline
+    /// cache, bearer tokens and downloads, against the stand-in. The agent's classes are
+    /// singletons, so each test waits for the link to be Normal and leaves the server running.
+    /// </summary>
+    [Collection("ServerLink")]
+    public class ServerLinkTests
+    {
+        private static readonly Random random = new Random();
+        private readonly ManagementServerFixture server;
+
+        public ServerLinkTests(ManagementServerFixture server)
+        {
+            this.server = server;
+            Assert.True(WaitFor(() => StatusMachine.Instance.Status == AgentStatus.Normal, 30), "agent status " + StatusMachine.Instance.Status);
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The first file of the folder matching pattern whose element holds id.
+        /// </summary>
+        private static string FileWith(string folder, string pattern, string element, int id)
+        {
+            foreach (string file in Directory.GetFiles(folder, pattern))
+            {
+                if (Regex.IsMatch(File.ReadAllText(file), "<" + element + "[^>]*>" + id + "</" + element + ">"))
+                    return file;
+            }
+            return null;
+        }
+
+        private string Received(string operation, string element, int id)
+        {
+            return FileWith(Path.Combine(server.Folder, "received"), operation + "_*.xml", element, id);
+        }
+
+        private static string Cached(string pattern, string element, int id)
+        {
+            return FileWith(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DataPersistenceConfig.Instance.CacheLocation), pattern, element, id);
+        }
+
+        /// <summary>
+        /// A scan result for a new task, evaluated against "Load above 80 is failed (5)".
+        /// </summary>
+        private static DTOResponse ScanResult(out int taskId)
+        {
+            taskId = random.Next(100000, 1000000);
+            Dictionary<string, ThresholdParams> thresholds = new Dictionary<string, ThresholdParams>();
+            thresholds["Load"] = new ThresholdParams { ScanDetail_Name = "Load", Monitoringtypeon = true, Processforstate = true,
+                ThresholdTypeSelection = ThresholdParams.ThresholdType.Decimal,
+                ThresholdValues = new List<Threshold> { new Threshold { valueLow = 0, valueHigh = 80, state = 3 }, new Threshold { valueLow = 80.0001m, valueHigh = 100, state = 5 } } };
+            T_Data data = new T_Data { TaskID = taskId, LocalScanTime = Utility.GetCurrentTimeString(), Cooked = new[] { new T_Cooked { ScanDetail = "Load", CookedData = "85" } } };
+            DTOResponse response = new DTOResponse(new[] { data });
+            new ThresholdEngine().ProcessCooked(new DTORequest(taskId, 7, new Hashtable(), thresholds), response);
+            return response;
+        }
+
+        [Fact]
+        public void StatusMachineHoldsTheServersSessionIdsAndFollowsItThroughAnOutage()
+        {
+            string stopScript = Path.Combine(Utility.GetBinFolder(), "stopagent.bat");
+            File.Delete(stopScript);
+            int scan = StatusMachine.Instance.GetSessionId(ServerProxyType.ScanTask);
+            int asset = StatusMachine.Instance.GetSessionId(ServerProxyType.AssestDisco);
+            Assert.Equal(scan, ServerConfig.Instance.AgentSessionId);
+            Assert.Equal(asset, ServerConfig.Instance.AssetDiscoSessionId);
+            Assert.True(ServerProxy.Instance.IsSessionIDValid(scan) && ServerProxy.Instance.IsSessionIDValid(asset));
+
+            server.Stop();
+            try
+            {
+                Assert.Equal(AgentStatus.NetworkError, ServerProxy.Instance.Ping(ServerProxyType.ScanTask));
+                Thread.Sleep(1500);
+                Assert.Equal(AgentStatus.NetworkError, StatusMachine.Instance.Status);
+            }
+            finally
+            {
+                server.Start();
+            }
+            Assert.True(WaitFor(() => StatusMachine.Instance.Status == AgentStatus.Normal, 40));
+            Assert.True(WaitFor(() => ServerProxy.Instance.GetConfig(new[] { "AgentCaching" }) != null, 10));
+            Assert.NotEqual(scan, ServerConfig.Instance.AgentSessionId);
+            Assert.False(File.Exists(stopScript));
+        }
+
+        /// <summary>
+        /// A session the server ended gives InvalidSession; the ping loop's SessionHello brings the
+        /// status back to Normal and keeps the new id.
+        /// </summary>
+        [Fact]
+        public void TheFirstReturnToNormalKeepsTheNewSessionId()
+        {
+            int old = StatusMachine.Instance.GetSessionId(ServerProxyType.ScanTask);
+            ServerProxy.Instance.SessionQuit(old, ServerProxyType.ScanTask);
+            Assert.Null(ServerProxy.Instance.GetConfig(new[] { "AgentCaching" }));
+            Assert.Equal(AgentStatus.InvalidSession, StatusMachine.Instance.Status);
+
+            Assert.True(WaitFor(() => StatusMachine.Instance.Status == AgentStatus.Normal && ServerConfig.Instance.AgentSessionId > 0, 10));
+            Assert.NotEqual(old, ServerConfig.Instance.AgentSessionId);
+            Assert.NotNull(ServerProxy.Instance.GetConfig(new[] { "AgentCaching" }));
+        }
+
+        [Fact]
+        public void DataSenderSubmitsAStateEvaluatedScanResult()
+        {
+            int taskId;
+            DataSender.getInstance().EnqueueForSubmit(ScanResult(out taskId), taskId);
+
+            string received = null;
+            Assert.True(WaitFor(() => (received = Received("TaskSubmitWithState", "TaskID", taskId)) != null, 20));
+            string text = File.ReadAllText(received);
+            Assert.Matches("<TaskState[^>]*>5</TaskState>", text);
+            Assert.Matches("<ScanDetail[^>]*>Load</ScanDetail>", text);
+            Assert.Matches("<CookedData[^>]*>85</CookedData>", text);
+            Assert.Matches("<State[^>]*>5</State>", text);
+        }
+
+        [Fact]
+        public void ResultsQueuedWhileTheServerIsDownAreCachedAndSentOnceItIsUp()
+        {
+            int taskId;
+            string cached = null;
+            server.Stop();
+            try
+            {
+                DataSender.getInstance().EnqueueForSubmit(ScanResult(out taskId), taskId);
+                Assert.True(WaitFor(() => (cached = Cached(DataPersistenceManager.FileNamePrefix_TData, "TaskID", taskId)) != null, 20));
+            }
+            finally
+            {
+                server.Start();
+            }
+
+            Assert.True(WaitFor(() => DataPersistenceManager.getInstance().SendPersistedData() && !File.Exists(cached), 40));
+            Assert.NotNull(Received("TaskSubmitWithState", "TaskID", taskId));
+        }
+
+        [Fact]
+        public void ACachedRemoteExecutionResultIsKeptWhileTheServerRejectsIt()
+        {
+            int jobId = random.Next(100000, 1000000);
+            T_RemoteExecutionTaskResult[] results = { new T_RemoteExecutionTaskResult { RemoteExecutionTaskID = jobId, Status = "Completed", StatusMessage = "done" } };
+            DataPersistenceManager.getInstance().submitToCacheRemoteExec_WLock(ref results);
+            string cached = Cached(DataPersistenceManager.FileNamePrefix_RemoteEx, "RemoteExecutionTaskID", jobId);
+            string status = Path.Combine(server.Folder, "status.txt");
+            File.WriteAllText(status, "ServerBusy");
+            try
+            {
+                Assert.False(DataPersistenceManager.getInstance().SendPersistedRemoteExecutionData());
+                Assert.Equal(AgentStatus.ServerBusy, StatusMachine.Instance.Status);
+                Assert.True(File.Exists(cached));
+            }
+            finally
+            {
+                File.Delete(status);
+            }
+
+            Assert.True(WaitFor(() => DataPersistenceManager.getInstance().SendPersistedRemoteExecutionData() && !File.Exists(cached), 30));
+            Assert.NotNull(Received("RemoteExecutionTaskSubmit", "RemoteExecutionTaskID", jobId));
+        }
+
+        /// <summary>
+        /// The interface discovery channel, which no other test uses, starts without a token.
+        /// </summary>
+        [Fact]
+        public void JwtTokenManagerGetsAConfirmedTokenAndKeepsItEncrypted()
+        {
+            string store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Branovik Technologies", "Windows Software Probe", "config", "ClientConfig.xml");
+            if (File.Exists(store))
+                File.Delete(store);
+            ServerConfig.Instance.InterDiscoAuth = "";
+            ServerConfig.Instance.Save();
+
+            string token = JwtTokenManager.Instance.GetJwtToken(ServerProxyType.InterfaceDisco);
+
+            Assert.NotEmpty(JwtDecoder.ReadToken(token).Id);
+            Assert.Equal(token, ServerConfig.Instance.InterDiscoAuth);
+            Assert.DoesNotContain(token.Split('.')[1], File.ReadAllText(store));
+            Assert.Equal(token, new JwtClientConfig().ReadTokenFromProgramData(ServerProxyType.InterfaceDisco));
+            ServerConfig.Instance.InterDiscoAuth = "";
+            Assert.Equal(token, JwtTokenManager.Instance.GetJwtToken(ServerProxyType.InterfaceDisco));
+        }
+
+        [Fact]
+        public void FileDownloaderFetchesAFileFromTheServersDownloadFolder()
+        {
+            string name = "file-" + Guid.NewGuid().ToString("N") + ".zip";
+            byte[] content = new byte[5000];
+            random.NextBytes(content);
+            Directory.CreateDirectory(Path.Combine(server.Folder, "download"));
+            File.WriteAllBytes(Path.Combine(server.Folder, "download", name), content);
+            string local = Path.Combine(Utility.GetTempFolder(), name);
+
+            FileDownloader.DownloadFromServer("/download/" + name, local);
+
+            Assert.Equal(content, File.ReadAllBytes(local));
+            File.Delete(local);
+        }
+
+        [Fact]
+        public void TimerReplacementFiresOnItsIntervalUnderCriticalThreads()
+        {
+            List<DateTime> fired = new List<DateTime>();
+            TimerReplacement timer = new TimerReplacement("TimerReplacement test", null, 200);
+            timer.Elapsed += () => { lock (fired) fired.Add(DateTime.Now); };
+            timer.AutoReset = true;
+            timer.Enabled = true;
+            try
+            {
+                Assert.True(WaitFor(() => { lock (fired) return fired.Count >= 4; }, 10));
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            for (int i = 1; i < 4; i++)
+                Assert.True((fired[i] - fired[i - 1]).TotalMilliseconds >= 180);
+        }
+    }
+}
