@@ -78,8 +78,12 @@ namespace dradaria.agent.framework.util
                     Task<string> error = process.StandardError.ReadToEndAsync();
 
                     int rc = -1;
+                    // Once the process has ended its streams close at once; a busy machine may
+                    // still need a moment to deliver them, so they get the time limit.
+                    int streamWait = executionTimeOutInSeconds * 1000;
                     if (!MonitorProcessStatus(process, executionTimeOutInSeconds * 1000, ref rc, 1000))
                     {
+                        streamWait = 1000;
                         if (logger != null && logger.IsErrorEnabled)
                         {
                             logger.ErrorFormat("LaunchProcess: [{0}] timed out after {1} secs. Killing", startInfo.FileName, executionTimeOutInSeconds);
@@ -87,13 +91,13 @@ namespace dradaria.agent.framework.util
                         process.Kill();
                     }
 
-                    // A child that outlives a killed process can hold the streams open: wait for
-                    // them no longer than one poll.
+                    // A child that outlives a killed process can hold the streams open: after a
+                    // kill, wait for them no longer than one poll.
                     return new ProcessExecutionResult
                     {
                         ExitCode = rc,
-                        ProcessOutput = output.Wait(1000) ? output.Result : string.Empty,
-                        ProcessErrorOutput = error.Wait(1000) ? error.Result : string.Empty
+                        ProcessOutput = output.Wait(streamWait) ? output.Result : string.Empty,
+                        ProcessErrorOutput = error.Wait(streamWait) ? error.Result : string.Empty
                     };
                 }
             }
