@@ -206,5 +206,10 @@ namespace dradaria.agent.framework
             PendingRebootTS = ts;
             Save();
         }
+
+        /// <summary>
+        /// Patch management searches and installs through the WSUS server only (InstallUtil.OnlyUseWSUS).
+        /// </summary>
+        [ConfigurationItem] public bool PatchOnlyUseWSUS = false;
     }
 }

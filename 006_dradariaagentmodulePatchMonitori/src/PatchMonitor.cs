@@ -1092,7 +1092,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
                     // A third-party patch approved for removal is skipped only once that removal
                     // has completed. Until then it is still listed as approved or not approved.
                     if (approvals.IsApprovedForRemoval(patch.PatchGuid) &&
-                        approvals.GetMetric(patch.PatchGuid).CurrentState == dradaria.agent.framework.PatchManagement.Objects.Metric.State.Completed)
+                        approvals.GetMetric(patch.PatchGuid).CurrentState == dradaria.agent.framework.PatchManagement.Objects.Metric.State.Complete)
                     {
                         Logger.TraceFormat("DataForPatchManagement => Skipping Completed + Uninstalled patch [{0}]", patch.Title);
                         continue;

@@ -456,3 +456,208 @@ namespace Agent.Tests
         }
     }
 }
+
+namespace Agent.Tests
+{
+    using dradaria.agent.framework.PatchManagement.Managers;
+    using dradaria.agent.framework.PatchManagement.Objects;
+    using dradaria.agent.framework.PatchManagement.Searchers;
+    using dradaria.agent.framework.WindowsUpdate;
+    using Ionic.Zip;
+
+    /// <summary>
+    /// 004 PatchManagement: the approval store, the third-party catalogue, the server's approval
+    /// settings, metadata packages and the in-process Windows Update search, over files in the
+    /// patch management folder beside the binaries. In the settings collection: a WUA searcher
+    /// adjusts DiscoveryConfig.WUATimeOutInMins.
+    /// </summary>
+    [Collection("StatePriority")]
+    public class PatchManagementTests
+    {
+        private static readonly AgentLog Log = new AgentLog(LogManager.GetLogger(typeof(PatchManagementTests)));
+
+        /// <summary>
+        /// A file of the patch management folder, which the agent creates.
+        /// </summary>
+        private static string PatchFile(string name)
+        {
+            Directory.CreateDirectory(Utility.GetPatchManagementFolder());
+            return Path.Combine(Utility.GetPatchManagementFolder(), name);
+        }
+
+        [Fact]
+        public void ApprovalsAreAddedUpdatedQueriedAndSavedToTheApprovalFile()
+        {
+            var approvals = new Approvals();
+            var withFile = new PatchMetadata { Guid = "p1", Title = "One", IndexedFileInfo = new List<IndexedFileInfo> { new IndexedFileInfo(1) { Filename = "p1.exe" } } };
+            var withoutFiles = new PatchMetadata { Guid = "p2", Title = "Two" };
+            ApprovalsMngr.Instance.InstallSchedule = false;
+
+            Assert.True(approvals.AddOrUpdate(Log, withFile, Mngr.Install, true));
+            Assert.False(approvals.AddOrUpdate(Log, withoutFiles, Mngr.Install));
+            Assert.False(approvals.AddOrUpdate(Log, new PatchMetadata { Guid = "p3" }, Mngr.Declined));
+            // An update of an approval stored without a file list.
+            Assert.True(approvals.AddOrUpdate(Log, withoutFiles, Mngr.Uninstall, true));
+            try
+            {
+                Approvals.SerializeToFile(approvals);
+                Approvals loaded = ApprovalsMngr.Instance.CurrentApprovals();
+
+                string[] guids = { "p1", "p2", "p3" };
+                Assert.Equal(new[] { true, true, false }, guids.Select(loaded.IsApproved));
+                Assert.Equal(new[] { false, true, false }, guids.Select(loaded.IsApprovedForRemoval));
+                Assert.Equal(new[] { false, false, true }, guids.Select(loaded.IsDeclined));
+                Assert.Equal(new[] { Metric.State.Now, Metric.State.Now, Metric.State.Complete }, loaded.ApprovalsList.Select(m => m.CurrentState).ToArray());
+                Assert.Equal("p1.exe", loaded.GetMetric("p1").IndexedFileInfo.Single().Filename);
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { loaded.InstallNowCount(), loaded.UninstallNowCount(), loaded.DeclinedCount() });
+            }
+            finally
+            {
+                File.Delete(Approvals.PatchApprovalFile);
+            }
+        }
+
+        private static string Application(string guid, string name, string installed, string latest, string released)
+        {
+            return string.Format("<Application Vendor='v1' Product_Name='{1}' Product_GUID='prod-{0}' Name='{1}' Title='{1}' Description='' "
+                + "InstalledVersion='{2}' LatestVersion='{3}' EULA='' InfoURL='' RestartBehaviour='False' Removeable='True' MustBeInstalledExclusively='False' "
+                + "installer='{0}' installer_url='http://download/{0}.exe' installer_filename='{0}.exe' installer_size='100' installer_platform='64' "
+                + "DateInstalled='' DateReleased='{4}' superseding='' languagesSupported='en' RegistryKeyName='' />", guid, name, installed, latest, released);
+        }
+
+        [Fact]
+        public void ThirdPartyCatalogueGivesMetadataToWriteAndReadAndListsTheAvailablePatches()
+        {
+            string catalogue = PatchFile("ThirdPartyApplications.xml");
+            File.Delete(catalogue);
+            Assert.Empty(ThirdPartyMngr.Instance.GetAvailablePatches());
+            File.WriteAllText(catalogue, "<Applications dateFormat='invariant'><Vendor Name='Vendor One'>"
+                + Application("tp1", "Viewer", "1.2.3", "1.10", "3/7/2024 14:05:09") + Application("tp2", "Editor", "5.0", "5", "3/7/2024")
+                + "</Vendor></Applications>");
+            try
+            {
+                Dictionary<string, PatchMetadata> installed, available;
+                ThirdPartyMngr.Instance.GetThirdPartyMetadata(out installed, out available);
+                Assert.Equal(new[] { "tp2" }, installed.Keys);
+                Assert.Equal(new[] { "tp1" }, available.Keys);
+
+                ThirdPartyMngr.Instance.WritePatchMetadata(available);
+                PatchMetadata written = ThirdPartyMngr.Instance.ReadPatchMetadata()["tp1"];
+                Assert.Equal(new[] { "Viewer (x64) 1.10", "Vendor One", "http://download/tp1.exe" },
+                    new[] { written.Title, written.Products.Single().Parent.Name, written.IndexedFileInfo.Single().DownloadUrl });
+
+                ThirdPartyPatch patch = ThirdPartyMngr.Instance.GetAvailablePatches().Single();
+                Assert.Equal(new[] { "tp1", "Viewer", "Viewer (x64) 1.10", "tp1<*>Viewer (x64) 1.10<*><*>Not Installed" },
+                    new[] { patch.PatchGuid, patch.Name, patch.Title, patch.MergedStringsForDto });
+                Assert.Equal(new DateTime(2024, 3, 7, 14, 5, 9), patch.ReleaseDate);
+            }
+            finally
+            {
+                File.Delete(catalogue);
+            }
+        }
+
+        [Fact]
+        public void VersionsCompareByValuePartByPart()
+        {
+            Assert.True(new NormalizedVersion("") == new NormalizedVersion());
+            Assert.True(new NormalizedVersion("10") == NormalizedVersion.Parse("10.0.0"));
+            Assert.True(new NormalizedVersion("6.3.9600.0", 2) == new NormalizedVersion("6.3"));
+            Assert.True(new NormalizedVersion("10.0.19045 S") == new NormalizedVersion("10.0.19045"));
+            Assert.False(new NormalizedVersion("1.2") == new NormalizedVersion("1.2.1"));
+            Assert.False(new NormalizedVersion("1.2.3") >= new NormalizedVersion("1.10"));
+            Assert.True(new NormalizedVersion("1.2.3") <= new NormalizedVersion("1.10"));
+        }
+
+        [Fact]
+        public void ServerApprovalSettingsGiveTheInstallUninstallAndDeclinedLists()
+        {
+            Func<string, string, string, T_Config> item = (guid, now, action) => new T_Config { Key1 = guid, Key2 = now, Values = new[] { action } };
+            var config = new[]
+            {
+                new T_Config
+                {
+                    Key1 = "PatchApproval",
+                    ComplexValues = new[] { item("g1", "True", "Install"), item("g2", "False", "Install"), item("g3", "True", "Uninstall"), item("g4", null, "Declined"), item("g5", null, "NotApproved") }
+                }
+            };
+
+            var command = new ServerConfigCmd(config);
+
+            Assert.Equal(new[] { "g1", "g2" }, command.GetInstall());
+            Assert.Equal(new[] { "g1" }, command.GetInstallImmediate());
+            Assert.Equal(new[] { "g3" }, command.GetUninstallImmediate());
+            Assert.Equal(new[] { "g4" }, command.GetDeclined());
+            Assert.Equal(new[] { "g5" }, command.GetNotApproved());
+            Assert.Equal(new[] { 2, 1, 1, 1 }, new[] { command.GetInstallCount(), command.GetUninstallCount(), command.GetDeclineCount(), command.GetNotApprovedCount() });
+        }
+
+        [Fact]
+        public void SecurityUpdatesPackageGivesTheUpdatesForThisArchitectureAndItsDotNet()
+        {
+            string arch = Environment.Is64BitOperatingSystem ? "x64" : "x86", otherArch = Environment.Is64BitOperatingSystem ? "x86" : "x64";
+            string dotNetKey = @"SOFTWARE\AgentTests\PatchManagement\NDP\v4\Full";
+            Func<string, string, string, string> update = (guid, title, architecture) => "<PatchMetadata><Guid>" + guid + "</Guid><Title>" + title + "</Title><Kbid>" + guid
+                + "</Kbid><ProductGuid>a3c2375d-0c8a-42f9-bce0-28333e198407</ProductGuid><ClassificationGuid>0fa1201d-4330-4fa8-8ae9-b877473b6441</ClassificationGuid><Architecture>"
+                + architecture + "</Architecture><IndexedFileInfo /></PatchMetadata>";
+            string package = PatchFile("SecurityUpdates.zip");
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("SecurityUpdates.xml", "<WSUSScanResult>"
+                    + "<DotNetFramework><Version>4.8</Version><Key>" + dotNetKey + "</Key><ValueName>Release</ValueName><Value>528040</Value></DotNetFramework>"
+                    + "<DotNetFramework><Version>3.5</Version><Key>" + dotNetKey + "\\v35</Key><ValueName>Install</ValueName><Value>1</Value></DotNetFramework>"
+                    + update("1001", "Security Update for Windows 10", arch) + update("1002", "Security Update for Windows 10", otherArch)
+                    + update("1003", "Security Update for .NET Framework 3.5 and 4.8 for Windows 10", arch)
+                    + update("1004", "Security Update for .NET Framework 3.5 for Windows 10", arch) + "</WSUSScanResult>");
+                zip.Save(package);
+            }
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(dotNetKey))
+                {
+                    key.SetValue("Release", 528049, RegistryValueKind.DWord);
+                }
+
+                SortedList<string, PatchMetadata> updates = new SecurityUpdatesSearcher(Log).SearchUpdates();
+
+                Assert.Equal(new[] { "1001", "1003" }, updates.Keys);
+                Assert.All(updates.Values, u => Assert.Equal(new object[] { "Security Updates", Metadata.MetadataOrigin.SecurityUpdates, false },
+                    new object[] { u.Classification, u.Origin, u.IsInstalled }));
+            }
+            finally
+            {
+                File.Delete(package);
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\AgentTests\PatchManagement", false);
+            }
+        }
+
+        [Fact]
+        public void CombinedCriteriaSearchFindsMissingAndInstalledUpdatesWithTheirHistoryInProcess()
+        {
+            string catalog = Path.GetTempFileName();
+            File.WriteAllText(catalog, @"<Catalog>
+  <Update Id='m1' Title='Missing' Date='2024-01-09T00:00:00Z'><KB>5001234</KB></Update>
+  <Update Id='m2' Title='Failed' Date='2024-01-09T00:00:00Z' AutoSelectOnWebSites='1'><KB>5001235</KB></Update>
+  <Update Id='i1' Title='Installed' Date='2023-12-12T00:00:00Z' Installed='1' />
+  <Update Id='i2' Title='Installed recommended' Date='2023-12-12T00:00:00Z' Installed='1' AutoSelectOnWebSites='1' />
+  <History UpdateID='m2' Date='2024-01-10T00:00:00Z' Result='Failed' />
+</Catalog>");
+            string before = Environment.GetEnvironmentVariable(WUApiLib.Catalog.PathVariable);
+            Environment.SetEnvironmentVariable(WUApiLib.Catalog.PathVariable, catalog);
+            try
+            {
+                SortedList<string, PatchMetadata> updates = new CombinedCriteriaWUASearcher(Log).SearchUpdates();
+
+                Assert.Equal(new[] { "i1", "i2", "m1", "m2" }, updates.Keys);
+                Assert.Equal(new[] { UpdateStatus.Installed, UpdateStatus.Installed, UpdateStatus.NotInstalled, UpdateStatus.Failed },
+                    updates.Values.Select(u => u.HistoricalUpdateStatus).ToArray());
+                Assert.Equal("5001234", updates["m1"].Kbid);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(WUApiLib.Catalog.PathVariable, before);
+                File.Delete(catalog);
+            }
+        }
+    }
+}

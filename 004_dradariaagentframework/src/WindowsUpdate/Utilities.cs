@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using dradaria.agent.framework.WindowsUpdate.LocalUpdates;
 using Microsoft.Win32;
 
 namespace dradaria.agent.framework.WindowsUpdate
@@ -51,6 +54,37 @@ namespace dradaria.agent.framework.WindowsUpdate
         public string ConvertCategoryToString(Category category)
         {
             return CategoryNames[category];
+        }
+
+        public Utilities() : this(AgentLog.GetLogger(AgentLog.LoggerType.WindowsUpdate))
+        {
+        }
+
+        /// <summary>
+        /// Marks where the records were read (WMI, a registry location).
+        /// </summary>
+        public void AddOrigin(ref List<InstalledUpdateRecord> iurs, string origin)
+        {
+            foreach (var iur in iurs)
+            {
+                iur.Origin = origin;
+            }
+        }
+
+        /// <summary>
+        /// WMI's InstalledOn, month first ("3/15/2020"), as d/M/yyyy ("15/3/2020"), the form
+        /// WmiUpdateReader reads; a date not in WMI's form is left as it is.
+        /// </summary>
+        public void CorrectDateForWmi(ref List<InstalledUpdateRecord> iurs)
+        {
+            foreach (var iur in iurs)
+            {
+                DateTime date;
+                if (DateTime.TryParseExact(iur.InstalledDate, "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                {
+                    iur.InstalledDate = date.ToString("d/M/yyyy", CultureInfo.InvariantCulture);
+                }
+            }
         }
     }
 }

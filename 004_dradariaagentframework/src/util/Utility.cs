@@ -99,5 +99,22 @@ namespace dradaria.agent.framework.util
             Directory.CreateDirectory(path);
             return Directory.Exists(path);
         }
+
+        /// <summary>
+        /// The running OS version, major.minor.build.revision (on Windows 6.3.9600.0, say).
+        /// </summary>
+        public static string GetOSVersion()
+        {
+            return Environment.OSVersion.Version.ToString();
+        }
+
+        /// <summary>
+        /// True on a Windows server: the product type is ServerNT, or LanmanNT on a domain controller.
+        /// </summary>
+        public static bool IsServerPlatform()
+        {
+            string productType = RegistryUtil.ReadRegKey64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE, @"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType");
+            return productType == "ServerNT" || productType == "LanmanNT";
+        }
     }
 }

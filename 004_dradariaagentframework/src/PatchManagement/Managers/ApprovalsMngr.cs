@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using dradaria.agent.framework.PatchManagement.Objects;
+
 namespace dradaria.agent.framework.PatchManagement.Managers
 {
     /// <summary>
@@ -14,5 +18,28 @@ namespace dradaria.agent.framework.PatchManagement.Managers
         /// (Approvals.AddOrUpdate then files a new install approval as Now, not OnSchedule).
         /// </summary>
         public bool InstallSchedule { get; set; }
+
+        /// <summary>
+        /// The approvals as stored in the approval file; none when there is no file yet or it
+        /// cannot be read (logged).
+        /// </summary>
+        public Approvals CurrentApprovals()
+        {
+            using (TimedLock.Lock(ApprovalsPadlock))
+            {
+                try
+                {
+                    if (File.Exists(Approvals.PatchApprovalFile))
+                    {
+                        return Approvals.DeserializeFromFile();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    InstallMngr.Instance.Logger.ErrorFormat("ApprovalsMngr.CurrentApprovals => Failed to read {0}. {1}", Approvals.PatchApprovalFile, ex);
+                }
+                return new Approvals();
+            }
+        }
     }
 }

@@ -11,11 +11,19 @@ namespace dradaria.agent.framework.PatchManagement.Managers
 
         public static InstallMngr Instance { get { return _instance; } }
 
-        public AgentLog Logger { get; private set; }
+        /// <summary>
+        /// Set before Mngr's constructor runs, so that constructor can log through the instance
+        /// being built (Instance is still null then).
+        /// </summary>
+        public AgentLog Logger { get; } = new AgentLog(LogManager.GetLogger(typeof(InstallMngr)), null, null);
+
+        /// <summary>
+        /// An install of this process left the machine needing a reboot.
+        /// </summary>
+        public bool RebootRequired { get; set; }
 
         private InstallMngr()
         {
-            Logger = new AgentLog(LogManager.GetLogger(typeof(InstallMngr)), null, null);
         }
     }
 }

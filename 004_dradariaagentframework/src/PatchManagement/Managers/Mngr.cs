@@ -92,9 +92,9 @@ namespace dradaria.agent.framework.PatchManagement.Managers
             {
                 // Logging goes through InstallMngr.Instance, so its Logger must be usable when any
                 // manager is constructed.
-                if (InstallMngr.Instance.Logger.IsErrorEnabled)
+                if (InstallLogger.IsErrorEnabled)
                 {
-                    InstallMngr.Instance.Logger.ErrorFormat("Mngr.Mngr => Failed to create directory {0}. {1}", PatchMetadataDir, ex);
+                    InstallLogger.ErrorFormat("Mngr.Mngr => Failed to create directory {0}. {1}", PatchMetadataDir, ex);
                 }
             }
             try
@@ -106,13 +106,22 @@ namespace dradaria.agent.framework.PatchManagement.Managers
             }
             catch (Exception ex)
             {
-                if (InstallMngr.Instance.Logger.IsErrorEnabled)
+                if (InstallLogger.IsErrorEnabled)
                 {
-                    InstallMngr.Instance.Logger.ErrorFormat("Mngr.Mngr => Failed to create directory {0}. {1}", PatchArchiveDir, ex);
+                    InstallLogger.ErrorFormat("Mngr.Mngr => Failed to create directory {0}. {1}", PatchArchiveDir, ex);
                 }
             }
         }
 
         protected bool Busy;
+
+        /// <summary>
+        /// InstallMngr.Instance's Logger; while that instance is itself being constructed (Instance
+        /// still null), the Logger of the instance under construction.
+        /// </summary>
+        private AgentLog InstallLogger
+        {
+            get { return (this as InstallMngr ?? InstallMngr.Instance).Logger; }
+        }
     }
 }

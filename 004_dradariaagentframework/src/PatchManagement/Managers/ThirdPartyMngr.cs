@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using dradaria.agent.framework.PatchManagement.Objects;
 using dradaria.agent.framework.util;
 using log4net;
@@ -38,6 +39,10 @@ namespace dradaria.agent.framework.PatchManagement.Managers
         /// </summary>
         private static readonly string PatchMetadataDir = PatchManagementDir + @"\metadata\";
         private static readonly string PatchMetadataPreviousDir = PatchManagementDir + @"\metadata\previous";
+        /// <summary>
+        /// The third-party catalogue, as the third-party patch engine writes it.
+        /// </summary>
+        private static readonly string ThirdPartySourceFile = PatchManagementDir + @"\ThirdPartyApplications.xml";
         private readonly AgentLog _logger;
 
         #endregion
@@ -234,6 +239,63 @@ namespace dradaria.agent.framework.PatchManagement.Managers
                 }
                 _logger.TraceFormat("ReceivedPatches[{0}] SerializedPatches[{1}]", patches.Count, serializedCnt);
             }
+        }
+
+        /// <summary>
+        /// The catalogue's patches as metadata, split by whether the latest version is installed
+        /// and keyed by Guid; both empty when there is no catalogue.
+        /// </summary>
+        public void GetThirdPartyMetadata(out Dictionary<string, PatchMetadata> installedPatches, out Dictionary<string, PatchMetadata> availablePatches)
+        {
+            installedPatches = new Dictionary<string, PatchMetadata>();
+            availablePatches = new Dictionary<string, PatchMetadata>();
+            foreach (ThirdPartyPatch patch in ReadThirdPartyPatches())
+            {
+                PatchMetadata metadata = patch.GetPatchMetadata();
+                (metadata.IsInstalled ? installedPatches : availablePatches)[metadata.Guid] = metadata;
+            }
+        }
+
+        /// <summary>
+        /// The catalogue's patches whose latest version is not installed; none when there is no
+        /// catalogue.
+        /// </summary>
+        public IEnumerable<ThirdPartyPatch> GetAvailablePatches()
+        {
+            return ReadThirdPartyPatches().Where(p => !p.GetPatchMetadata().IsInstalled).ToList();
+        }
+
+        /// <summary>
+        /// One patch per Application element of the catalogue, the vendor's name taken from the
+        /// element around it: &lt;Applications dateFormat="invariant"&gt;&lt;Vendor Name=""&gt;
+        /// &lt;Application Vendor="" Product_Name="" ... /&gt;. An element that makes no patch is
+        /// logged and skipped.
+        /// </summary>
+        private List<ThirdPartyPatch> ReadThirdPartyPatches()
+        {
+            var patches = new List<ThirdPartyPatch>();
+            if (!File.Exists(ThirdPartySourceFile))
+            {
+                _logger.TraceFormat("No third party catalogue [{0}]", ThirdPartySourceFile);
+                return patches;
+            }
+
+            var doc = new XmlDocument { XmlResolver = null };
+            doc.Load(ThirdPartySourceFile);
+            foreach (XmlElement application in doc.SelectNodes("/Applications//Application"))
+            {
+                try
+                {
+                    XmlAttribute vendor = application.ParentNode.Attributes["Name"];
+                    patches.Add(new ThirdPartyPatch(application.Attributes, vendor == null ? null : vendor.Value));
+                }
+                catch (Exception ex)
+                {
+                    _logger.ErrorFormat("Third party application [{0}] skipped. {1}", application.OuterXml, ex);
+                }
+            }
+            _logger.TraceFormat("Third party catalogue patches [{0}]", patches.Count);
+            return patches;
         }
         #endregion
     }

@@ -895,7 +895,7 @@ namespace dradaria.agent.framework.PatchManagement.Objects
                     _approvals[index].CurrentState = newState;
 
                     //recache new indexed file
-                    _approvals[index].IndexedFileInfo.Clear();
+                    _approvals[index].IndexedFileInfo = new List<IndexedFileInfo>();
                 }
                 catch (Exception e)
                 {
@@ -906,9 +906,8 @@ namespace dradaria.agent.framework.PatchManagement.Objects
                 try 
                 {
                     // The copy constructor leaves the file list null when the metadata had no
-                    // files, so this loop throws and the update returns false even though approval
-                    // and state were already changed.
-                    foreach (var fileInfo in metric.IndexedFileInfo)
+                    // files: then there is nothing to add.
+                    foreach (var fileInfo in metric.IndexedFileInfo ?? new List<IndexedFileInfo>())
                     {
                         if (_approvals[index].IndexedFileInfo == null)
                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using dradaria.agent.framework.PatchManagement.Managers;
 using dradaria.agent.framework.util;
 
@@ -264,6 +265,23 @@ namespace dradaria.agent.framework.PatchManagement.Objects
         private static bool IsColon(char c)
         {
             return c == ':';
+        }
+
+        /// <summary>
+        /// The invariant date, month first, with as many time parts as the text has colons:
+        /// "3/7/2024", "03/07/2024 14:05" or "3/7/2024 14:05:09".
+        /// </summary>
+        private static string GetDateTimeFormatString(string date)
+        {
+            switch (date.Count(IsColon))
+            {
+                case 0:
+                    return "M/d/yyyy";
+                case 1:
+                    return "M/d/yyyy H:mm";
+                default:
+                    return "M/d/yyyy H:mm:ss";
+            }
         }
     }
 }

@@ -166,5 +166,21 @@ namespace dradaria.agent.framework.PatchManagement.Objects
 			WSUSProduct item = new WSUSProduct(version, architecture, isServerVersion, productGuid, description, parentProductMetadata);
 			AddItem(item);
 		}
+
+		/// <summary>
+		/// The first product of the OS version and platform kind whose architecture is the given
+		/// one or Both (any when Both is asked for); null when none is.
+		/// </summary>
+		public static Guid? GetProductId(NormalizedVersion osVersion, WSUSProduct.OSArchitecture architecture, bool isServerPlatform)
+		{
+			WSUSProduct product = _list.FirstOrDefault(x => x.OSVersion == osVersion && x.IsServerVersion == isServerPlatform
+				&& (x.Architecture == architecture || x.Architecture == WSUSProduct.OSArchitecture.Both || architecture == WSUSProduct.OSArchitecture.Both));
+			return product == null ? (Guid?)null : product.ProductGuid;
+		}
+
+		private static void AddItem(WSUSProduct item)
+		{
+			_list.Add(item);
+		}
 	}
 }

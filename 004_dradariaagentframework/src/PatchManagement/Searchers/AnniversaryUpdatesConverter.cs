@@ -199,6 +199,50 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
 				x.ReleaseId.Contains("generic");
 		}
 
+		/// <summary>
+		/// True when the title matches one of the feature-update title patterns.
+		/// </summary>
+		internal bool IsAnniversaryUpdate(PatchMetadata patchMetadata)
+		{
+			EnsureAuPatternsInitialization();
+			return _auPatterns.Any(x => Regex.IsMatch(patchMetadata.Title, x.TitlePattern, RegexOptions.IgnoreCase));
+		}
+
+		/// <summary>
+		/// The package for this device: the title's release, the OS edition and licence type, the
+		/// UI language and the architecture; its EULA is the one for the same release, edition,
+		/// licence and language, else the generic one. Null when no package matches.
+		/// </summary>
+		internal AnniversaryUpdateMetadata GetAnniversaryUpdateMetadata(PatchMetadata patchMetadata)
+		{
+			if (_metadata == null)
+			{
+				_metadata = _metadataProvider.GetMetadata();
+			}
+
+			var releaseId = ResolveReleaseId(patchMetadata);
+			var edition = ResolveEditionForESD();
+			var licenseType = ResolveLicenseTypeForEDS();
+			var languageCode = System.Globalization.CultureInfo.InstalledUICulture.Name;
+			var architecture = Environment.Is64BitOperatingSystem ? "x64" : "x86";
+			Func<string, string, bool> same = (a, b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+			var auMetadata = _metadata.FirstOrDefault(x => same(x.ReleaseId, releaseId) && same(x.Edition, edition)
+				&& same(x.LicenseType, licenseType) && same(x.LanguageCode, languageCode) && same(x.Architecture, architecture));
+			if (auMetadata == null)
+			{
+				_logger.WarnFormat("AUConverter => No package for [{0}]: release {1}, edition {2}, licence {3}, language {4}, {5}",
+					patchMetadata.Title, releaseId, edition, licenseType, languageCode, architecture);
+				return null;
+			}
+
+			var eulas = _eulaProvider.GetMetadata().ToList();
+			var eula = eulas.FirstOrDefault(x => same(x.ReleaseId, releaseId) && same(x.Edition, edition)
+				&& same(x.LicenseType, licenseType) && same(x.LanguageCode, languageCode)) ?? eulas.FirstOrDefault(IsGenericEula);
+			auMetadata.EulaText = eula == null ? null : eula.EulaText;
+			return auMetadata;
+		}
+
 		#endregion Methods
 	}
 }

@@ -52,6 +52,35 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
             return SearchUpdates(architecture, wsusProductGuid, installedDotNetVersions);
         }
 
+        /// <summary>
+        /// The security updates of the metadata package that apply to this device (see
+        /// ApplicabilityFilter), each marked installed, with its date, when WMI lists its KB.
+        /// </summary>
+        public SortedList<string, PatchMetadata> SearchUpdates(string architecture, Guid? wsusProductGuid, List<DotNetRegistry> installedDotNetVersions)
+        {
+            var filter = new ApplicabilityFilter
+            {
+                searcher = this,
+                architecture = architecture,
+                wsusProductGuid = wsusProductGuid,
+                installedDotNetVersions = installedDotNetVersions
+            };
+            var updates = new SortedList<string, PatchMetadata>();
+            foreach (var patch in _metadataProvider.GetMetadata().Where(filter.IsApplicable))
+            {
+                patch.Origin = Metadata.MetadataOrigin.SecurityUpdates;
+                patch.IsInstalled = _wmiReader.IsKbInstalled(patch.Kbid);
+                patch.InstalledDate = patch.IsInstalled ? _wmiReader.GetInstallationDate(patch.Kbid) : null;
+                FillClassification(patch);
+                if (!updates.ContainsKey(patch.Guid))
+                {
+                    updates.Add(patch.Guid, patch);
+                }
+            }
+            _logger.DebugFormat("SUS::SearchUpdates => {0} applicable security updates", updates.Count);
+            return updates;
+        }
+
         private void FillClassification(PatchMetadata patch)
         {
             var utils = new dradaria.agent.framework.WindowsUpdate.Utilities(_logger);

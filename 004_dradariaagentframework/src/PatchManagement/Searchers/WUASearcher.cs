@@ -624,6 +624,28 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
 
         #region helper functions
         /// <summary>
+        /// The IDs the given updates supersede, each once.
+        /// </summary>
+        protected IEnumerable<string> GetSupersededUpdates(IEnumerable<IUpdate> updates)
+        {
+            var supersededGuids = new List<string>();
+            foreach (var update in updates)
+            {
+                if (update.SupersededUpdateIDs != null)
+                {
+                    foreach (string id in update.SupersededUpdateIDs)
+                    {
+                        if (!supersededGuids.Contains(id))
+                        {
+                            supersededGuids.Add(id);
+                        }
+                    }
+                }
+            }
+            return supersededGuids;
+        }
+
+        /// <summary>
         /// Merges patch history with the patch monitoring information obtained from WUA 
         /// </summary>
         /// <param name="patch"></param>
