@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.ServiceProcess;
 using System.Text;
 using dradaria.agent.framework;
 using dradaria.agent.framework.amt;
@@ -10,6 +12,8 @@ using dradaria.agent.framework.AssetDiscovery;
 using dradaria.agent.framework.Communication;
 using dradaria.agent.framework.Communication.APC;
 using dradaria.agent.framework.Communication.APC.ServerSide;
+using dradaria.agent.framework.PatchManagement.Installers;
+using dradaria.agent.framework.PatchManagement.Objects;
 using dradaria.agent.framework.serverproxy;
 using dradaria.agent.framework.StateEvaluation;
 using dradaria.agent.framework.util;
@@ -453,6 +457,116 @@ namespace Agent.Tests
             Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(10));
 
             Assert.Null(launcher.LaunchProcess(Path.Combine(Path.GetTempPath(), "no-such-program"), "", 5, Log));
+        }
+    }
+
+    /// <summary>
+    /// Patch installers and service control. A patch's exe and dism.exe (under %windir%\Sysnative) are the
+    /// stand-in program stubs/RecordingProgram, which records its command line and ends with the code written
+    /// beside it; Mono starts a managed exe through itself. They set the process's environment
+    /// (windir, SERVICES_FILE) and start programs, so they run alone.
+    /// </summary>
+    [CollectionDefinition("ProcessEnvironment", DisableParallelization = true)]
+    public class ProcessEnvironmentCollection
+    {
+    }
+
+    [Collection("ProcessEnvironment")]
+    public class PatchInstallerTests
+    {
+        private static readonly IAgentLog Log = new AgentLog(LogManager.GetLogger(typeof(PatchInstallerTests)));
+
+        private static Metric Patch(string file)
+        {
+            return new Metric(Path.GetFileNameWithoutExtension(file)) { Error = string.Empty, IndexedFileInfo = { new IndexedFileInfo(1) { ArchivePath = file } } };
+        }
+
+        private static void Program(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(Path.Combine(Utility.GetBinFolder(), "RecordingProgram.exe"), path);
+        }
+
+        [Fact]
+        public void InstallsAnExePatchAndADismPackageThroughTheirProgramsAndMapsTheExitCodes()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("windir", Path.Combine(folder, "Windows"));
+            var dism = Path.Combine(folder, "Windows", "Sysnative", "dism.exe");
+            Program(dism);
+            var exe = Path.Combine(folder, "KB5001234.exe");
+            Program(exe);
+            File.WriteAllText(exe + ".exitcode", "13");
+            var cab = Path.Combine(folder, "KB5005678.cab");
+            File.WriteAllText(cab, "cab");
+            Metric exePatch = Patch(exe), cabPatch = Patch(cab);
+            bool exeReboot, cabReboot;
+
+            InstallerResolver.Resolve(exePatch, Log).Install(exePatch, out exeReboot);
+            InstallerResolver.Resolve(cabPatch, Log).Install(cabPatch, out cabReboot);
+
+            string exeRun = File.ReadAllText(exe + ".log"), dismRun = File.ReadAllText(dism + ".log");
+            Directory.Delete(folder, true);
+            Assert.Equal(exe + " /q /norestart", exeRun.Trim());
+            Assert.Equal(dism + " /Online /Add-Package /PackagePath:" + cab + " /quiet /norestart", dismRun.Trim());
+            Assert.Equal(new object[] { Metric.State.OnSchedule, true, "Recache files required", false },
+                new object[] { exePatch.CurrentState, exePatch.RecacheFiles, exePatch.Error, exeReboot });
+            Assert.Equal(new object[] { Metric.State.Complete, false, "", false },
+                new object[] { cabPatch.CurrentState, cabPatch.RecacheFiles, cabPatch.Error, cabReboot });
+        }
+
+        /// <summary>
+        /// Codes above 255 cannot come back from a process on Linux, which keeps the low 8 bits, so
+        /// the map is run on its own.
+        /// </summary>
+        [Theory]
+        [InlineData("KB1.exe", 3010, true, false, "")]
+        [InlineData("KB1.exe", 1619, false, true, "Recache files required")]
+        [InlineData("KB1.exe", 1603, false, false, "Installation finished with unsupported exit code [1603].")]
+        [InlineData("KB1.cab", 0x240005, true, false, "")]
+        [InlineData("KB1.cab", 0x240006, false, false, "")]
+        [InlineData("KB1.cab", unchecked((int)0x80240031), false, true, "Recache files required")]
+        [InlineData("KB1.cab", 1641, false, false, "Installation finished with unsupported exit code [1641].")]
+        public void MapsTheInstallerExitCodeToTheMetric(string file, int exitCode, bool reboot, bool recache, string error)
+        {
+            Metric patch = Patch(file);
+            var arguments = new object[] { patch, exitCode, null };
+
+            typeof(InstallerBase).GetMethod("ProcessInstallationResult", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(InstallerResolver.Resolve(patch, Log), arguments);
+
+            Assert.Equal(new object[] { reboot, recache, error }, new object[] { arguments[2], patch.RecacheFiles, patch.Error });
+        }
+
+        private static string Services(string status, string startType)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Services><Service Name='wuauserv' Status='" + status + "' StartType='" + startType + "' /></Services>");
+            Environment.SetEnvironmentVariable(ServiceController.ServicesFileVariable, file);
+            return file;
+        }
+
+        [Fact]
+        public void StartServiceForceSettingStartsADisabledServiceAsManual()
+        {
+            var file = Services("Stopped", "Disabled");
+
+            ServiceUtil.StartServiceForceSetting("wuauserv", true, TimeSpan.FromSeconds(5));
+
+            Assert.Equal(ServiceStartMode.Manual, new ServiceController("wuauserv").StartType);
+            Assert.True(ServiceUtil.IsRunning("wuauserv"));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void StopServiceLeavesAStoppedServiceStopped()
+        {
+            var file = Services("Stopped", "Automatic");
+
+            ServiceUtil.StopService("wuauserv", true, TimeSpan.FromSeconds(5));
+
+            Assert.False(ServiceUtil.IsRunning("wuauserv"));
+            File.Delete(file);
         }
     }
 }

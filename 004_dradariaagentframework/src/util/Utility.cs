@@ -99,5 +99,67 @@ namespace dradaria.agent.framework.util
             Directory.CreateDirectory(path);
             return Directory.Exists(path);
         }
+
+        /// <summary>
+        /// The Windows folder: %windir%, which Windows always sets (on Linux whoever runs the agent
+        /// may set it to the folder that stands in for it); else the runtime's answer, empty on Mono.
+        /// </summary>
+        public static string GetWindowsDirectory()
+        {
+            string windir = Environment.GetEnvironmentVariable("windir");
+            return string.IsNullOrEmpty(windir) ? Environment.GetFolderPath(Environment.SpecialFolder.Windows) : windir;
+        }
+
+        /// <summary>
+        /// Free bytes on the drive that holds the Windows folder.
+        /// </summary>
+        public static long GetSystemDriveAvailableDiskSpace_Bytes()
+        {
+            return new DriveInfo(Path.GetPathRoot(GetWindowsDirectory())).AvailableFreeSpace;
+        }
+
+        public static bool IsWin8AndAbove()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
+        }
+
+        /// <summary>
+        /// Windows reports 6.2 to a program whose manifest does not name a later version, so the
+        /// major version is read where Windows 10 keeps it in the registry.
+        /// </summary>
+        public static bool IsWin10AndAbove(IAgentLog logger)
+        {
+            try
+            {
+                object major = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", null);
+                return major is int && (int)major >= 10;
+            }
+            catch (Exception ex)
+            {
+                logger.Error("IsWin10AndAbove => couldn't read the Windows version from the registry.", ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The number in "Service Pack 1"; 0 without a service pack.
+        /// </summary>
+        public static int GetServicePackNumber()
+        {
+            string servicePack = Environment.OSVersion.ServicePack;
+            int number;
+            int.TryParse(servicePack.Substring(servicePack.LastIndexOf(' ') + 1), out number);
+            return number;
+        }
+
+        /// <summary>
+        /// Windows keeps its product type in the registry: WinNT on a workstation, ServerNT or
+        /// LanmanNT (a domain controller) on a server.
+        /// </summary>
+        public static bool IsServerPlatform()
+        {
+            string productType = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", null) as string;
+            return productType == "ServerNT" || productType == "LanmanNT";
+        }
     }
 }

@@ -146,7 +146,7 @@ namespace dradaria.agent.framework.PatchManagement.Installers
 			{
 				// A 32-bit process on 64-bit Windows would be redirected from System32 to
 				// SysWOW64; Sysnative reaches the native 64-bit dism.exe.
-				systemPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative");
+				systemPath = Path.Combine(util.Utility.GetWindowsDirectory(), "Sysnative");
 			}
 			else
 			{

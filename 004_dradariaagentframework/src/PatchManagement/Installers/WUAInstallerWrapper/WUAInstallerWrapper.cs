@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using dradaria.agent.framework.PatchManagement.Objects;
-using dradaria.agent.framework.PatchManagement.Searchers.WUAScannerWrapper.OomTroubleMakerPatternProvider;
+using static dradaria.agent.framework.PatchManagement.Searchers.WUAScannerWrapper.OomTroubleMakerPatternProvider;
 using dradaria.agent.framework.util;
 
 namespace dradaria.agent.framework.PatchManagement.Installers.WUAInstallerWrapper

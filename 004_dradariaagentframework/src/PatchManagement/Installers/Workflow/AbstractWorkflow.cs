@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using dradaria.agent.framework.PatchManagement.Installers.InstallerPhase;
+using dradaria.agent.framework.PatchManagement.Interfaces;
 
 namespace dradaria.agent.framework.PatchManagement.Installers.Workflow
 {

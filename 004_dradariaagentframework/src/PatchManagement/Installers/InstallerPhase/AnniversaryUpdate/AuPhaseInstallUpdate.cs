@@ -38,7 +38,7 @@ namespace dradaria.agent.framework.PatchManagement.Installers.InstallerPhase.Ann
             var action = new CleanupAnniversaryUpdatesInstallationStartupAction();
             action.Context = context;
 
-            var mngr = new StartupActionsMngr(_logger);
+            var mngr = new StartupActionsMngr.StartupActionsMngr(_logger);
             mngr.SetAction(action);
         }
 

@@ -83,7 +83,7 @@ namespace dradaria.agent.framework.PatchManagement.Installers.InstallerPhase.Ann
         private bool DiskSpaceCheck()
         {
             // The value is in GB, as the name and the log message state.
-            const ulong requiredSpaceForUpgradeInGb = 20;
+            const int requiredSpaceForUpgradeInGb = 20;
             if (!FunctionProvider.CheckAvailableDiskSize(requiredSpaceForUpgradeInGb))
             {
                 _logger.ErrorFormat("AuPhasePrerequisityCheck => not enough space to upgrade (required:{0} [GB])", requiredSpaceForUpgradeInGb);

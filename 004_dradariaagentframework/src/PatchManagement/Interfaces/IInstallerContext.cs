@@ -1,0 +1,9 @@
+namespace dradaria.agent.framework.PatchManagement.Interfaces
+{
+    /// <summary>
+    /// The state an installer workflow passes through its phases.
+    /// </summary>
+    public interface IInstallerContext
+    {
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.ServiceProcess;
+
+namespace dradaria.agent.framework.util
+{
+    /// <summary>
+    /// A service on this machine through ServiceController.
+    /// </summary>
+    public static class ServiceUtil
+    {
+        public static bool IsRunning(string serviceName)
+        {
+            return new ServiceController(serviceName).Status == ServiceControllerStatus.Running;
+        }
+
+        public static bool IsDisabled(string serviceName)
+        {
+            return new ServiceController(serviceName).StartType == ServiceStartMode.Disabled;
+        }
+
+        /// <summary>
+        /// Stops the service only when it runs; with waitForStop, waits until it reports Stopped
+        /// (WaitForStatus throws when the timeout passes first).
+        /// </summary>
+        public static void StopService(string serviceName, bool waitForStop, TimeSpan timeout)
+        {
+            ServiceController service = new ServiceController(serviceName);
+            if (service.Status == ServiceControllerStatus.Running)
+            {
+                service.Stop();
+            }
+            if (waitForStop)
+            {
+                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+            }
+        }
+
+        /// <summary>
+        /// Starts the service even when it is disabled: a disabled service is set to Manual first.
+        /// Only a stopped service is started; with waitForStart, waits until it reports Running.
+        /// </summary>
+        public static void StartServiceForceSetting(string serviceName, bool waitForStart, TimeSpan timeout)
+        {
+            ServiceController service = new ServiceController(serviceName);
+            if (service.StartType == ServiceStartMode.Disabled)
+            {
+                service.StartType = ServiceStartMode.Manual;
+            }
+            if (service.Status == ServiceControllerStatus.Stopped)
+            {
+                service.Start();
+            }
+            if (waitForStart)
+            {
+                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+            }
+        }
+
+        /// <summary>
+        /// Reading Status looks the service up; a service that is not installed throws
+        /// InvalidOperationException.
+        /// </summary>
+        public static bool ServiceExists(string serviceName)
+        {
+            try
+            {
+                var status = new ServiceController(serviceName).Status;
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
+
+        public static string GetServiceImagePath(string serviceName)
+        {
+            return new ServiceController(serviceName).ImagePath;
+        }
+    }
+}
