@@ -1,0 +1,130 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using log4net;
+using dradaria.agent.framework;
+using dradaria.agent.framework.cache;
+using dradaria.agent.framework.rpc;
+using dradaria.agent.framework.serverproxy;
+using dradaria.agent.framework.StateEvaluation;
+using dradaria.agent.framework.util;
+
+namespace dradaria.agent.AgentHost
+{
+    /// <summary>
+    /// The agent service's part for one task: starts the framework's services, loads the module
+    /// that the server's module list gives for the service, runs the task, evaluates its result
+    /// against the thresholds and submits it.
+    ///   AgentHost.exe serviceId taskId [name=value]... [threshold:ScanDetail=state:low:high]...
+    ///                 [threshold:ScanDetail=state:[!]match|startWith|endWith|contain:text]...
+    /// </summary>
+    public class Program
+    {
+        private static AgentLog Logger = new AgentLog(LogManager.GetLogger(typeof(Program)));
+
+        public static int Main(string[] args)
+        {
+            int serviceId = int.Parse(args[0]);
+            int taskId = int.Parse(args[1]);
+            Hashtable taskParameter = new Hashtable();
+            Dictionary<string, ThresholdParams> thresholdParamList = new Dictionary<string, ThresholdParams>();
+            for (int i = 2; i < args.Length; i++)
+            {
+                int eq = args[i].IndexOf('=');
+                if (!args[i].StartsWith("threshold:"))
+                {
+                    taskParameter[args[i].Substring(0, eq)] = args[i].Substring(eq + 1);
+                    continue;
+                }
+                string scanDetail = args[i].Substring(10, eq - 10);
+                string[] range = args[i].Substring(eq + 1).Split(new char[] { ':' }, 3);
+                ThresholdParams thrdParams;
+                if (!thresholdParamList.TryGetValue(scanDetail, out thrdParams))
+                {
+                    thrdParams = new ThresholdParams { ScanDetail_Name = scanDetail, Processforstate = true, Monitoringtypeon = true, ThresholdValues = new List<Threshold>() };
+                    thresholdParamList.Add(scanDetail, thrdParams);
+                }
+                Threshold threshold = new Threshold { state = int.Parse(range[0]) };
+                if (decimal.TryParse(range[1], NumberStyles.Number, CultureInfo.InvariantCulture, out threshold.valueLow))
+                {
+                    thrdParams.ThresholdTypeSelection = ThresholdParams.ThresholdType.Decimal;
+                    threshold.valueHigh = decimal.Parse(range[2], NumberStyles.Number, CultureInfo.InvariantCulture);
+                }
+                else
+                {
+                    thrdParams.ThresholdTypeSelection = ThresholdParams.ThresholdType.String;
+                    threshold.valueLow = range[1].StartsWith("!") ? 0 : 1;
+                    threshold.valueStringEval = range[1].TrimStart('!');
+                    threshold.valueString = range[2];
+                }
+                thrdParams.ThresholdValues.Add(threshold);
+            }
+
+            // The settings are read from ../config on first use
+            Console.WriteLine("Appliance {0}, server {1}://{2}:{3}", ApplianceConfig.Instance.ApplianceID, ServerConfig.Instance.Protocol, ServerConfig.Instance.ServerIP, ServerConfig.Instance.Port);
+            CriticalThreads.Instance.Start();
+            StatusMachine.Instance.Start();
+            int exitCode = 1;
+            try
+            {
+                if (!ServiceToDllMap.Instance.UpdateModuleMap(ServerProxy.Instance.ListModules()))
+                    throw new Exception("No module list from the server, status " + StatusMachine.Instance.Status);
+                T_TasksStateStatusPriority[] priorities = null;
+                ServerProxy.Instance.getTaskStateStatusPriority(ref priorities);
+                if (priorities != null)
+                    StatePriority.Instance.UpdateStatepriority(priorities);
+
+                string fileName = ServiceToDllMap.Instance.getFileName(serviceId);
+                string className = ServiceToDllMap.Instance.getClassName(serviceId);
+                if (fileName == null || className == null)
+                    throw new Exception("The server lists no module for service " + serviceId);
+                Assembly assembly = Assembly.LoadFrom(Path.Combine(Utility.GetBinFolder(), fileName));
+                NBaseModule module = (NBaseModule)Activator.CreateInstance(assembly.GetType(className, true));
+
+                DTORequest request = new DTORequest(taskId, serviceId, taskParameter, thresholdParamList);
+                DTOResponse response = module.Execute(request);
+                if (response == null)
+                {
+                    Console.WriteLine("Task {0}: the module returned nothing to submit", taskId);
+                    return 0;
+                }
+                new ThresholdEngine().ProcessCooked(request, response);
+                DataSender.getInstance().EnqueueForSubmit(response, taskId);
+
+                // DataSender tells no one when it has sent: its scan sender takes the response off
+                // the queue, waits up to DataSubmitWaitCount x DataSubmitWaitTime for more and then
+                // submits. A failed submit leaves the status other than Normal and the data in the
+                // cache. The call itself is given 10 seconds.
+                while (DataSender.getInstance().getScanTaskQueue().Count > 0)
+                    Thread.Sleep(100);
+                Thread.Sleep(ApplianceConfig.Instance.DataSubmitWaitCount * ApplianceConfig.Instance.DataSubmitWaitTime + 10000);
+
+                foreach (T_DataWithState data in response.GetDataWithState())
+                {
+                    Console.WriteLine("Task {0}: state {1}{2}", data.TaskID, data.TaskState, string.IsNullOrEmpty(data.ErrorMessage) ? "" : ", error " + data.ErrorMessage);
+                    foreach (T_CookedWithState cooked in data.Cooked)
+                        Console.WriteLine("  {0}={1} ({2})", cooked.ScanDetail, cooked.CookedData, cooked.State);
+                }
+                if (StatusMachine.Instance.Status != AgentStatus.Normal || DataPersistenceManager.getInstance().HasCacheFiles(DataPersistenceManager.FileNamePrefix_TData) || DataSender.getInstance().isInvalidTask(taskId))
+                    throw new Exception("Not submitted, status " + StatusMachine.Instance.Status);
+                Console.WriteLine("Submitted");
+                exitCode = 0;
+            }
+            catch (Exception ex)
+            {
+                if (Logger.IsErrorEnabled) Logger.Error("AgentHost: task " + taskId + " failed", ex);
+                Console.Error.WriteLine(ex);
+            }
+            finally
+            {
+                DataSender.getInstance().Stop();
+                StatusMachine.Instance.Stop();
+            }
+            return exitCode;
+        }
+    }
+}
