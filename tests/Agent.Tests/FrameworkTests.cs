@@ -1092,3 +1092,88 @@ namespace Agent.Tests
         }
     }
 }
+
+namespace Agent.Tests
+{
+    using dradaria.agent.framework.PatchManagement.Persistence;
+    using dradaria.agent.framework.WindowsUpdate;
+    using dradaria.agent.framework.WindowsUpdate.LocalUpdates;
+
+    /// <summary>
+    /// 004 WindowsUpdate: the installed updates and the pending reboot Windows records in the
+    /// registry (Mono's), and the patch detection error store. The Windows folder is set (windir),
+    /// so they run alone.
+    /// </summary>
+    [Collection("ProcessEnvironment")]
+    public class WindowsUpdateTests
+    {
+        private static readonly IAgentLog Log = new AgentLog(LogManager.GetLogger(typeof(WindowsUpdateTests)));
+
+        [Fact]
+        public void LocalUpdateAddsTheUpdatesTheRegistryRecordsAsInstalled()
+        {
+            string product = @"SOFTWARE\Microsoft\Updates\AgentTests-" + Guid.NewGuid().ToString("N");
+            foreach (string kb in new[] { "KB5009999", "KB5001234" })
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(product + "\\" + kb))
+                {
+                    key.SetValue("PackageName", "Installed " + kb);
+                    key.SetValue("InstalledDate", "20240115");
+                }
+            }
+            var updates = new List<UpdateInfo> { new UpdateInfo { UpdateId = "u1", Title = "Missing", KbArticleIDs = new[] { "5001234" } } };
+            try
+            {
+                new LocalUpdate().GetInstalledUpdates(ref updates);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(product);
+            }
+
+            UpdateInfo installed = updates.Single(u => u.KbArticleIDs.Contains("KB5009999"));
+            Assert.Equal(new object[] { "Installed KB5009999", true, SearchSource.Registry, new DateTime(2024, 1, 15).ToLocalTime().Date },
+                new object[] { installed.Title, installed.IsInstalled, installed.SearchSource, installed.Date.Value.Date });
+            Assert.DoesNotContain(updates, u => u.KbArticleIDs.Contains("KB5001234"));
+            Assert.Equal("Missing", updates.Single(u => u.UpdateId == "u1").Title);
+        }
+
+        [Fact]
+        public void TheLogMonitorReportsAPendingRebootWhileTheRebootRequiredKeyExists()
+        {
+            const string rebootRequired = @"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired";
+            string windir = Environment.GetEnvironmentVariable("windir");
+            Environment.SetEnvironmentVariable("windir", Path.GetTempPath());
+            try
+            {
+                Registry.LocalMachine.CreateSubKey(rebootRequired).Close();
+                Assert.True(new WindowsUpdateLogMonitor(Log).IsRebootAfterLastInstall());
+                Registry.LocalMachine.DeleteSubKeyTree(rebootRequired);
+                Assert.False(new WindowsUpdateLogMonitor(Log).IsRebootAfterLastInstall());
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(rebootRequired, false);
+                Environment.SetEnvironmentVariable("windir", windir);
+            }
+        }
+
+        /// <summary>
+        /// A store from before the error list is dropped when the store is opened; a current one is kept.
+        /// </summary>
+        [Theory]
+        [InlineData("<PatchDetectionError><ErrorTimeLocal>2024-01-09T00:00:00</ErrorTimeLocal></PatchDetectionError>", false)]
+        [InlineData("<PatchDetectionError><ErrorTimeLocal>2024-01-09T00:00:00</ErrorTimeLocal><Errors><string>0x80240032</string></Errors></PatchDetectionError>", true)]
+        public void OpeningThePatchDetectionErrorStoreDropsAStoreWithoutItsErrorList(string store, bool kept)
+        {
+            Directory.CreateDirectory(Utility.GetPatchManagementFolder());
+            string path = Path.Combine(Utility.GetPatchManagementFolder(), "PatchDetectionError.xml");
+            File.WriteAllText(path, store);
+
+            new PatchDetectionErrorProvider(Log);
+
+            Assert.Equal(kept, File.Exists(path));
+            File.Delete(path);
+        }
+    }
+}

@@ -197,10 +197,10 @@ namespace dradaria.agent.framework.WindowsUpdate
                 {
                     XDocument doc = XDocument.Load(StorePath);
 
-                    // A null result is what triggers the delete; an exception from the query is
-                    // caught and logged, and the file stays.
-                    var errorIndicator = doc.Root.XPathSelectElements("//PatchDetectionError/Errors/");
-                    if (errorIndicator == null)
+                    // A file without an Errors element is what triggers the delete; an exception
+                    // from the query is caught and logged, and the file stays.
+                    var errorIndicator = doc.Root.XPathSelectElements("//PatchDetectionError/Errors");
+                    if (!errorIndicator.Any())
                     {
                         _logger.Trace("BackwardCompatibilityCheck => Found incompatible version of file 'PatchDetectionError', deleting.");
                         CleanStore();

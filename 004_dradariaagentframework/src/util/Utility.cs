@@ -56,6 +56,14 @@ namespace dradaria.agent.framework.util
         }
 
         /// <summary>
+        /// A time as Keys.DATE_FORMAT_STRING ("yyyy-MM-dd HH:mm:ss"), the form the server is sent.
+        /// </summary>
+        public static string FormatTimeString(DateTime time)
+        {
+            return time.ToString(Keys.DATE_FORMAT_STRING, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// Whole seconds from the local time given in ticks until now (a task's DataDelay).
         /// </summary>
         public static long getElapsedTime(long ticks)
@@ -116,6 +124,11 @@ namespace dradaria.agent.framework.util
         public static long GetSystemDriveAvailableDiskSpace_Bytes()
         {
             return new DriveInfo(Path.GetPathRoot(GetWindowsDirectory())).AvailableFreeSpace;
+        }
+
+        public static bool Is64BitWindows()
+        {
+            return Environment.Is64BitOperatingSystem;
         }
 
         public static bool IsWin8AndAbove()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using dradaria.agent.framework.PatchManagement.Objects;
+using dradaria.agent.framework.PatchManagement.Utilities;
 
 namespace dradaria.agent.framework.PatchManagement.Managers
 {
@@ -15,9 +16,10 @@ namespace dradaria.agent.framework.PatchManagement.Managers
 
         /// <summary>
         /// True while approved installs run at once rather than waiting for the install schedule
-        /// (Approvals.AddOrUpdate then files a new install approval as Now, not OnSchedule).
+        /// (Approvals.AddOrUpdate then files a new install approval as Now, not OnSchedule). It
+        /// starts as PatchConfig.xml's InstallSchedule.
         /// </summary>
-        public bool InstallSchedule { get; set; }
+        public bool InstallSchedule { get; set; } = ConfigUtil.GetPatchConfigValue<bool>("InstallSchedule");
 
         /// <summary>
         /// The approvals as stored in the approval file; none when there is no file yet or it

@@ -172,8 +172,11 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
         private string CorrectKb(string kb)
         {
             // "KB" may appear anywhere and in any case, so "123" becomes "KB123" and "kb123" is
-            // left as it is. A null kb throws here. During initialization that aborts the whole
-            // load, and the public callers catch it.
+            // left as it is. A hotfix without an id stays without one (and is rejected).
+            if (kb == null)
+            {
+                return null;
+            }
             var kbIndex = kb.IndexOf("KB", StringComparison.OrdinalIgnoreCase);
             if (kbIndex == -1)
             {
