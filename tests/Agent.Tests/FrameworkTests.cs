@@ -960,6 +960,8 @@ namespace Agent.Tests
         public void ThirdPartyCatalogueGivesMetadataToWriteAndReadAndListsTheAvailablePatches()
         {
             string catalogue = PatchFile("ThirdPartyApplications.xml");
+            // The agent's managers create the metadata folder when they start (Mngr).
+            Directory.CreateDirectory(Mngr.PatchMetadataDir);
             File.Delete(catalogue);
             Assert.Empty(ThirdPartyMngr.Instance.GetAvailablePatches());
             File.WriteAllText(catalogue, "<Applications dateFormat='invariant'><Vendor Name='Vendor One'>"
