@@ -60,12 +60,10 @@ namespace dradaria.agent.framework.rpc
         {
             try
             {
-                int sessionId = StatusMachine.Instance.GetSessionId(proxyType);
-                return call(Service(proxyType, true), sessionId);
+                return CallOrThrow(proxyType, call);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                StatusMachine.Instance.ProcessError(proxyType, ex);
                 return onError;
             }
         }
