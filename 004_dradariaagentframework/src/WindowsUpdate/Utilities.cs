@@ -12,7 +12,7 @@ namespace dradaria.agent.framework.WindowsUpdate
     /// </summary>
     public class Utilities
     {
-        private const string WindowsUpdatePolicyKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
+        internal const string WindowsUpdatePolicyKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
 
         /// <summary>
         /// Windows Update classification names.

@@ -19,8 +19,6 @@ namespace dradaria.agent.framework.WindowsUpdate
     /// </summary>
     public class WindowsUpdate : IWindowsUpdate
     {
-        private const string WindowsUpdatePolicyKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
-
         private static readonly WindowsUpdate _instance = new WindowsUpdate();
 
         public static WindowsUpdate Instance { get { return _instance; } }
@@ -59,7 +57,7 @@ namespace dradaria.agent.framework.WindowsUpdate
 
             List<UpdateInfo> updates = metadata.Select(ConvertToUpdateInfo).ToList();
             new LocalUpdate().GetInstalledUpdates(ref updates);
-            string wsus = _ut.IsUsingWSUS() ? (string)Registry.GetValue(WindowsUpdatePolicyKey, "WUServer", string.Empty) : string.Empty;
+            string wsus = _ut.IsUsingWSUS() ? (string)Registry.GetValue(Utilities.WindowsUpdatePolicyKey, "WUServer", string.Empty) : string.Empty;
             var result = new UpdateResult { Updates = updates.ToArray(), Url = wsus };
             new SyncComponents().Sync(client, ref result, waitingClient);
             result.Updates = result.Updates.Where(u => !u.IsInstalled).ToArray();
