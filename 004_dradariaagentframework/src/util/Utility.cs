@@ -52,7 +52,7 @@ namespace dradaria.agent.framework.util
         /// </summary>
         public static string GetCurrentTimeString()
         {
-            return DateTime.Now.ToString(Keys.DATE_FORMAT_STRING, CultureInfo.InvariantCulture);
+            return FormatTimeString(DateTime.Now);
         }
 
         /// <summary>
