@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -33,15 +32,12 @@ namespace dradaria.agent.framework.PatchManagement.Utilities
         public WUCMetadata GetInstalledWUCVersion()
         {
             var engine = Path.Combine(Utility.GetWindowsDirectory(), "System32", "wuaueng.dll");
-            try
+            var version = FileIOHelper.FileVersion(engine);
+            if (version == null)
             {
-                return new WUCMetadata { Version = FileVersionInfo.GetVersionInfo(engine).FileVersion ?? string.Empty };
+                _logger.WarnFormat("WindowsUpdateClientDetector => no installed version from [{0}]", engine);
             }
-            catch (Exception ex)
-            {
-                _logger.WarnFormat("WindowsUpdateClientDetector => no installed version from [{0}]. {1}", engine, ex.Message);
-                return new WUCMetadata();
-            }
+            return new WUCMetadata { Version = version ?? string.Empty };
         }
 
         public WUCMetadata GetLatestWUCMetadataFromSIS()
