@@ -10,7 +10,7 @@ namespace dradaria.agent.framework.util
     {
         public static bool IsRunning(string serviceName)
         {
-            return new ServiceController(serviceName).Status == ServiceControllerStatus.Running;
+            return RemoteServiceUtil.IsRunning(serviceName, ".");
         }
 
         public static bool IsDisabled(string serviceName)
@@ -46,26 +46,17 @@ namespace dradaria.agent.framework.util
             {
                 service.StartType = ServiceStartMode.Manual;
             }
-            if (service.Status == ServiceControllerStatus.Stopped)
-            {
-                service.Start();
-            }
-            if (waitForStart)
-            {
-                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
-            }
+            RemoteServiceUtil.StartService(serviceName, ".", waitForStart, timeout);
         }
 
         /// <summary>
-        /// Reading Status looks the service up; a service that is not installed throws
-        /// InvalidOperationException.
+        /// A service that is not installed makes QueryServiceExists throw InvalidOperationException.
         /// </summary>
         public static bool ServiceExists(string serviceName)
         {
             try
             {
-                var status = new ServiceController(serviceName).Status;
-                return true;
+                return RemoteServiceUtil.QueryServiceExists(serviceName, ".");
             }
             catch (InvalidOperationException)
             {
