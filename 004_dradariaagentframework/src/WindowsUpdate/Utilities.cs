@@ -151,14 +151,7 @@ namespace dradaria.agent.framework.WindowsUpdate
         /// </summary>
         public void CorrectDateForPlainFormat(ref List<InstalledUpdateRecord> iurs)
         {
-            foreach (var iur in iurs)
-            {
-                DateTime date;
-                if (DateTime.TryParseExact(iur.InstalledDate, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-                {
-                    iur.InstalledDate = date.ToString("d/M/yyyy", CultureInfo.InvariantCulture);
-                }
-            }
+            CorrectDate(iurs, "yyyyMMdd");
         }
 
         /// <summary>
@@ -167,10 +160,15 @@ namespace dradaria.agent.framework.WindowsUpdate
         /// </summary>
         public void CorrectDateForWmi(ref List<InstalledUpdateRecord> iurs)
         {
+            CorrectDate(iurs, "M/d/yyyy");
+        }
+
+        private static void CorrectDate(List<InstalledUpdateRecord> iurs, string format)
+        {
             foreach (var iur in iurs)
             {
                 DateTime date;
-                if (DateTime.TryParseExact(iur.InstalledDate, "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                if (DateTime.TryParseExact(iur.InstalledDate, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 {
                     iur.InstalledDate = date.ToString("d/M/yyyy", CultureInfo.InvariantCulture);
                 }
