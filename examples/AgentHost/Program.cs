@@ -8,6 +8,9 @@ using System.Threading;
 using log4net;
 using dradaria.agent.framework;
 using dradaria.agent.framework.cache;
+using dradaria.agent.framework.Communication.APC;
+using dradaria.agent.framework.Communication.APC.ServerSide;
+using dradaria.agent.framework.Communication.SIS;
 using dradaria.agent.framework.rpc;
 using dradaria.agent.framework.serverproxy;
 using dradaria.agent.framework.StateEvaluation;
@@ -28,6 +31,8 @@ namespace dradaria.agent.AgentHost
 
         public static int Main(string[] args)
         {
+            if (args.Length == 0 && ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.probe)
+                return RunProbe();
             int serviceId = int.Parse(args[0]);
             int taskId = int.Parse(args[1]);
             Hashtable taskParameter = new Hashtable();
@@ -68,6 +73,8 @@ namespace dradaria.agent.AgentHost
             Console.WriteLine("Appliance {0}, server {1}://{2}:{3}", ApplianceConfig.Instance.ApplianceID, ServerConfig.Instance.Protocol, ServerConfig.Instance.ServerIP, ServerConfig.Instance.Port);
             CriticalThreads.Instance.Start();
             StatusMachine.Instance.Start();
+            SISClient.Instance.Start();
+            ThirdPartySISClient.Instance.Start();
             int exitCode = 1;
             try
             {
@@ -125,6 +132,25 @@ namespace dradaria.agent.AgentHost
                 StatusMachine.Instance.Stop();
             }
             return exitCode;
+        }
+
+        /// <summary>
+        /// A probe's service: the framework's services and the probe repository that the agents of
+        /// its site download from, on the port ProbeRepositoryConfig.xml gives (else
+        /// APCRemotingChannel's), until it is killed.
+        /// </summary>
+        private static int RunProbe()
+        {
+            CriticalThreads.Instance.Start();
+            StatusMachine.Instance.Start();
+            SISClient.Instance.Start();
+            ThirdPartySISClient.Instance.Start();
+            if (ProbeRepositoryConfig.Instance.Port > 0)
+                APCRemotingChannel.Instance.Port = ProbeRepositoryConfig.Instance.Port;
+            ProbeRepositoryMaintenance.Instance.Init();
+            Console.WriteLine("Probe repository of appliance {0} on port {1}", ApplianceConfig.Instance.ApplianceID, APCRemotingChannel.Instance.Port);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
         }
     }
 }

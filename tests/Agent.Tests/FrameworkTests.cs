@@ -673,7 +673,7 @@ namespace Agent.Tests
             Assert.True(WaitFor(() => StatusMachine.Instance.Status == AgentStatus.Normal, 30), "agent status " + StatusMachine.Instance.Status);
         }
 
-        private static bool WaitFor(Func<bool> condition, int seconds)
+        internal static bool WaitFor(Func<bool> condition, int seconds)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
@@ -1176,6 +1176,347 @@ namespace Agent.Tests
 
             Assert.Equal(kept, File.Exists(path));
             File.Delete(path);
+        }
+    }
+}
+
+namespace Agent.Tests
+{
+    using System.Diagnostics;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Runtime.Remoting;
+    using System.Threading;
+    using System.Xml.Linq;
+    using dradaria.agent.framework.Communication.APC.ClientSide;
+    using dradaria.agent.framework.Communication.DataStructures;
+    using dradaria.agent.framework.Communication.SIS;
+
+    /// <summary>
+    /// Two probes: this framework's probe side in AgentHost processes of their own, started as a
+    /// probe's service starts it (no task, DeployType probe), each in a folder of its own and with
+    /// the SIS stand-in of the ServerLink collection. The agent (this process) starts its SIS
+    /// download queues, as its host does.
+    /// </summary>
+    public class ProbeFixture : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "Probes-" + Guid.NewGuid().ToString("N"));
+        public readonly ProbeRepositoryEndpoint[] Probes = new ProbeRepositoryEndpoint[2];
+        private readonly List<Process> processes = new List<Process>();
+
+        public ProbeFixture()
+        {
+            SISClient.Instance.Start();
+            ThirdPartySISClient.Instance.Start();
+            ApplianceConfig.Instance.SISServerURL = SisUrl;
+            // The wait for a SIS download that never notifies (direct SIS turned off)
+            ApplianceConfig.Instance.SISDownloadTimeoutMilliseconds = 2000;
+            ApplianceConfig.Instance.Save();
+            ManualResetEvent[] started = { new ManualResetEvent(false), new ManualResetEvent(false) };
+            for (int i = 0; i < 2; i++)
+                Probes[i] = Start(i, started[i]);
+            Assert.True(WaitHandle.WaitAll(started, 60000), "the probes did not start");
+        }
+
+        public static string SisUrl
+        {
+            get { return "http://127.0.0.1:" + ServerConfig.Instance.Port + "/sis"; }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The probe's folder: bin (the host and the framework), config, Repository.
+        /// </summary>
+        public string ProbeFolder(int index)
+        {
+            return Path.Combine(Folder, "probe" + index);
+        }
+
+        private ProbeRepositoryEndpoint Start(int index, ManualResetEvent started)
+        {
+            string bin = Path.Combine(ProbeFolder(index), "bin"), config = Path.Combine(ProbeFolder(index), "config");
+            Directory.CreateDirectory(bin);
+            Directory.CreateDirectory(config);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                if (file.EndsWith(".dll") || file.EndsWith("AgentHost.exe") || file.EndsWith("log4net.config"))
+                    File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            }
+            int port = FreePort();
+            string key = (201 + index).ToString();
+            File.WriteAllText(Path.Combine(config, "ApplianceConfig.xml"), "<ApplianceConfig><ApplianceID>" + key + "</ApplianceID><DeployType>probe</DeployType><SISServerURL>" + SisUrl + "</SISServerURL></ApplianceConfig>");
+            File.WriteAllText(Path.Combine(config, "ServerConfig.xml"), "<ServerConfig><Protocol>http</Protocol><ServerIP>127.0.0.1</ServerIP><Port>" + ServerConfig.Instance.Port + "</Port></ServerConfig>");
+            File.WriteAllText(Path.Combine(config, "ProbeRepositoryConfig.xml"), "<ProbeRepositoryConfig><Port>" + port + "</Port></ProbeRepositoryConfig>");
+
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "AgentHost.exe") + "\"");
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            Process probe = Process.Start(info);
+            processes.Add(probe);
+            probe.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Probe repository of appliance")) started.Set(); };
+            probe.BeginOutputReadLine();
+            // Probes are told apart by host: both listen on every loopback address
+            return new ProbeRepositoryEndpoint("127.0.0." + (index + 1), port, key);
+        }
+
+        public void Dispose()
+        {
+            // Its app domain is unloaded now: an unload left to the finalizer deadlocks on Mono
+            ProbeRepositoryContractRemotingAdapter.Instance.Dispose();
+            ApplianceConfig.Instance.SISServerURL = null;
+            ApplianceConfig.Instance.ProbeRepositoryEndpoints = new ProbeRepositoryEndpointList();
+            ApplianceConfig.Instance.Save();
+            foreach (Process probe in processes)
+            {
+                probe.Kill();
+                probe.WaitForExit();
+            }
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    /// <summary>
+    /// Repository downloads: from the probes of the ranking, from SIS (the ServerLink stand-in's
+    /// sis folder) and from URLs; the GenericFiles catalog and the accepted thumbprints.
+    /// </summary>
+    [Collection("ServerLink")]
+    public class DownloadTests : IClassFixture<ProbeFixture>
+    {
+        private static readonly Random random = new Random();
+        private readonly ManagementServerFixture server;
+        private readonly ProbeFixture probes;
+
+        public DownloadTests(ManagementServerFixture server, ProbeFixture probes)
+        {
+            this.server = server;
+            this.probes = probes;
+        }
+
+
+        /// <summary>
+        /// The probes the agent is given, with their priorities (null: none).
+        /// </summary>
+        private static void UseProbes(params Tuple<ProbeRepositoryEndpoint, int?>[] probesAndPriorities)
+        {
+            ApplianceConfig.Instance.ProbeRepositoryEndpoints = new ProbeRepositoryEndpointList();
+            ApplianceConfig.Instance.ProbeVersions = new ProbeVersionList();
+            foreach (var probe in probesAndPriorities)
+            {
+                ApplianceConfig.Instance.ProbeRepositoryEndpoints.Add(probe.Item1);
+                if (probe.Item2 != null)
+                    ApplianceConfig.Instance.ProbeVersions.Add(probe.Item1.Host, new Version(9, 0), probe.Item2.Value);
+            }
+            ApplianceConfig.Instance.Save();
+        }
+
+        private static Tuple<ProbeRepositoryEndpoint, int?> Probe(ProbeRepositoryEndpoint endpoint, int? priority)
+        {
+            return Tuple.Create(endpoint, priority);
+        }
+
+        /// <summary>
+        /// A file of random bytes at path under the folder, described by its size and SHA-1.
+        /// </summary>
+        private static FileDescription NewFile(string folder, string path, int size, string resourcePath = null)
+        {
+            string file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            byte[] bytes = new byte[size];
+            random.NextBytes(bytes);
+            File.WriteAllBytes(file, bytes);
+            FileDescription fd = new FileDescription(resourcePath ?? path) { Size = size, Checksum = SHA1Helper.ComputeFileChecksum(file, null) };
+            File.Delete(fd.LocalPath);
+            return fd;
+        }
+
+        private string SisFolder
+        {
+            get { return Path.Combine(server.Folder, "sis"); }
+        }
+
+        private void WriteRepositoryXml(int genericFiles, int thumbprints)
+        {
+            new XElement("repository", new XElement("item", new XAttribute("type", "GenericFiles"), new XAttribute("timestamp", genericFiles)),
+                new XElement("item", new XAttribute("type", "AcceptedThumbprints"), new XAttribute("timestamp", thumbprints))).Save(Path.Combine(SisFolder, "Repository.xml"));
+            // A day has passed: the agent fetches Repository.xml again
+            ApplianceConfig.Instance.RepositoryTimestamp = DateTime.Now.AddDays(-2).Ticks;
+        }
+
+        private static ProbeRepositoryEndpoint Unreachable()
+        {
+            return new ProbeRepositoryEndpoint("127.0.0.3", ProbeFixture.FreePort(), "201");
+        }
+
+        [Fact]
+        public void GetResourceTakesTheFileInBlocksFromTheRunningProbeWhichFetchesItFromSisFirst()
+        {
+            FileDescription fd = NewFile(SisFolder, "probefile.bin", 600000);
+            ProbeRepositoryEndpoint probe = probes.Probes[0];
+
+            // The probe's answers, asked as the agent asks them
+            var handle = AppDomainFactory.LoadInNewDomain(Utility.GetDllPath(typeof(ProbeRepositoryClientCalls)), typeof(ProbeRepositoryClientCalls).FullName);
+            try
+            {
+                handle.Execute("AllowBranovikChannel", probe.Port, 10000, probe.AuthenticationKey);
+                Func<DownloadStatus> ask = () => handle.Execute<RepositoryResourceDownloadInfo>("GetRepositoryResourceDownloadInfo", probe.Host, probe.Port, APCRemotingChannel.Instance.ContractName, fd, 0, 1).Status;
+                Assert.Contains(ask(), new[] { DownloadStatus.Queued, DownloadStatus.Downloading });
+                Assert.True(ServerLinkTests.WaitFor(() => ask() == DownloadStatus.Completed, 30));
+            }
+            finally
+            {
+                handle.Unload();
+            }
+
+            // An unreachable probe without a priority ranks behind it
+            UseProbes(Probe(Unreachable(), null), Probe(probe, 1));
+            Assert.True(AbstractDownloader.Instance.GetResource(new WorkPayload(), fd, DownloadType.GenericFiles));
+            Assert.True(fd.IsValid);
+            Assert.Equal(probe, ApplianceConfig.Instance.ProbeRepositoryEndpoints.CurrentEndpoint);
+        }
+
+        [Fact]
+        public void WithNoProbeReachableTheFileComesFromSisUnlessDirectSisIsOff()
+        {
+            FileDescription fd = NewFile(SisFolder, "sisfile.bin", 1000);
+            UseProbes(Probe(Unreachable(), 1));
+            Assert.True(AbstractDownloader.Instance.GetResource(new WorkPayload(), fd, DownloadType.GenericFiles));
+            Assert.True(fd.IsValid);
+
+            File.Delete(fd.LocalPath);
+            ApplianceConfig.Instance.Test_DisableSISDownload = true;
+            try
+            {
+                var e = Assert.Throws<RepositoryResourceDownloadException>(() => AbstractDownloader.Instance.GetResource(new WorkPayload(), fd, DownloadType.GenericFiles));
+                Assert.Equal("Download failed", e.Message);
+                Assert.False(fd.IsValid);
+            }
+            finally
+            {
+                ApplianceConfig.Instance.Test_DisableSISDownload = false;
+            }
+        }
+
+        /// <summary>
+        /// 50 large (.exe, .zip) URL downloads pass, then they are blocked, other files are not.
+        /// </summary>
+        [Fact]
+        public void UrlDownloadsGoThroughTheThirdPartyQueueUntilItsLargeDownloadQuota()
+        {
+            UseProbes();
+            FileDescription tool = NewFile(SisFolder, "tool.exe", 100, ProbeFixture.SisUrl + "/tool.exe");
+            FileDescription text = NewFile(SisFolder, "note.txt", 100, ProbeFixture.SisUrl + "/note.txt");
+            for (int i = 0; i < 50; i++)
+            {
+                File.Delete(tool.LocalPath);
+                Assert.True(AbstractDownloader.Instance.GetResource(new WorkPayload(), tool, DownloadType.URL));
+            }
+            Assert.True(tool.IsValid);
+            for (int i = 0; i < 2; i++)
+            {
+                File.Delete(tool.LocalPath);
+                Assert.Throws<RepositoryResourceDownloadException>(() => AbstractDownloader.Instance.GetResource(new WorkPayload(), tool, DownloadType.URL));
+            }
+            Assert.True(AbstractDownloader.Instance.GetResource(new WorkPayload(), text, DownloadType.URL));
+        }
+
+        [Fact]
+        public void TheGenericFilesCatalogFollowsRepositoryXmlAndAnswersByTypeIdArchitectureAndAgentVersion()
+        {
+            UseProbes();
+            Func<int, XElement> catalog = timeStamp => new XElement("GenericFiles", new XAttribute("TimeStamp", timeStamp),
+                new XElement("Range", new XAttribute("Name", "1.0"), new XAttribute("MinimumVersion", "1.0.0.0"), new XAttribute("MaximumVersion", "1.9.0.0"),
+                    GenericFile("Tool", "T1", "x64", "2.0", "tool2.zip"), GenericFile("Tool", "T2", "x64", "1.0", "tool1.zip"),
+                    GenericFile("Tool", "T1", "x86", "2.0", "tool2-32.zip"), GenericFile("Other", "O1", "x64", "1.0", "other.zip")),
+                new XElement("Range", new XAttribute("Name", "9.0"), new XAttribute("MinimumVersion", "9.0.0.0"), new XAttribute("MaximumVersion", "9.9.0.0"),
+                    GenericFile("Tool", "T9", "x64", "9.0", "tool9.zip")));
+            string local = Path.Combine(Utility.GetTempFolder(), "GenericFiles.xml");
+            File.Delete(local);
+            catalog(100).Save(Path.Combine(SisFolder, "GenericFiles.xml"));
+            WriteRepositoryXml(100, 1);
+            bool downloaded;
+            Assert.True(AbstractDownloader.Instance.UpdateCatalogGenericFilesNew(out downloaded));
+            Assert.True(downloaded);
+            Assert.Equal("100", XElement.Load(local).Attribute("TimeStamp").Value);
+
+            catalog(200).Save(Path.Combine(SisFolder, "GenericFiles.xml"));
+            Assert.True(AbstractDownloader.Instance.UpdateCatalogGenericFilesNew(out downloaded));
+            Assert.False(downloaded);
+            WriteRepositoryXml(200, 1);
+            Assert.True(AbstractDownloader.Instance.UpdateCatalogGenericFilesNew(out downloaded));
+            Assert.True(downloaded);
+            Assert.Equal("200", XElement.Load(local).Attribute("TimeStamp").Value);
+
+            GenericFileContentHelper helper = GenericFileContentHelper.Instance;
+            Assert.Equal(@"GenericFiles\1.0\tool2.zip", helper.GetGenericFileComponent("Tool", "T1", "x64").FileName);
+            Assert.Equal(new[] { "1.0", "2.0" }, helper.GetGenericFileComponentS("tool", "x64").Select(c => c.GenericFileVersion));
+            Assert.Equal("T1", helper.GetGenericFileComponent("Tool", "x64", new Version("2.0")).FileId);
+            Assert.Null(helper.GetGenericFileComponent("Tool", "T9", "x64"));
+        }
+
+        private static XElement GenericFile(string type, string id, string architecture, string version, string name)
+        {
+            return new XElement("GenericFile", new XAttribute("Type", type), new XAttribute("FileID", id), new XAttribute("Architecture", architecture),
+                new XAttribute("Version", version), new XAttribute("Name", name), new XAttribute("Checksum", "00"), new XAttribute("Size", 1));
+        }
+
+        [Fact]
+        public void UpdateThumbprintsXmlFetchesAMissingOrOutdatedFile()
+        {
+            UseProbes();
+            string local = Path.Combine(Utility.GetTempFolder(), "AcceptedThumbprints.xml");
+            Directory.CreateDirectory(Path.Combine(SisFolder, "Misc"));
+            new XElement("AcceptedThumbprints", new XAttribute("TimeStamp", 2)).Save(Path.Combine(SisFolder, "Misc", "AcceptedThumbprints.xml"));
+            File.Delete(local);
+            AbstractDownloader.Instance.UpdateThumbprintsXml();
+            Assert.Equal("2", AbstractDownloader.Instance.GetThumbprintsTimestamp(local));
+
+            new XElement("AcceptedThumbprints", new XAttribute("TimeStamp", 1)).Save(local);
+            WriteRepositoryXml(100, 2);
+            AbstractDownloader.Instance.UpdateThumbprintsXml();
+            Assert.Equal("2", AbstractDownloader.Instance.GetThumbprintsTimestamp(local));
+        }
+
+        [Fact]
+        public void AProbeRefusesAClientWithTheWrongAuthenticationKeyOrNone()
+        {
+            ProbeRepositoryEndpoint probe = probes.Probes[0];
+            FileDescription fd = new FileDescription("none.bin");
+            foreach (string key in new[] { "wrong", null })
+            {
+                var e = Assert.Throws<RemotingException>(() => ProbeRepositoryContractRemotingAdapter.Instance.DeleteRepositoryResource(new ProbeRepositoryEndpoint(probe.Host, probe.Port, key), fd));
+                Assert.Equal("Invalid authentication key", e.Message);
+            }
+            Assert.False(ProbeRepositoryContractRemotingAdapter.Instance.DeleteRepositoryResource(probe, fd));
+        }
+
+        /// <summary>
+        /// GetResourceAgent goes down the ranking until a probe has the installer in its agent cache,
+        /// and ranks again when a priority changed.
+        /// </summary>
+        [Fact]
+        public void GetResourceAgentTakesTheInstallerFromTheFirstRankedProbeThatHasIt()
+        {
+            FileDescription fd = NewFile(Path.Combine(probes.ProbeFolder(1), "Repository", "quavotia", "9.0.1"), "AgentSetup.exe", 1000);
+            fd.Version = "9.0.1";
+            string target = Path.Combine(Utility.GetTempFolder(), "agent", "AgentSetup.exe");
+            UseProbes(Probe(probes.Probes[0], 1), Probe(probes.Probes[1], 2));
+            Assert.Equal(AgentResourceStatus.Downloaded, AbstractDownloader.Instance.GetResourceAgent(fd, target));
+            Assert.True(fd.IsFileValid(target));
+            Assert.Equal(probes.Probes[0], ApplianceConfig.Instance.ProbeRepositoryEndpoints.CurrentEndpoint);
+
+            ApplianceConfig.Instance.ProbeVersions = new ProbeVersionList();
+            ApplianceConfig.Instance.ProbeVersions.Add(probes.Probes[0].Host, new Version(9, 0), 2);
+            ApplianceConfig.Instance.ProbeVersions.Add(probes.Probes[1].Host, new Version(9, 0), 1);
+            Assert.Equal(AgentResourceStatus.Downloaded, AbstractDownloader.Instance.GetResourceAgent(fd, target));
+            Assert.Equal(probes.Probes[1], ApplianceConfig.Instance.ProbeRepositoryEndpoints.CurrentEndpoint);
         }
     }
 }

@@ -378,9 +378,9 @@ namespace dradaria.agent.framework.Communication
                             //continue in order to try next probe
                         }
                     }
-                    catch(Exception e)
+                    catch(Exception)
                     {
-                        downloadPath = null;
+                        //continue in order to try next probe
                     }
                 }
             }
@@ -532,6 +532,8 @@ namespace dradaria.agent.framework.Communication
                             {
                                 if (logger.IsErrorEnabled)
                                     logger.ErrorFormat("probe [{0}] with ping Succeeded is [{1}] timespan [{2}] DOESN'T HAVE a priority Setting Priority ", endpoint.Host, valid, latency);
+                                // Ranked after every probe that has one
+                                probeStatus = new ProbeStatus<string, bool, TimeSpan, int>(endpoint.Host, valid, latency, int.MaxValue);
                             }
                             ProbesStatusList.Add(probeStatus);
                         }
@@ -1358,6 +1360,7 @@ namespace dradaria.agent.framework.Communication
                             // A probe with no configured priority throws here. The catch below
                             // turns that into a forced ranking.
                             int curprobepriority = ProbeVersionList.GetPriorityFromConfig(endpoint.Host).Value;
+                            int? hisprobepriority = null;
                             this.logger.DebugFormat("Checking if Probe [{0}] Priority [{1}] has changed ", endpoint.Host, curprobepriority);
 
                             for (int i = 0; i < historicalProbes.Count; i++)
@@ -1367,12 +1370,12 @@ namespace dradaria.agent.framework.Communication
                                 {
                                     'P'
                                 });
-                                matchingProbe = probes.Find((ProbeRepositoryEndpoint r) => r.Host == historicalProbe[0]);
+                                matchingProbe = historicalProbe[0] == endpoint.Host ? endpoint : null;
                                 if (matchingProbe != null)
                                 {
                                     // A history entry without a number after 'P' makes int.Parse
                                     // throw, which also forces a ranking.
-                                    int hisprobepriority = int.Parse(historicalProbe[1]);
+                                    hisprobepriority = int.Parse(historicalProbe[1]);
                                     this.logger.DebugFormat("Historical Probe [{0}] Priority [{1}]  since last prioritization", historicalProbe[0], historicalProbe[1]);
                                     this.logger.DebugFormat("Current    Probe [{0}] Priority [{1}]  since last prioritization", matchingProbe.Host, curprobepriority);
                                     historicalProbes.RemoveAt(i);
@@ -1382,7 +1385,7 @@ namespace dradaria.agent.framework.Communication
                             if (matchingProbe != null)
                             {
                                 // Single step validation
-                                int? curGpriority =ProbeVersionList.GetPriorityFromConfig(matchingProbe.Host);
+                                int? curGpriority = hisprobepriority;
                                 if (curGpriority != null)
                                 {
                                     if (curGpriority.Value == curprobepriority )

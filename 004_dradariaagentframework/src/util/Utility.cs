@@ -181,5 +181,33 @@ namespace dradaria.agent.framework.util
             string productType = RegistryUtil.ReadRegKey64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE, @"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType");
             return productType == "ServerNT" || productType == "LanmanNT";
         }
+
+        /// <summary>
+        /// The file of the assembly that holds type, which AppDomainFactory loads into a new domain.
+        /// </summary>
+        public static string GetDllPath(Type type)
+        {
+            return type.Assembly.Location;
+        }
+
+        /// <summary>
+        /// The agent's version: the framework assembly's (a.b.c.d).
+        /// </summary>
+        public static string GetAssemblyVersion()
+        {
+            return typeof(Utility).Assembly.GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// Deletes the local GenericFiles catalog, the SIS metadata file GenericFileContentHelper
+        /// reads (Temp on an agent, else Repository), so that the next catalog update downloads it
+        /// again. Returns its path.
+        /// </summary>
+        public static string DeleteSISGenericFilesMetaFile()
+        {
+            string path = Path.Combine(ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent ? GetTempFolder() : GetRepositoryFolder(), "GenericFiles.xml");
+            File.Delete(path);
+            return path;
+        }
     }
 }

@@ -10,6 +10,7 @@ namespace dradaria.agent.framework.Communication.APC
     {
         string GetServerMessage();
         byte[] GetRepositoryResourceDownloadInfo(FileDescription fileDescription, int offset, int size, out DownloadStatus probeDownloadStatus);
+        byte[] GetRepositoryResourceDownloadInfoThirdPartySIS(FileDescription fileDescription, int offset, int size, out DownloadStatus probeDownloadStatus);
 
         bool DeleteRepositoryResource(FileDescription fileDescription);
 

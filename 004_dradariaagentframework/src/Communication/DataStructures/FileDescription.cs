@@ -62,7 +62,9 @@ namespace dradaria.agent.framework.Communication.DataStructures
 		{
 			get
 			{
-				if (ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.RMM)
+				// An agent keeps its catalogs and downloads in its temp folder, where AbstractDownloader
+				// and GenericFileContentHelper read them; other appliances in the repository.
+				if (ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent || ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.RMM)
 				{
 					if (resourcePath.StartsWith("http:") ||
 						resourcePath.StartsWith("https:"))

@@ -258,7 +258,7 @@ namespace dradaria.agent.framework.Communication.SIS
                     }
 
                     // Callers get the shared status object; it moves from Queued to Downloading to
-                    // Success or Failed, and the notification fires once it finishes.
+                    // Completed or Failed, and the notification fires once it finishes.
                     return dsi;
                 }
                 finally
@@ -389,7 +389,7 @@ namespace dradaria.agent.framework.Communication.SIS
                                 // Removed before the final status and notification, so a request
                                 // made from the callback starts a fresh download.
                                 RemoveDownloadStatus(fd);
-                                dsi.DownloadStatus = (valid ? DownloadStatus.Success : DownloadStatus.Failed);
+                                dsi.DownloadStatus = (valid ? DownloadStatus.Completed : DownloadStatus.Failed);
                                 logger.WarnFormat("ExecuteDownload: Download complete. DownloadStatus={0}", dsi.DownloadStatus);
                                 if (dsi.Notification != null)
                                 {
@@ -447,12 +447,8 @@ namespace dradaria.agent.framework.Communication.SIS
                     {
                         TimeSpan diff = DateTime.Now.Subtract(downloadBlockTime);
                         logger.InfoFormat("DownloadBlockTime:{0},Hr:{1},Min:{2}", DateTime.Now, diff.Hours, diff.Minutes);
-                        diffHrs = diff.Hours;
-
-                        if (diffHrs > 0)
-                        {
-                            resetCounters = ResetQuota(diffHrs);
-                        }
+                        diffHrs = (int)diff.TotalHours;
+                        resetCounters = ResetQuota(diffHrs);
                     }
                     catch (Exception e)
                     {

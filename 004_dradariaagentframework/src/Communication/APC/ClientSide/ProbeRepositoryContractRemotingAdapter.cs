@@ -702,7 +702,7 @@ namespace dradaria.agent.framework.Communication.APC.ClientSide
 					}
 					// Configures the channel's port, timeout and key inside the isolated domain
 					// before any call.
-					tcpRemotingAppDomainHandle.Execute("AllowBranovikChannel", currentEndpoint.Port, APCRemotingChannel.Instance.TimeoutMS, currentEndpoint.AuthenticationKey);
+					tcpRemotingAppDomainHandle.Execute("AllowBranovikChannel", currentEndpoint.Port, APCRemotingChannel.Instance.TimeoutMS, currentEndpoint.AuthenticationKey ?? String.Empty);
 				}
 			}
 		}

@@ -46,7 +46,7 @@ namespace dradaria.agent.framework.Communication.APC.ServerSide
         /// <param name="size"></param>
         /// <param name="probeDownloadStatus"></param>
         /// <returns></returns>
-        internal byte[] GetRepositoryResourceDownloadInfoThirdPartySIS(FileDescription fileDescription, int offset, int size, out DownloadStatus probeDownloadStatus)
+        public byte[] GetRepositoryResourceDownloadInfoThirdPartySIS(FileDescription fileDescription, int offset, int size, out DownloadStatus probeDownloadStatus)
         {
             return ProbeRepositoryContractLocalImplementation.Instance.GetRepositoryResourceDownloadInfoThirdPartySIS(fileDescription, offset, size, out probeDownloadStatus);
         }
