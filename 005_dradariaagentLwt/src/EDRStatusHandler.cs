@@ -182,9 +182,8 @@ namespace dradaria.agent.Lwt
                 }
 
                 string output = ExecuteGolangCmd(cmd, _logger);
-                // ExecuteGolangCmd returns an empty string on launch failure, so this branch is
-                // reached only if the output itself is null.
-                if (output == null)
+                // ExecuteGolangCmd returns an empty string on launch failure.
+                if (string.IsNullOrEmpty(output))
                 {
                     CurrentInstallStatus = InstallStatus.Unknown;
                     return CurrentInstallStatus;
@@ -243,7 +242,7 @@ namespace dradaria.agent.Lwt
 
                 string output = ExecuteGolangCmd(cmd, _logger);
                 // On this path nothing is sent to the server, unlike the other failure paths.
-                if (output == null)
+                if (string.IsNullOrEmpty(output))
                 {
                     CurrentInstallStatus = InstallStatus.Unknown;
                     statusUpdate.AddComplexValue("install_status", CurrentInstallStatus);

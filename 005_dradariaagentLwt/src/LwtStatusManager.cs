@@ -21,8 +21,8 @@ namespace dradaria.agent.Lwt
 
         /// <summary>
         /// Runs the helper command with a 300 second timeout and returns its standard output, or an
-        /// empty string when the launch result is null; callers that test only for null never see
-        /// that launch failure.
+        /// empty string when the launch result is null; callers take an empty output (a failed
+        /// launch, or a helper that did not run) as Unknown.
         /// </summary>
         public string ExecuteGolangCmd(string cmd, IAgentLog logger)
         {

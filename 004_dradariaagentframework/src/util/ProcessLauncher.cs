@@ -9,7 +9,8 @@ namespace dradaria.agent.framework.util
     /// Runs a program or a command line with its output and error streams captured, waits up to a
     /// time limit and kills it on timeout. A command line runs through the command shell: cmd.exe
     /// on Windows, /bin/sh elsewhere (cmd switches such as "/c" mean nothing to sh, which always
-    /// takes the line after -c).
+    /// takes the line after -c, so a line that opens with "/c" loses it; as cmd does, sh looks for
+    /// a program in the current folder first).
     /// </summary>
     public class ProcessLauncher : IProcessLauncher
     {
@@ -25,7 +26,13 @@ namespace dradaria.agent.framework.util
             {
                 return new ProcessStartInfo("cmd.exe", options + " " + commandLine);
             }
-            return new ProcessStartInfo("/bin/sh", "-c \"" + commandLine.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+            if (commandLine.StartsWith(CMD_RUN_SWITCH + " "))
+            {
+                commandLine = commandLine.Substring(CMD_RUN_SWITCH.Length + 1);
+            }
+            ProcessStartInfo startInfo = new ProcessStartInfo("/bin/sh", "-c \"" + commandLine.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+            startInfo.EnvironmentVariables["PATH"] = "." + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            return startInfo;
         }
 
         public ProcessExecutionResult LaunchProcess(String options, String commandLine, String arguments,
