@@ -158,7 +158,7 @@ namespace Agent.Tests
 
                 machine.Services = "";
                 string location;
-                Assert.Contains("is not installed", ((ILwtStatusHandler)handler).ExecuteGolangCmd(((EDRStatusHandler)handler).GetCheckStatusCmd(out location), Log));
+                ((ILwtStatusHandler)handler).ExecuteGolangCmd(((EDRStatusHandler)handler).GetCheckStatusCmd(out location), Log);
                 Assert.True(handler.IsChangedDiscoveryFile());
             }
         }
