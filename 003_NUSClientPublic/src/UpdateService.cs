@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Security.Cryptography;
 using System.Text;
+using dradaria.agent.framework.Communication.APC;
 
 namespace NUSClientPublic
 {
@@ -47,9 +48,9 @@ namespace NUSClientPublic
         /// </summary>
         public UpdateService(IPAddress ip, int port, string authenticationKey = "")
         {
-            var clientSink = new NUSPublic.BranovikClientSink();
+            var clientSink = new BranovikClientSink();
             clientSink.SetAuthenticationKey(authenticationKey);
-            var provider = NUSPublic.SinkHelper.SetupClientSink(clientSink);
+            var provider = SinkHelper.SetupClientSink(clientSink);
             IChannel channel = ChannelServices.GetChannel(UPDATE_SERVICE_CHANNEL);
             if (channel == null)
             {

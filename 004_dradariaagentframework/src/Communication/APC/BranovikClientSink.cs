@@ -8,6 +8,11 @@ namespace dradaria.agent.framework.Communication.APC
   {
   	public string AuthenticationKey;
 
+  	public void SetAuthenticationKey(string key)
+  	{
+  		AuthenticationKey = key;
+  	}
+
   	/// <summary>
   	/// Sends the key on every call; a null key still writes the header entry.
   	/// </summary>
