@@ -1179,3 +1179,293 @@ namespace Agent.Tests
         }
     }
 }
+
+namespace Agent.Tests
+{
+    using System.Diagnostics;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using dradaria.agent.framework.ssh;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>
+    /// Debian's OpenSSH server on a free loopback port, with a host key and a config of its own,
+    /// for a test user with a password (created when missing).
+    /// </summary>
+    public class SshServerFixture : IDisposable
+    {
+        public const string User = "agentssh";
+        public const string Password = "agent-ssh-test-1";
+        public readonly string Host;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "sshd-" + Guid.NewGuid().ToString("N"));
+        private readonly Process server;
+
+        private static int Run(string program, string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        public SshServerFixture()
+        {
+            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory("/run/sshd");
+            if (Run("id", "-u " + User) != 0)
+                Run("useradd", "-m -s /bin/sh " + User);
+            Assert.Equal(0, Run("sh", "-c \"echo " + User + ":" + Password + " | chpasswd\""));
+            string hostKey = Path.Combine(folder, "hostkey");
+            Assert.Equal(0, Run("ssh-keygen", "-q -t ed25519 -N \"\" -f " + hostKey));
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string config = Path.Combine(folder, "sshd_config");
+            File.WriteAllText(config, string.Join("\n", "Port " + port, "ListenAddress 127.0.0.1", "HostKey " + hostKey,
+                "PidFile " + Path.Combine(folder, "sshd.pid"), "UsePAM no", "PasswordAuthentication yes", "KbdInteractiveAuthentication no",
+                "AllowUsers " + User, "Subsystem sftp internal-sftp", ""));
+            server = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", "-D -e -f " + config) { UseShellExecute = false, RedirectStandardError = true });
+            server.ErrorDataReceived += (sender, e) => { };
+            server.BeginErrorReadLine();
+            Host = "127.0.0.1:" + port;
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (true)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", port).Close();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Assert.True(DateTime.Now < end && !server.HasExited, "the SSH server did not start");
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>
+    /// 004 ssh/: SSH sessions through the session handler stand-in (stubs/SshSessionHandler, in the
+    /// binaries' ssh folder), which SshPipeHandler starts and talks to over its named pipe. The
+    /// handler is shared by every SshClient, so these run one after another.
+    /// </summary>
+    public class SshTests : IClassFixture<SshServerFixture>
+    {
+        private static readonly IAgentLog Log = new AgentLog(LogManager.GetLogger(typeof(SshTests)));
+        private readonly SshServerFixture server;
+
+        public SshTests(SshServerFixture server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>
+        /// Keeps each raw response of the handler.
+        /// </summary>
+        private class RecordingPipeHandler : SshPipeHandler
+        {
+            public readonly List<string> Responses = new List<string>();
+
+            public RecordingPipeHandler() : base(Log)
+            {
+            }
+
+            protected override async Task<string> SendRequestWithTimeoutAsync(object request, bool waitForResponse, int timeoutSeconds = 300)
+            {
+                string response = await base.SendRequestWithTimeoutAsync(request, waitForResponse, timeoutSeconds);
+                Responses.Add(response);
+                return response;
+            }
+        }
+
+        private void InSession(Action<SshClient> action)
+        {
+            SshClient.AcquireSSHProcess();
+            try
+            {
+                using (SshClient client = new SshClient(SshServerFixture.User, SshServerFixture.Password, server.Host, SshConnectType.Password))
+                {
+                    Assert.True(client.Connect());
+                    action(client);
+                }
+            }
+            finally
+            {
+                SshClient.ReleaseSSHProcess();
+            }
+        }
+
+        [Fact]
+        public void APasswordSessionRunsTwoCommandsWithTheirOutputAndExitCodes()
+        {
+            InSession(client =>
+            {
+                JObject first = JObject.Parse(client.RunCommand("echo one").Result);
+                SshCommand second = client.CreateCommand("echo two; exit 3");
+                second.Execute();
+
+                Assert.Equal(new object[] { "one\n", 0, "two\n", 3 }, new object[] { (string)first["result"], (int)first["code"], second.Result, second.ExitStatus });
+            });
+        }
+
+        [Fact]
+        public void AFailingCommandGivesItsExitCodeAndErrorText()
+        {
+            InSession(client =>
+            {
+                SshCommand command = client.CreateCommand("ls /no-such-folder");
+                command.Execute();
+
+                Assert.Equal(2, command.ExitStatus);
+                Assert.Contains("No such file or directory", command.Error);
+            });
+        }
+
+        [Fact]
+        public void UploadPutsTheFileOnTheServer()
+        {
+            string local = Path.GetTempFileName();
+            string remote = "/tmp/agent-ssh-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(local, "uploaded " + remote);
+            try
+            {
+                InSession(client => Assert.True(client.Upload(local, remote)));
+                Assert.Equal("uploaded " + remote, File.ReadAllText(remote));
+            }
+            finally
+            {
+                File.Delete(local);
+                File.Delete(remote);
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordGivesTheHandlersError()
+        {
+            RecordingPipeHandler handler = new RecordingPipeHandler();
+            try
+            {
+                using (SshClient client = new SshClient(SshServerFixture.User, "wrong", server.Host, SshConnectType.Password, handler, Log))
+                {
+                    Assert.False(client.Connect());
+                }
+            }
+            finally
+            {
+                SshClient.ReleaseSSHProcess();
+            }
+
+            JObject response = JObject.Parse(handler.Responses.First());
+            Assert.Equal(1, (int)response["code"]);
+            Assert.Contains("Permission denied", (string)response["error"]);
+        }
+
+        [Fact]
+        public void AcquiringStartsOneHandlerThatTheLastReleaseStops()
+        {
+            string path = new SshUtil(Log).GetSSHSessionHandlerPath();
+            SshClient.AcquireSSHProcess();
+            SshClient.AcquireSSHProcess();
+            Process handler = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(path)).Single(p => p.MainModule.FileName == path);
+            try
+            {
+                SshClient.ReleaseSSHProcess();
+                Assert.False(handler.HasExited);
+            }
+            finally
+            {
+                SshClient.ReleaseSSHProcess();
+            }
+            Assert.True(handler.WaitForExit(10000));
+        }
+    }
+}
+
+namespace Agent.Tests
+{
+    using System.Diagnostics;
+    using System.Net.NetworkInformation;
+    using System.Runtime.Remoting;
+    using System.Threading;
+    using dradaria.agent.framework.CommandPromptManager;
+
+    /// <summary>
+    /// 004 CommandPromptManager/ over the console helper stand-in (stubs/DaldaLor, DaldaLor64.exe
+    /// beside the tests), and AssetDiscovery: the local discovery of RemoteExecutionWrapper and the
+    /// collector registry.
+    /// </summary>
+    public class CommandPromptAndDiscoveryTests
+    {
+        private static readonly AgentLog Log = new AgentLog(LogManager.GetLogger(typeof(CommandPromptAndDiscoveryTests)));
+
+        [Fact]
+        public void ACommandPromptSessionRelaysTwoCommandsUntilItStops()
+        {
+            string sid = "S-" + Guid.NewGuid().ToString("N");
+            CommandPromptManager manager = new CommandPromptManager(sid);
+            Process helper = Process.GetProcessById(manager.StartCommandPromptManager(-1, Log, false));
+
+            manager.SendText2CommandPromptManager("echo one\r", Log);
+            manager.SendText2CommandPromptManager("echo two\r", Log);
+            string output = "";
+            for (int i = 0; i < 100 && !output.Contains("one\ntwo\n"); i++)
+            {
+                Thread.Sleep(100);
+                output += Encoding.UTF8.GetString(manager.GetBufferCommandPromptManager(false, Log));
+            }
+            Assert.Equal("one\ntwo\n", Encoding.UTF8.GetString(manager.GetBufferCommandPromptManager(true, Log)));
+            Assert.Throws<RemotingException>(() => new CommandPromptManager(sid));
+
+            manager.StopAgentCommandPromptManager(Log);
+            Assert.True(helper.WaitForExit(10000));
+            Assert.Equal("failed", manager.GetConsoleParams(Log)["status"]);
+            Assert.Null(manager.GetBufferCommandPromptManager(true, Log));
+        }
+
+        [Fact]
+        public void LocalDiscoveryGivesTheOSAndEachNetworkAdapter()
+        {
+            var os = new Dictionary<string, string>();
+            var nacs = new List<Dictionary<string, string>>();
+            var adapters = new List<Dictionary<string, string>>();
+
+            Assert.True(RemoteExecutionWrapper.ExecuteOSDiscoveryLocal(os, Log));
+            bool found = RemoteExecutionWrapper.ExecuteNetworkDiscoveryLocal(nacs, adapters, Log);
+
+            Assert.Equal("Microsoft Windows", os["ReportedOS"]);
+            Assert.Equal(Environment.OSVersion.Version.ToString(), os["Version"]);
+            string[] macs = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.NetworkInterfaceType != NetworkInterfaceType.Tunnel && n.NetworkInterfaceType != NetworkInterfaceType.Unknown)
+                .Select(n => string.Join(":", n.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")))).ToArray();
+            Assert.Equal(macs.Length > 0, found);
+            Assert.Equal(macs, nacs.Select(n => n["MACAddress"]));
+            Assert.Equal(macs, adapters.Select(a => a["MACAddress"]));
+        }
+
+        [Fact]
+        public void TheRegisteredDomainBuilderGivesTheDomainCollector()
+        {
+            AssetDiscoFactory.Instance.RegisterAssetCollectorBuilder(new NADomainScanner.NADomainBuilder());
+
+            IAssetCollector collector = AssetDiscoFactory.Instance.GetAssetCollector(AssetDiscoFactory.AssetCollectorType.ADDomain);
+            Assert.IsType<NADomainScanner>(collector);
+            Assert.Equal(AssetDiscoFactory.AssetCollectorType.ADDomain, collector.CollectorType);
+            Assert.Single(AssetDiscoFactory.Instance.GetAssetCollectors(new[] { AssetDiscoFactory.AssetCollectorType.ADDomain, AssetDiscoFactory.AssetCollectorType.PortProbe }));
+            // Mono has no Active Directory domain: the scan ends in its own error path, with no tables.
+            Assert.Empty(collector.GetAssetDiscoData().CimDataArray);
+        }
+    }
+}

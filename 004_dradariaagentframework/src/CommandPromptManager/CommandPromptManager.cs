@@ -43,8 +43,11 @@ namespace dradaria.agent.framework.CommandPromptManager
                 sid = _sid;
                 // The channel is named by the sid. A second instance with the same sid in one
                 // process makes RegisterChannel throw, and the constructor then fails.
-                ipcChannel = new IpcClientChannel(sid, null);
-                ChannelServices.RegisterChannel(ipcChannel, true);
+                // The binary formatter is what a null provider stands for, and security is asked
+                // for where the channel can give it: Mono's IPC channel takes no null provider and
+                // is not securable.
+                ipcChannel = new IpcClientChannel(sid, new BinaryClientFormatterSinkProvider());
+                ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
                 // GetObject only builds a proxy and does not contact the helper. Every remote call
                 // therefore fails until StartCommandPromptManager has a helper listening at this
                 // URI.

@@ -349,13 +349,13 @@ namespace dradaria.agent.framework.ssh
                 startInfo.EnvironmentVariables["SSH_HANDLER_PIPE_NAME"] = _pipeName;
 
                 // PATH comes from this agent process. A missing PATH becomes empty, leaving just
-                // the OpenSSL folder followed by ";".
+                // the OpenSSL folder followed by the platform's separator (";" on Windows).
                 var existingPath = Environment.GetEnvironmentVariable("PATH") ?? string.Empty;
                 // Get OpenSSL binary folder
                 var opensslBinFolder = _sshUtil.GetOpenSSLBinFolder();
                 // Prepend the OpenSSL bin folder to the beginning of the PATH variable for the SSH session,
                 // so it's found first when the SSH session executable is run.
-                var updatedPath = opensslBinFolder + ";" + existingPath;
+                var updatedPath = opensslBinFolder + Path.PathSeparator + existingPath;
                 startInfo.EnvironmentVariables["PATH"] = updatedPath;
             }
             catch (Exception e) {
@@ -844,7 +844,9 @@ namespace dradaria.agent.framework.ssh
                     // Blocks until the helper has read everything written, so for SSH.Exit the
                     // request has been taken before this method returns and the caller starts
                     // waiting for the process to exit.
-                    client.WaitForPipeDrain();
+                    // Mono's named pipe has no WaitForPipeDrain (PlatformNotSupportedException).
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        client.WaitForPipeDrain();
 
                     // Logging happens only after a successful write. Failed requests are therefore
                     // not logged here, only the exception. The masking works on a serialized copy,

@@ -64,6 +64,18 @@ namespace dradaria.agent.framework.util
         }
 
         /// <summary>
+        /// A WMI time ("yyyyMMddHHmmss.ffffff+UUU", the machine's local time and its offset) in
+        /// the form above, keeping that local time; "" when the text is no WMI time.
+        /// </summary>
+        public static string FormatTimeString(string wmiTime)
+        {
+            DateTime time;
+            if (wmiTime == null || wmiTime.Length < 14 || !DateTime.TryParseExact(wmiTime.Substring(0, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+                return string.Empty;
+            return FormatTimeString(time);
+        }
+
+        /// <summary>
         /// Whole seconds from the local time given in ticks until now (a task's DataDelay).
         /// </summary>
         public static long getElapsedTime(long ticks)
