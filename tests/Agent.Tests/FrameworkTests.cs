@@ -1374,6 +1374,19 @@ namespace Agent.Tests
         }
 
         [Fact]
+        public void TheHandlerIsToldItsPipeAndFindsOpenSSLFirstOnThePath()
+        {
+            SshPipeHandler handler = new SshPipeHandler(Log);
+            ProcessStartInfo start = new ProcessStartInfo();
+            handler.SetOpenSSLEnvironmentVariables(start);
+
+            SshUtil util = new SshUtil(Log);
+            Assert.Equal(handler.PipeName, start.EnvironmentVariables["SSH_HANDLER_PIPE_NAME"]);
+            Assert.Equal(util.GetOpensslOverrideDllName(), start.EnvironmentVariables["GO_OPENSSL_VERSION_OVERRIDE"]);
+            Assert.Equal(util.GetOpenSSLBinFolder() + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"), start.EnvironmentVariables["PATH"]);
+        }
+
+        [Fact]
         public void AcquiringStartsOneHandlerThatTheLastReleaseStops()
         {
             string path = new SshUtil(Log).GetSSHSessionHandlerPath();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using dradaria.agent.framework.util;
 
 namespace dradaria.agent.framework.ssh
@@ -45,9 +46,26 @@ namespace dradaria.agent.framework.ssh
             return false;
         }
 
+        /// <summary>
+        /// Off Windows a new process runs its parent's program until it has loaded its own (fork,
+        /// then exec), and is named after that meanwhile: a process that runs no other program
+        /// than this one yet is given up to a second for it.
+        /// </summary>
         public Process GetProcessById(int pid)
         {
-            return Process.GetProcessById(pid);
+            Process process = Process.GetProcessById(pid);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                return process;
+            string runtime = GetProcessExecutablePath(Process.GetCurrentProcess(), null);
+            for (int wait = 0; wait < 20; wait++)
+            {
+                string path = GetProcessExecutablePath(process, null);
+                if (path != null && path != runtime)
+                    break;
+                Thread.Sleep(50);
+                process = Process.GetProcessById(pid);
+            }
+            return process;
         }
 
         public Process[] GetProcessesByName(string exeName)
