@@ -82,7 +82,7 @@ namespace Agent.Tests
             this.server = server;
         }
 
-        private static string Received(string folder, int taskId)
+        internal static string Received(string folder, int taskId)
         {
             DateTime end = DateTime.Now.AddSeconds(30);
             while (DateTime.Now < end)

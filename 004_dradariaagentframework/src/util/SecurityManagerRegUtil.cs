@@ -11,6 +11,8 @@ namespace dradaria.agent.framework.util
     public class SecurityManagerRegUtil
     {
         public const string AVDProductNameInRegistry = "Security Manager AV Defender";
+        /// <summary>The newer product ("Freya"), whose Uninstall entry has this DisplayName.</summary>
+        public const string FreyaProductNameInRegistry = "Endpoint Security by Branovik";
         private static readonly String REGKEYNAME_INSTALL_LOCATION = "InstallLocation";
         private static readonly String REGKEYNAME_SETUP_PATH = "SetupPath";
         private const String CAUGHT_EXCEPTION = " caught exception: ";
@@ -119,6 +121,25 @@ namespace dradaria.agent.framework.util
                     logger.Error(methodName + CAUGHT_EXCEPTION, exc);
             }
             return status;
+        }
+
+        /// <summary>
+        /// True when the newer product is installed: an Uninstall entry carries its DisplayName.
+        /// A failed lookup is logged and counts as the older product.
+        /// </summary>
+        public static bool IsFreya(AgentLog logger)
+        {
+            try
+            {
+                return !String.IsNullOrEmpty(RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE,
+                    REGSUBKEY_UNINSTALL, REGKEYNAME_DISPLAYNAME, FreyaProductNameInRegistry, REGKEYNAME_DISPLAYNAME));
+            }
+            catch (Exception exc)
+            {
+                if (logger.IsErrorEnabled)
+                    logger.Error(MethodBase.GetCurrentMethod().Name + " - " + CAUGHT_EXCEPTION, exc);
+            }
+            return false;
         }
     
     }//class

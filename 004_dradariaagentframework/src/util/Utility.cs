@@ -181,5 +181,19 @@ namespace dradaria.agent.framework.util
             string productType = RegistryUtil.ReadRegKey64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE, @"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType");
             return productType == "ServerNT" || productType == "LanmanNT";
         }
+
+        /// <summary>
+        /// A number with the given decimals (3.46 with 0 gives "3"), in the current culture, the one
+        /// ThresholdEngine reads cooked values in.
+        /// </summary>
+        public static string GetFormattedDouble(double value, int decimals)
+        {
+            return value.ToString("F" + decimals, CultureInfo.CurrentCulture);
+        }
+
+        public static string GetFormattedFloat(float value, int decimals)
+        {
+            return GetFormattedDouble(value, decimals);
+        }
     }
 }
