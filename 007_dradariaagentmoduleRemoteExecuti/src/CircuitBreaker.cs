@@ -7,6 +7,7 @@ using dradaria.agent.framework.exception;
 using dradaria.agent.framework.rpc;
 using dradaria.agent.framework.serverproxy;
 using dradaria.agent.framework.util;
+using dradaria.corelib.text;
 using System.Net.Sockets;
 
 

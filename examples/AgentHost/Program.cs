@@ -21,6 +21,7 @@ namespace dradaria.agent.AgentHost
     /// against the thresholds and submits it.
     ///   AgentHost.exe serviceId taskId [name=value]... [threshold:ScanDetail=state:low:high]...
     ///                 [threshold:ScanDetail=state:[!]match|startWith|endWith|contain:text]...
+    ///                 [type:RemoteExecutionType]
     /// </summary>
     public class Program
     {
@@ -32,8 +33,14 @@ namespace dradaria.agent.AgentHost
             int taskId = int.Parse(args[1]);
             Hashtable taskParameter = new Hashtable();
             Dictionary<string, ThresholdParams> thresholdParamList = new Dictionary<string, ThresholdParams>();
+            string remoteExecutionType = null;
             for (int i = 2; i < args.Length; i++)
             {
+                if (args[i].StartsWith("type:"))
+                {
+                    remoteExecutionType = args[i].Substring(5);
+                    continue;
+                }
                 int eq = args[i].IndexOf('=');
                 if (!args[i].StartsWith("threshold:"))
                 {
@@ -86,30 +93,34 @@ namespace dradaria.agent.AgentHost
                 NBaseModule module = (NBaseModule)Activator.CreateInstance(assembly.GetType(className, true));
 
                 DTORequest request = new DTORequest(taskId, serviceId, taskParameter, thresholdParamList);
+                request.RemoteExecutionType = remoteExecutionType;
                 DTOResponse response = module.Execute(request);
                 if (response == null)
                 {
                     Console.WriteLine("Task {0}: the module returned nothing to submit", taskId);
                     return 0;
                 }
-                new ThresholdEngine().ProcessCooked(request, response);
+                if (response.getTaskType() != DTOResponse.TYPE_REMOTE_EXE_TASK)
+                    new ThresholdEngine().ProcessCooked(request, response);
                 DataSender.getInstance().EnqueueForSubmit(response, taskId);
 
                 // DataSender tells no one when it has sent: its scan sender takes the response off
                 // the queue, waits up to DataSubmitWaitCount x DataSubmitWaitTime for more and then
                 // submits. A failed submit leaves the status other than Normal and the data in the
                 // cache. The call itself is given 10 seconds.
-                while (DataSender.getInstance().getScanTaskQueue().Count > 0)
+                while (DataSender.getInstance().getScanTaskQueue().Count > 0 || DataSender.getInstance().getNonScanTaskQueue().Count > 0)
                     Thread.Sleep(100);
                 Thread.Sleep(ApplianceConfig.Instance.DataSubmitWaitCount * ApplianceConfig.Instance.DataSubmitWaitTime + 10000);
 
-                foreach (T_DataWithState data in response.GetDataWithState())
+                foreach (T_DataWithState data in response.GetDataWithState() ?? new T_DataWithState[0])
                 {
                     Console.WriteLine("Task {0}: state {1}{2}", data.TaskID, data.TaskState, string.IsNullOrEmpty(data.ErrorMessage) ? "" : ", error " + data.ErrorMessage);
                     foreach (T_CookedWithState cooked in data.Cooked)
                         Console.WriteLine("  {0}={1} ({2})", cooked.ScanDetail, cooked.CookedData, cooked.State);
                 }
-                if (StatusMachine.Instance.Status != AgentStatus.Normal || DataPersistenceManager.getInstance().HasCacheFiles(DataPersistenceManager.FileNamePrefix_TData) || DataSender.getInstance().isInvalidTask(taskId))
+                foreach (T_RemoteExecutionTaskResult result in response.getRemoteExeJobResult() ?? new T_RemoteExecutionTaskResult[0])
+                    Console.WriteLine("Task {0}: {1}{2}", result.RemoteExecutionTaskID, result.Status, string.IsNullOrEmpty(result.StatusMessage) ? "" : ", " + result.StatusMessage);
+                if (StatusMachine.Instance.Status != AgentStatus.Normal || DataPersistenceManager.getInstance().HasCacheFiles(DataPersistenceManager.FileNamePrefix_TData) || DataPersistenceManager.getInstance().HasCacheFiles(DataPersistenceManager.FileNamePrefix_RemoteEx) || DataSender.getInstance().isInvalidTask(taskId))
                     throw new Exception("Not submitted, status " + StatusMachine.Instance.Status);
                 Console.WriteLine("Submitted");
                 exitCode = 0;
