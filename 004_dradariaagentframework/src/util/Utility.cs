@@ -64,6 +64,18 @@ namespace dradaria.agent.framework.util
         }
 
         /// <summary>
+        /// A WMI time ("yyyyMMddHHmmss.ffffff+UUU", the machine's local time and its offset) in
+        /// the form above, keeping that local time; "" when the text is no WMI time.
+        /// </summary>
+        public static string FormatTimeString(string wmiTime)
+        {
+            DateTime time;
+            if (wmiTime == null || wmiTime.Length < 14 || !DateTime.TryParseExact(wmiTime.Substring(0, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+                return string.Empty;
+            return FormatTimeString(time);
+        }
+
+        /// <summary>
         /// Whole seconds from the local time given in ticks until now (a task's DataDelay).
         /// </summary>
         public static long getElapsedTime(long ticks)
@@ -208,6 +220,20 @@ namespace dradaria.agent.framework.util
             string path = Path.Combine(ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent ? GetTempFolder() : GetRepositoryFolder(), "GenericFiles.xml");
             File.Delete(path);
             return path;
+        }
+
+        /// <summary>
+        /// A number with the given decimals (3.46 with 0 gives "3"), in the current culture, the one
+        /// ThresholdEngine reads cooked values in.
+        /// </summary>
+        public static string GetFormattedDouble(double value, int decimals)
+        {
+            return value.ToString("F" + decimals, CultureInfo.CurrentCulture);
+        }
+
+        public static string GetFormattedFloat(float value, int decimals)
+        {
+            return GetFormattedDouble(value, decimals);
         }
     }
 }
