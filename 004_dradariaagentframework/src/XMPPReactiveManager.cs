@@ -46,10 +46,14 @@ namespace dradaria.agent.framework
                 {
                     // Registering a second channel with the same name throws, which is why
                     // construction happens only once through Instance.
-                    ipcChannel = new IpcClientChannel("reactive", null);
+                    // The binary formatter is the provider a null one stands for (Mono does not
+                    // take null).
+                    ipcChannel = new IpcClientChannel("reactive", new BinaryClientFormatterSinkProvider());
                     // The second argument asks for a secured channel, so the helper's server
-                    // channel must also be secured or calls will fail.
-                    ChannelServices.RegisterChannel(ipcChannel, true);
+                    // channel must also be secured or calls will fail. Mono's channel is not
+                    // securable and refuses it (the type is tested at run time: the reference
+                    // assembly's type is securable).
+                    ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
    
                     //Access remoting object
                     remotingObject = (IXMPPReactiveInterface)Activator.GetObject(

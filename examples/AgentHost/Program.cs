@@ -12,13 +12,14 @@ using dradaria.agent.framework.rpc;
 using dradaria.agent.framework.serverproxy;
 using dradaria.agent.framework.StateEvaluation;
 using dradaria.agent.framework.util;
+using dradaria.agent.framework.xmpp;
 
 namespace dradaria.agent.AgentHost
 {
     /// <summary>
     /// The agent service's part for one task: starts the framework's services, loads the module
     /// that the server's module list gives for the service, runs the task, evaluates its result
-    /// against the thresholds and submits it.
+    /// against the thresholds and submits it. With no arguments it runs the push channel.
     ///   AgentHost.exe serviceId taskId [name=value]... [threshold:ScanDetail=state:low:high]...
     ///                 [threshold:ScanDetail=state:[!]match|startWith|endWith|contain:text]...
     /// </summary>
@@ -28,6 +29,8 @@ namespace dradaria.agent.AgentHost
 
         public static int Main(string[] args)
         {
+            if (args.Length == 0)
+                return RunService();
             int serviceId = int.Parse(args[0]);
             int taskId = int.Parse(args[1]);
             Hashtable taskParameter = new Hashtable();
@@ -125,6 +128,36 @@ namespace dradaria.agent.AgentHost
                 StatusMachine.Instance.Stop();
             }
             return exitCode;
+        }
+
+        /// <summary>
+        /// The service's part with no task: the framework's services and the XMPP push channel,
+        /// whose session id pushes go to StatusMachine, until the channel shuts down (the
+        /// server's Shutdown message).
+        /// </summary>
+        private static int RunService()
+        {
+            Console.WriteLine("Appliance {0}, server {1}://{2}:{3}", ApplianceConfig.Instance.ApplianceID, ServerConfig.Instance.Protocol, ServerConfig.Instance.ServerIP, ServerConfig.Instance.Port);
+            CriticalThreads.Instance.Start();
+            StatusMachine.Instance.Start();
+            // The code drops the maintenance service applied while the agent was stopped
+            List<Dictionary<string, string>> codeDrops = CodeDrop.CollectCodeDropResults(Logger);
+            if (codeDrops.Count > 0)
+                CodeDrop.SubmitCodeDropResults(codeDrops, Logger);
+
+            string reason = null;
+            ManualResetEvent shutdown = new ManualResetEvent(false);
+            IXMPPEvents events = HttpBindClient.Instance.GetXMPPEventHandler();
+            events.NewSessionIdReceived += StatusMachine.Instance.NewSessionIdReceivedOverXMPP;
+            events.XmppShutdown += message => { if (reason == null) reason = message; shutdown.Set(); };
+            HttpBindClient.Instance.Start();
+            shutdown.WaitOne();
+            Console.WriteLine("XMPP shutdown: {0}", reason);
+            HttpBindClient.Instance.Stop();
+            // The agent's threads end on Stop
+            StatusMachine.Instance.Status = AgentStatus.Stop;
+            StatusMachine.Instance.Stop();
+            return 0;
         }
     }
 }

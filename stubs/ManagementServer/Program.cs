@@ -20,7 +20,7 @@ using dradaria.agent.framework.util;
 
 namespace ManagementServer
 {
-    class Program
+    partial class Program
     {
         const string Ns = "http://www.branovik.com/mickey";
         const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
@@ -79,6 +79,10 @@ namespace ManagementServer
                 if (ctx.Request.HttpMethod == "GET")
                 {
                     ServeFile(ctx);
+                }
+                else if (ctx.Request.Url.AbsolutePath.StartsWith("/http-bind"))
+                {
+                    Bosh(ctx);
                 }
                 else
                 {

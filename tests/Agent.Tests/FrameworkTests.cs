@@ -673,7 +673,7 @@ namespace Agent.Tests
             Assert.True(WaitFor(() => StatusMachine.Instance.Status == AgentStatus.Normal, 30), "agent status " + StatusMachine.Instance.Status);
         }
 
-        private static bool WaitFor(Func<bool> condition, int seconds)
+        internal static bool WaitFor(Func<bool> condition, int seconds)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
@@ -1176,6 +1176,264 @@ namespace Agent.Tests
 
             Assert.Equal(kept, File.Exists(path));
             File.Delete(path);
+        }
+    }
+}
+
+namespace Agent.Tests
+{
+    using System.Diagnostics;
+    using System.Text.RegularExpressions;
+    using System.Threading;
+    using dradaria.agent.framework.rpc;
+    using Ionic.Zip;
+
+    /// <summary>
+    /// examples/AgentHost run with no task, as the agent service runs: a copy of the binaries in
+    /// "Windows Agent/bin" (the install layout FileSubmit collects from), logged in to the
+    /// management server stand-in's connection manager as appliance 101. The programs it starts
+    /// share a temporary folder (TMPDIR), where the reactive helper's IPC channel lives.
+    /// </summary>
+    internal sealed class AgentService : IDisposable
+    {
+        public readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "AgentService-" + Guid.NewGuid().ToString("N"))).FullName;
+        public readonly StringBuilder Output = new StringBuilder();
+        public Process Host;
+        private readonly string server;
+        private readonly HashSet<string> before;
+        private readonly List<Process> programs = new List<Process>();
+        private int pushes;
+
+        public AgentService(string serverFolder)
+        {
+            server = serverFolder;
+            before = new HashSet<string>(Directory.GetFiles(Path.Combine(server, "received")));
+            string bin = Directory.CreateDirectory(Path.Combine(Agent, "bin")).FullName;
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => Regex.IsMatch(f, @"\.(dll|exe|config)$")))
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            Directory.CreateDirectory(Path.Combine(Agent, "Temp"));
+            Directory.CreateDirectory(Path.Combine(Agent, "config"));
+            Directory.CreateDirectory(Path.Combine(Root, "tmp"));
+            int port = ServerConfig.Instance.Port;
+            File.WriteAllText(Path.Combine(Agent, "config", "ServerConfig.xml"), "<ServerConfig><Protocol>http</Protocol><ServerIP>127.0.0.1</ServerIP><Port>" + port + "</Port></ServerConfig>");
+            File.WriteAllText(Path.Combine(Agent, "config", "DiscoveryConfig.xml"), "<DiscoveryConfig><AssetDiscoApplianceID>102</AssetDiscoApplianceID></DiscoveryConfig>");
+            File.WriteAllText(Path.Combine(Agent, "config", "ApplianceConfig.xml"), "<ApplianceConfig><ApplianceID>101</ApplianceID><LogLevel>5</LogLevel><IsManaged>true</IsManaged>"
+                + "<PasswordEncrypt>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("xmpp secret")) + "</PasswordEncrypt><XMPPHeartBeat>1</XMPPHeartBeat>"
+                + "<DirectBoshUrlScheme1>http</DirectBoshUrlScheme1><DirectBoshPort1>" + port + "</DirectBoshPort1>"
+                + "<DirectBoshUrlScheme2>http</DirectBoshUrlScheme2><DirectBoshPort2>" + port + "</DirectBoshPort2>"
+                + "<XMPPInitialReconnectDelay>6</XMPPInitialReconnectDelay><XMPPMaxReconnectDelay>6</XMPPMaxReconnectDelay></ApplianceConfig>");
+            File.WriteAllText(Path.Combine(server, "xmpp-users.txt"), "101 xmpp secret\n");
+            Directory.CreateDirectory(Path.Combine(server, "push"));
+        }
+
+        public string Agent
+        {
+            get { return Path.Combine(Root, "Windows Agent"); }
+        }
+
+        /// <summary>
+        /// A program of the binaries' folder under mono; its output lines go to Output.
+        /// </summary>
+        public Process Start(string program)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Agent, "bin", program) + "\"");
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["TMPDIR"] = Path.Combine(Root, "tmp");
+            Process process = Process.Start(info);
+            process.OutputDataReceived += (sender, e) => { lock (Output) Output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            programs.Add(process);
+            return process;
+        }
+
+        /// <summary>
+        /// The host, once the server has the hello of its login.
+        /// </summary>
+        public void StartHost()
+        {
+            Host = Start("AgentHost.exe");
+            Assert.True(ServerLinkTests.WaitFor(() => Received("XMPPMessage", "hello-") != null, 30), "no login: " + Output);
+        }
+
+        public bool Printed(string text)
+        {
+            lock (Output)
+                return Output.ToString().Contains(text);
+        }
+
+        /// <summary>
+        /// A message body for the server to push, whole before it is in push/.
+        /// </summary>
+        public void Push(int messageId, params string[] parameters)
+        {
+            string file = Path.Combine(server, "push", (++pushes).ToString("D3") + ".xml");
+            File.WriteAllText(file + ".tmp", "<request><messageid>" + messageId + "</messageid><parameters>"
+                + string.Concat(parameters.Select(p => "<parameter><name>" + p.Split('=')[0] + "</name><value>" + p.Split('=')[1] + "</value></parameter>")) + "</parameters></request>");
+            File.Move(file + ".tmp", file);
+        }
+
+        /// <summary>
+        /// The first file the server received since this service was made, of that operation and
+        /// matching the pattern.
+        /// </summary>
+        public string Received(string operation, string pattern)
+        {
+            return Directory.GetFiles(Path.Combine(server, "received"), operation + "_*.xml").OrderBy(f => f)
+                .FirstOrDefault(f => !before.Contains(f) && Regex.IsMatch(File.ReadAllText(f), pattern));
+        }
+
+        /// <summary>
+        /// The zip an ApplianceLogSubmit of that log type carried, entry name to text.
+        /// </summary>
+        public Dictionary<string, string> Log(string logType)
+        {
+            string submit = null;
+            Assert.True(ServerLinkTests.WaitFor(() => (submit = Received("ApplianceLogSubmit", "<logType[^>]*>" + logType + "</logType>")) != null, 30), "no " + logType + " log");
+            byte[] zip = Convert.FromBase64String(Regex.Match(File.ReadAllText(submit), "<contents[^>]*>([^<]*)</contents>").Groups[1].Value);
+            using (ZipFile archive = ZipFile.Read(new MemoryStream(zip)))
+                return archive.Entries.Where(e => !e.IsDirectory).ToDictionary(e => e.FileName, e => new StreamReader(e.OpenReader()).ReadToEnd());
+        }
+
+        public string AgentLog()
+        {
+            using (FileStream log = new FileStream(Path.Combine(Agent, "log", "agent.log"), FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
+                return new StreamReader(log).ReadToEnd();
+        }
+
+        public void Dispose()
+        {
+            foreach (Process process in programs.Where(p => !p.HasExited))
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+            foreach (string file in Directory.GetFiles(Path.Combine(server, "push")))
+                File.Delete(file);
+            Directory.Delete(Root, true);
+        }
+    }
+
+    /// <summary>
+    /// The XMPP push channel (004 xmpp/) as the agent service runs it (examples/AgentHost with no
+    /// task), against the BOSH connection manager of the management server stand-in.
+    /// </summary>
+    [Collection("ServerLink")]
+    public class AgentServiceTests
+    {
+        private readonly ManagementServerFixture server;
+
+        public AgentServiceTests(ManagementServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void TheChannelLogsInBeatsAndAcksAndAPushedSessionIdIsTheOneTheNextSoapCallUses()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                service.StartHost();
+                Assert.True(ServerLinkTests.WaitFor(() => service.Received("XMPPMessage", "Heart Beat") != null, 10));
+                AgentStatus status;
+                int sessionId = ServerProxy.Instance.SessionHello(ServerProxyType.ScanTask, out status);
+
+                service.Push(4, "applianceid=101", "sessionid=" + sessionId);
+                service.Push(6, "logtype=config");
+
+                Assert.True(ServerLinkTests.WaitFor(() => service.Received("XMPPMessage", "<ack><sequencenumber>\\d+</sequencenumber><applianceid>101</applianceid></ack>") != null, 20));
+                Assert.True(service.Log("logs").Count > 0);
+                Assert.Matches("<sessionID[^>]*>" + sessionId + "</sessionID>", File.ReadAllText(service.Received("ApplianceLogSubmit", "<logType[^>]*>logs</logType>")));
+            }
+        }
+
+        [Fact]
+        public void AFileRetrievalUploadsTheAgentsLogAndConfigAndATypeNotOnThisMachineAnError()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                service.StartHost();
+                service.Push(6, "logtype=all", "logtype=agent-MspBackup");
+
+                Dictionary<string, string> logs = service.Log("logs");
+                Assert.Contains(logs.Keys, name => name.EndsWith("Windows Agent/log/agent.log"));
+                Assert.Contains("<ApplianceID>101</ApplianceID>", logs.Single(entry => entry.Key.EndsWith("Windows Agent/config/ApplianceConfig.xml")).Value);
+                Assert.Contains("Unrecognized log type: MspBackup", service.Log("MspBackup")["retrieval_error.txt"]);
+            }
+        }
+
+        [Fact]
+        public void ACodeDropIsDownloadedUnpackedAndTriggeredAndTheAppliedOnesAreReportedAtStart()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                string id = "CD-" + Guid.NewGuid().ToString("N");
+                // CodeDrop names the folder Config: on Linux not the config folder
+                Directory.CreateDirectory(Path.Combine(service.Agent, "Config", "AppliedCodeDrops"));
+                File.WriteAllText(Path.Combine(service.Agent, "Config", "AppliedCodeDrops", "Codedrop1.xml"), "<CodeDropStats><CodeDropID>" + id
+                    + "</CodeDropID><CodeDropFileName>Codedrop1.zip</CodeDropFileName><FinalStatus>Success</FinalStatus><ApplyTime>2024-01-09 10:00:00</ApplyTime></CodeDropStats>");
+                string name = id + ".zip";
+                Directory.CreateDirectory(Path.Combine(server.Folder, "download"));
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.AddEntry("fix.txt", id);
+                    zip.Save(Path.Combine(server.Folder, "download", name));
+                }
+                string temp = Directory.CreateDirectory(Path.Combine(service.Agent, "Temp", "CodeDropTmp")).FullName;
+                bool triggered = false;
+                using (FileSystemWatcher watcher = new FileSystemWatcher(temp, "agent.codedrop"))
+                {
+                    watcher.Created += (sender, e) => triggered = true;
+                    watcher.EnableRaisingEvents = true;
+
+                    service.StartHost();
+                    string submit = null;
+                    Assert.True(ServerLinkTests.WaitFor(() => (submit = service.Received("AssetDiscoJobSubmit2", id)) != null, 20));
+                    Assert.Contains("codedropresults", File.ReadAllText(submit));
+                    service.Push(10, "downloadDir=" + name);
+
+                    Assert.True(ServerLinkTests.WaitFor(() => triggered, 20));
+                }
+                Assert.Equal(id, File.ReadAllText(Path.Combine(temp, "fix.txt")));
+            }
+        }
+
+        [Fact]
+        public void AStoppedServerIsLoggedInToAgainOnceItIsBackAndShutdownEndsTheHost()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                service.StartHost();
+                string firstLogin = service.Received("XMPPMessage", "hello-");
+                server.Stop();
+                try
+                {
+                    Assert.True(ServerLinkTests.WaitFor(() => service.AgentLog().Contains("not sent"), 20));
+                }
+                finally
+                {
+                    server.Start();
+                }
+                Assert.True(ServerLinkTests.WaitFor(() => service.Received("XMPPMessage", "hello-(?!" + Regex.Match(File.ReadAllText(firstLogin), "hello-(\\w+)").Groups[1].Value + ")") != null, 60));
+
+                service.Push(3);
+                Assert.True(service.Host.WaitForExit(20000));
+                service.Host.WaitForExit();
+                Assert.Equal(0, service.Host.ExitCode);
+                Assert.True(service.Printed("XMPP shutdown: <request><messageid>3</messageid>"));
+            }
+        }
+
+        [Fact]
+        public void TheLoginGivesTheReactiveHelperTheWebsocketProtocol()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                service.Start("BrabeTo.exe");
+                Assert.True(ServerLinkTests.WaitFor(() => service.Printed("Reactive helper on"), 30));
+                service.StartHost();
+                Assert.True(ServerLinkTests.WaitFor(() => service.Printed("UpdateWebsocketProtocol dradaria.agent.ReactiveManagement.UpdateWebsocketProtocol ws"), 20));
+            }
         }
     }
 }

@@ -47,6 +47,34 @@ namespace dradaria.agent.framework.util
         }
 
         /// <summary>
+        /// The reactive helper's folder (Reactive, its bin holds BrabeTo.exe), beside the
+        /// appliance base directory.
+        /// </summary>
+        public static string GetReactiveFolder()
+        {
+            return Path.Combine(Path.GetDirectoryName(ApplianceBaseDirectory), "Reactive");
+        }
+
+        /// <summary>
+        /// The log and config folders of the MSP agent (service MspAgent) under the common
+        /// application data folder.
+        /// </summary>
+        public static string GetMSPALogFolder()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MspAgent", Keys.AgentLogDirectory);
+        }
+
+        public static string GetMSPAConfigFolder()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MspAgent", Keys.AgentConfigDirectory);
+        }
+
+        public static string Base64Encode(string text)
+        {
+            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
         /// Local time now as Keys.DATE_FORMAT_STRING ("yyyy-MM-dd HH:mm:ss"), the form of
         /// LocalScanTime.
         /// </summary>

@@ -247,9 +247,9 @@ namespace dradaria.agent.framework.xmpp
 
                 stopProcessingApplicationMessages = true;
 
-                lock (msgQueue)
+                lock (messageQLock)
                 {
-                    System.Threading.Monitor.PulseAll(msgQueue);
+                    System.Threading.Monitor.PulseAll(messageQLock);
                 }
 
                 msgQueue.Clear();
@@ -512,8 +512,8 @@ namespace dradaria.agent.framework.xmpp
 
             while (true)
             {
-                // The stop flag is checked only between messages. A thread blocked in the Wait
-                // below wakes only when messageQLock is pulsed.
+                // The stop flag is checked between messages and by the Wait below, which Stop
+                // wakes by pulsing messageQLock.
                 if (stopProcessingApplicationMessages )
                 {
                     if (Logger.IsInfoEnabled)
@@ -522,7 +522,7 @@ namespace dradaria.agent.framework.xmpp
                 }
                 lock (messageQLock)
                 {
-                    while (msgQueue.Count == 0 )
+                    while (msgQueue.Count == 0 && !stopProcessingApplicationMessages)
                     {
                         // A loop rather than an if, because a pulse does not guarantee an item is
                         // present.

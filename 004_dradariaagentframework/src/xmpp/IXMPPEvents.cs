@@ -6,7 +6,7 @@ namespace dradaria.agent.framework.xmpp
         /// Handlers are raised by the On methods below, so subscribers must attach before messages
         /// arrive.
         /// </summary>
-        event XMPPEvents.NewSessionIdReceivedOverXMPPEventHandler NewSessionIdReceived;
+        event NewSessionIdReceivedOverXMPPEventHandler NewSessionIdReceived;
         event XMPPEvents.ReactiveManagementXMPPHandler reactiveXmppUpdate;
         event XMPPEvents.RefreshPatchApprovalsHandler RefreshPatchApprovals;
         event XMPPEvents.XMPPCheckConfigMessageReceivedEventHandler XMPPCheckConfigMessageReceived;

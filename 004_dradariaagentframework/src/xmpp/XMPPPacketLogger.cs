@@ -84,8 +84,8 @@ namespace dradaria.agent.framework.xmpp
                 
                 lock (qLock)
                 {
-                    // Stop is checked only when the thread wakes, so it ends after the next queued
-                    // entry rather than at once.
+                    // Stop is checked each time the thread wakes, at the latest a second after
+                    // the agent stops.
                     if (StatusMachine.Instance.Status == AgentStatus.Stop)
                     {
                         if (logger != null)
@@ -95,9 +95,10 @@ namespace dradaria.agent.framework.xmpp
                         logQueue.Clear(); // clear queue
                         break;
                     }
-                    while (logQueue.Count == 0)
+                    if (logQueue.Count == 0)
                     {
-                        Monitor.Wait(qLock);
+                        Monitor.Wait(qLock, 1000);
+                        continue;
                     }
                 }
 
