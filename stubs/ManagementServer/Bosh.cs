@@ -76,7 +76,7 @@ namespace ManagementServer
                 {
                     string saved = Path.Combine(folder, "received", "XMPP" + char.ToUpper(stanza.LocalName[0]) + stanza.LocalName.Substring(1) + "_" + Interlocked.Increment(ref received) + ".xml");
                     File.WriteAllText(saved, stanza.OuterXml);
-                    Console.WriteLine("BOSH {0}: {1}", session.User, stanza.InnerText);
+                    Console.WriteLine("BOSH {0}: {1} {2}", session.User, stanza.LocalName, stanza.InnerXml);
                     hello |= stanza.InnerText.StartsWith("hello-");
                 }
             }

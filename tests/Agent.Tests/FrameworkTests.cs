@@ -1186,6 +1186,7 @@ namespace Agent.Tests
     using System.Text.RegularExpressions;
     using System.Threading;
     using dradaria.agent.framework.rpc;
+    using dradaria.agent.framework.xmpp;
     using Ionic.Zip;
 
     /// <summary>
@@ -1422,6 +1423,27 @@ namespace Agent.Tests
                 Assert.Equal(0, service.Host.ExitCode);
                 Assert.True(service.Printed("XMPP shutdown: <request><messageid>3</messageid>"));
             }
+            // The test process's own link, which the outage broke, is back for the other tests
+            Assert.True(ServerLinkTests.WaitFor(() => StatusMachine.Instance.Status == AgentStatus.Normal, 40));
+            Assert.True(ServerLinkTests.WaitFor(() => ServerProxy.Instance.GetConfig(new[] { "AgentCaching" }) != null, 10));
+        }
+
+        /// <summary>
+        /// Only ncentral's messages are taken; a message from anyone else is dropped whole.
+        /// </summary>
+        [Fact]
+        public void AMessageFromAnotherSenderThanTheServerIsNotHandled()
+        {
+            List<int> sessions = new List<int>();
+            XMPPEvents events = new XMPPEvents(new AgentLog(LogManager.GetLogger(typeof(AgentServiceTests))));
+            events.NewSessionIdReceived += (applianceId, sessionId) => sessions.Add(sessionId);
+            string body = Convert.ToBase64String(Encoding.UTF8.GetBytes("<request><messageid>4</messageid><parameters><parameter><name>applianceid</name><value>101</value></parameter>"
+                + "<parameter><name>sessionid</name><value>55</value></parameter></parameters></request>"));
+
+            events.OnMessage("<body xmlns='http://jabber.org/protocol/httpbind'><message from='someone@localhost/x'><body>" + body + "</body></message></body>");
+            Assert.Empty(sessions);
+            events.OnMessage("<body xmlns='http://jabber.org/protocol/httpbind'><message from='ncentral@localhost/Smack'><body>" + body + "</body></message></body>");
+            Assert.Equal(new[] { 55 }, sessions);
         }
 
         [Fact]
