@@ -15,13 +15,14 @@ using dradaria.agent.framework.rpc;
 using dradaria.agent.framework.serverproxy;
 using dradaria.agent.framework.StateEvaluation;
 using dradaria.agent.framework.util;
+using dradaria.agent.framework.xmpp;
 
 namespace dradaria.agent.AgentHost
 {
     /// <summary>
     /// The agent service's part for one task: starts the framework's services, loads the module
     /// that the server's module list gives for the service, runs the task, evaluates its result
-    /// against the thresholds and submits it.
+    /// against the thresholds and submits it. With no arguments it runs the push channel.
     ///   AgentHost.exe serviceId taskId [name=value]... [threshold:ScanDetail=state:low:high]...
     ///                 [threshold:ScanDetail=state:[!]match|startWith|endWith|contain:text]...
     ///                 [type:RemoteExecutionType]
@@ -32,8 +33,8 @@ namespace dradaria.agent.AgentHost
 
         public static int Main(string[] args)
         {
-            if (args.Length == 0 && ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.probe)
-                return RunProbe();
+            if (args.Length == 0)
+                return RunService();
             int serviceId = int.Parse(args[0]);
             int taskId = int.Parse(args[1]);
             Hashtable taskParameter = new Hashtable();
@@ -146,21 +147,43 @@ namespace dradaria.agent.AgentHost
         }
 
         /// <summary>
-        /// A probe's service: the framework's services and the probe repository that the agents of
-        /// its site download from, on the port ProbeRepositoryConfig.xml gives (else
-        /// APCRemotingChannel's), until it is killed.
+        /// The service's part with no task: the framework's services and the XMPP push channel,
+        /// whose session id pushes go to StatusMachine, until the channel shuts down (the
+        /// server's Shutdown message). A probe also serves the repository that the agents of its
+        /// site download from, on the port ProbeRepositoryConfig.xml gives (else
+        /// APCRemotingChannel's).
         /// </summary>
-        private static int RunProbe()
+        private static int RunService()
         {
+            Console.WriteLine("Appliance {0}, server {1}://{2}:{3}", ApplianceConfig.Instance.ApplianceID, ServerConfig.Instance.Protocol, ServerConfig.Instance.ServerIP, ServerConfig.Instance.Port);
             CriticalThreads.Instance.Start();
             StatusMachine.Instance.Start();
             SISClient.Instance.Start();
             ThirdPartySISClient.Instance.Start();
-            if (ProbeRepositoryConfig.Instance.Port > 0)
-                APCRemotingChannel.Instance.Port = ProbeRepositoryConfig.Instance.Port;
-            ProbeRepositoryMaintenance.Instance.Init();
-            Console.WriteLine("Probe repository of appliance {0} on port {1}", ApplianceConfig.Instance.ApplianceID, APCRemotingChannel.Instance.Port);
-            Thread.Sleep(Timeout.Infinite);
+            if (ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.probe)
+            {
+                if (ProbeRepositoryConfig.Instance.Port > 0)
+                    APCRemotingChannel.Instance.Port = ProbeRepositoryConfig.Instance.Port;
+                ProbeRepositoryMaintenance.Instance.Init();
+                Console.WriteLine("Probe repository of appliance {0} on port {1}", ApplianceConfig.Instance.ApplianceID, APCRemotingChannel.Instance.Port);
+            }
+            // The code drops the maintenance service applied while the agent was stopped
+            List<Dictionary<string, string>> codeDrops = CodeDrop.CollectCodeDropResults(Logger);
+            if (codeDrops.Count > 0)
+                CodeDrop.SubmitCodeDropResults(codeDrops, Logger);
+
+            string reason = null;
+            ManualResetEvent shutdown = new ManualResetEvent(false);
+            IXMPPEvents events = HttpBindClient.Instance.GetXMPPEventHandler();
+            events.NewSessionIdReceived += StatusMachine.Instance.NewSessionIdReceivedOverXMPP;
+            events.XmppShutdown += message => { if (reason == null) reason = message; shutdown.Set(); };
+            HttpBindClient.Instance.Start();
+            shutdown.WaitOne();
+            Console.WriteLine("XMPP shutdown: {0}", reason);
+            HttpBindClient.Instance.Stop();
+            // The agent's threads end on Stop
+            StatusMachine.Instance.Status = AgentStatus.Stop;
+            StatusMachine.Instance.Stop();
             return 0;
         }
     }
