@@ -165,6 +165,7 @@ namespace dradaria.agent.AgentHost
                 if (ProbeRepositoryConfig.Instance.Port > 0)
                     APCRemotingChannel.Instance.Port = ProbeRepositoryConfig.Instance.Port;
                 ProbeRepositoryMaintenance.Instance.Init();
+                QuavoTiaCache.Instance.InitAsync();
                 Console.WriteLine("Probe repository of appliance {0} on port {1}", ApplianceConfig.Instance.ApplianceID, APCRemotingChannel.Instance.Port);
             }
             // The code drops the maintenance service applied while the agent was stopped

@@ -1545,7 +1545,20 @@ namespace Agent.Tests
 
         private ProbeRepositoryEndpoint Start(int index, ManualResetEvent started)
         {
-            string bin = Path.Combine(ProbeFolder(index), "bin"), config = Path.Combine(ProbeFolder(index), "config");
+            int port = FreePort();
+            string key = (201 + index).ToString();
+            processes.Add(StartProbe(ProbeFolder(index), key, port, "", started));
+            // Probes are told apart by host: both listen on every loopback address
+            return new ProbeRepositoryEndpoint("127.0.0." + (index + 1), port, key);
+        }
+
+        /// <summary>
+        /// AgentHost as a probe's service in folder, as appliance key with these settings added to its
+        /// ApplianceConfig.xml; started is set once its repository listens on port.
+        /// </summary>
+        internal static Process StartProbe(string folder, string key, int port, string settings, ManualResetEvent started)
+        {
+            string bin = Path.Combine(folder, "bin"), config = Path.Combine(folder, "config");
             Directory.CreateDirectory(bin);
             Directory.CreateDirectory(config);
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
@@ -1553,9 +1566,7 @@ namespace Agent.Tests
                 if (file.EndsWith(".dll") || file.EndsWith("AgentHost.exe") || file.EndsWith("log4net.config"))
                     File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
             }
-            int port = FreePort();
-            string key = (201 + index).ToString();
-            File.WriteAllText(Path.Combine(config, "ApplianceConfig.xml"), "<ApplianceConfig><ApplianceID>" + key + "</ApplianceID><DeployType>probe</DeployType><SISServerURL>" + SisUrl + "</SISServerURL></ApplianceConfig>");
+            File.WriteAllText(Path.Combine(config, "ApplianceConfig.xml"), "<ApplianceConfig><ApplianceID>" + key + "</ApplianceID><DeployType>probe</DeployType><SISServerURL>" + SisUrl + "</SISServerURL>" + settings + "</ApplianceConfig>");
             File.WriteAllText(Path.Combine(config, "ServerConfig.xml"), "<ServerConfig><Protocol>http</Protocol><ServerIP>127.0.0.1</ServerIP><Port>" + ServerConfig.Instance.Port + "</Port></ServerConfig>");
             File.WriteAllText(Path.Combine(config, "ProbeRepositoryConfig.xml"), "<ProbeRepositoryConfig><Port>" + port + "</Port></ProbeRepositoryConfig>");
 
@@ -1563,11 +1574,9 @@ namespace Agent.Tests
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             Process probe = Process.Start(info);
-            processes.Add(probe);
             probe.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Probe repository of appliance")) started.Set(); };
             probe.BeginOutputReadLine();
-            // Probes are told apart by host: both listen on every loopback address
-            return new ProbeRepositoryEndpoint("127.0.0." + (index + 1), port, key);
+            return probe;
         }
 
         public void Dispose()
@@ -2099,6 +2108,232 @@ namespace Agent.Tests
                 Assert.True(ServerLinkTests.WaitFor(() => service.Printed("Reactive helper on"), 30));
                 service.StartHost();
                 Assert.True(ServerLinkTests.WaitFor(() => service.Printed("UpdateWebsocketProtocol dradaria.agent.ReactiveManagement.UpdateWebsocketProtocol ws"), 20));
+            }
+        }
+    }
+}
+
+namespace Agent.Tests
+{
+    using System.Diagnostics;
+    using System.Threading;
+    using System.Xml.Serialization;
+    using dradaria.agent.framework.cache;
+    using dradaria.agent.framework.Communication.APC.ClientSide;
+    using dradaria.agent.framework.Communication.DataStructures;
+
+    /// <summary>
+    /// A probe (AgentHost as its service, ProbeFixture.StartProbe) with the installer caches of 004
+    /// cache/, as appliance 201 logged in to the ServerLink stand-in, which names the agent to cache
+    /// in its AgentCaching setting (config.xml), serves the files from its folder and pushes the
+    /// messages put in push/.
+    /// </summary>
+    internal sealed class CacheProbe : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "CacheProbe-" + Guid.NewGuid().ToString("N"));
+        public readonly int Port = ProbeFixture.FreePort();
+        public readonly string Server;
+        private Process process;
+        private int pushes;
+
+        public CacheProbe(string serverFolder)
+        {
+            Server = serverFolder;
+        }
+
+        public void Start(string settings = "")
+        {
+            File.AppendAllText(Path.Combine(Server, "xmpp-users.txt"), "201 cache secret\n");
+            Directory.CreateDirectory(Path.Combine(Server, "push"));
+            int port = ServerConfig.Instance.Port;
+            ManualResetEvent started = new ManualResetEvent(false);
+            process = ProbeFixture.StartProbe(Folder, "201", Port, settings + "<IsManaged>true</IsManaged><PasswordEncrypt>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("cache secret")) + "</PasswordEncrypt>"
+                + "<DirectBoshUrlScheme1>http</DirectBoshUrlScheme1><DirectBoshPort1>" + port + "</DirectBoshPort1><DirectBoshUrlScheme2>http</DirectBoshUrlScheme2><DirectBoshPort2>" + port + "</DirectBoshPort2>", started);
+            Assert.True(started.WaitOne(60000), "the probe did not start");
+        }
+
+        /// <summary>
+        /// A file of random bytes at path under the server's folder.
+        /// </summary>
+        public string ServerFile(string path, int size = 1000)
+        {
+            string file = Path.Combine(Server, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            byte[] bytes = new byte[size];
+            new Random().NextBytes(bytes);
+            File.WriteAllBytes(file, bytes);
+            return file;
+        }
+
+        /// <summary>
+        /// An agent installer of that version that the server serves, described as the server names it.
+        /// </summary>
+        public FileDescription Serve(string version)
+        {
+            string file = ServerFile(Path.Combine("download", "agent", version, Utility.GetAgentInstallerName()));
+            return new FileDescription(Utility.GetAgentInstallerName()) { Version = version, DownloadUri = "download/agent/" + version, Size = 1000, Checksum = SHA1Helper.ComputeFileChecksum(file, null) };
+        }
+
+        public static T_Config Setting(string key, object value)
+        {
+            return new T_Config { Key1 = key, Values = new[] { value.ToString() } };
+        }
+
+        /// <summary>
+        /// The server's AgentCaching setting: the agent fd describes, and more.
+        /// </summary>
+        public void Name(FileDescription fd, params T_Config[] more)
+        {
+            T_Config[] agent = { Setting("Version", fd.Version), Setting("DownloadURI", fd.DownloadUri), Setting("SHA1Digest", fd.Checksum), Setting("Filename", fd.ResourcePath), Setting("Filesize", fd.Size), Setting("VerifySizeAndChecksum", true) };
+            using (FileStream file = File.Create(Path.Combine(Server, "config.xml")))
+                new XmlSerializer(typeof(T_Config[])).Serialize(file, new[] { new T_Config { Key1 = "AgentCaching", ComplexValues = agent.Concat(more).ToArray() } });
+        }
+
+        public void PushVersion(string version)
+        {
+            string file = Path.Combine(Server, "push", "cache" + (++pushes).ToString("D3") + ".xml");
+            File.WriteAllText(file + ".tmp", "<request><messageid>1</messageid><parameters><parameter><name>Installation: Deployment Product Version</name><value>" + version + "</value></parameter></parameters></request>");
+            File.Move(file + ".tmp", file);
+        }
+
+        /// <summary>
+        /// The probe's QuavoTia cache folder of that version.
+        /// </summary>
+        public string Cache(string version)
+        {
+            return Path.Combine(Folder, "Repository", "quavotia", version);
+        }
+
+        public static bool Same(string file, string copy)
+        {
+            return File.Exists(copy) && File.ReadAllBytes(file).SequenceEqual(File.ReadAllBytes(copy));
+        }
+
+        public void Dispose()
+        {
+            if (process != null && !process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+            File.Delete(Path.Combine(Server, "config.xml"));
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    /// <summary>
+    /// The agent installers a probe keeps for its site (QuavoTiaCache, NAPreInstallerCache,
+    /// AgentAssetImageCache) against the ServerLink stand-in.
+    /// </summary>
+    [Collection("ServerLink")]
+    public class InstallerCacheTests
+    {
+        private readonly ManagementServerFixture server;
+
+        public InstallerCacheTests(ManagementServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void TheProbeCachesTheAgentTheServerNamesOrAnAgentAsksForFollowsPushedVersionsAndKeepsTheSixNewest()
+        {
+            using (CacheProbe probe = new CacheProbe(server.Folder))
+            {
+                FileDescription first = probe.Serve("1.0.0.1");
+                probe.Name(first);
+                probe.Start();
+                string share = Path.Combine(probe.Folder, "NAShare", Utility.GetAgentInstallerName());
+                Assert.True(ServerLinkTests.WaitFor(() => first.IsFileValid(Path.Combine(probe.Cache("1.0.0.1"), first.ResourcePath)) && first.IsFileValid(share), 30));
+
+                // An agent asks for a version the server does not name: the probe fetches it meanwhile
+                FileDescription asked = probe.Serve("1.0.0.2");
+                var handle = AppDomainFactory.LoadInNewDomain(Utility.GetDllPath(typeof(ProbeRepositoryClientCalls)), typeof(ProbeRepositoryClientCalls).FullName);
+                try
+                {
+                    handle.Execute("AllowBranovikChannel", probe.Port, 10000, "201");
+                    Func<RepositoryResourceDownloadInfo> ask = () => handle.Execute<RepositoryResourceDownloadInfo>("GetQuavoTiaResourceDownloadInfo", "127.0.0.1", probe.Port, APCRemotingChannel.Instance.ContractName, asked, 0, 400);
+                    Assert.Equal(DownloadStatus.Queued, ask().Status);
+                    RepositoryResourceDownloadInfo info = default(RepositoryResourceDownloadInfo);
+                    Assert.True(ServerLinkTests.WaitFor(() => (info = ask()).Status == DownloadStatus.Completed, 30));
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(server.Folder, "download", "agent", "1.0.0.2", asked.ResourcePath)).Take(400), info.Block);
+                }
+                finally
+                {
+                    handle.Unload();
+                }
+
+                // The server names a new version and pushes it: 1.0.0.10 is the newest
+                string[] versions = { "1.0.0.3", "1.0.0.4", "1.0.0.5", "1.0.0.6", "1.0.0.7", "1.0.0.10" };
+                foreach (string version in versions)
+                {
+                    FileDescription fd = probe.Serve(version);
+                    probe.Name(fd);
+                    probe.PushVersion(version);
+                    Assert.True(ServerLinkTests.WaitFor(() => fd.IsFileValid(Path.Combine(probe.Cache(version), fd.ResourcePath)), 30), version + " not cached");
+                }
+                Assert.True(ServerLinkTests.WaitFor(() => Directory.GetDirectories(Path.Combine(probe.Folder, "Repository", "quavotia")).Select(Path.GetFileName).OrderBy(v => v).SequenceEqual(versions.OrderBy(v => v)), 10));
+                Assert.True(CacheProbe.Same(Path.Combine(probe.Cache("1.0.0.10"), first.ResourcePath), share));
+                Assert.Contains("<serverVersion><![CDATA[1.0.0.10]]>", File.ReadAllText(Path.Combine(probe.Folder, "config", "ProbeRepositoryConfig.xml")));
+            }
+        }
+
+        /// <summary>
+        /// Their timers first run a minute after the probe's start.
+        /// </summary>
+        [Fact]
+        public void TheProbePullsThePreInstallerAndTheAssetImagesTheServerLists()
+        {
+            using (CacheProbe probe = new CacheProbe(server.Folder))
+            {
+                string preInstaller = probe.ServerFile(Path.Combine("download", "pre", "NAPreInstaller.exe"), 5000);
+                string images = Path.Combine("download", "3.0.0.1", "winnt", "N-central", "Images", "3.0.0.1");
+                string imageA = probe.ServerFile(Path.Combine(images, "img", "a.png")), imageB = probe.ServerFile(Path.Combine(images, "b.png"));
+                File.WriteAllText(Path.Combine(server.Folder, images, "agentAssetImageMap.txt"), "meta:assetlistverison:1\nimg/a.png:00:11\nb.png:22:33\n");
+                File.WriteAllText(Path.Combine(server.Folder, images, "agentAssetImageMap.cat"), "catalog");
+                probe.Name(probe.Serve("3.0.0.1"), CacheProbe.Setting("NAPreInstallerVersion", "3.1"), CacheProbe.Setting("NAPreInstallerDownloadURI", "download/pre/"),
+                    CacheProbe.Setting("NAPreInstallerFilename", "NAPreInstaller.exe"), CacheProbe.Setting("NAPreInstallerFilesize", 5000), CacheProbe.Setting("NAPreInstallerSHA1", SHA1Helper.ComputeFileChecksum(preInstaller, null)));
+                probe.Start("<UseProbeCache>true</UseProbeCache>");
+
+                string cache = probe.Cache("3.0.0.1");
+                Assert.True(ServerLinkTests.WaitFor(() => CacheProbe.Same(preInstaller, Path.Combine(probe.Cache("3.1"), "NAPreInstaller.exe"))
+                    && CacheProbe.Same(imageA, Path.Combine(cache, "img", "a.png")) && CacheProbe.Same(imageB, Path.Combine(cache, "b.png")), 100));
+                Assert.False(File.Exists(Path.Combine(cache, "meta")));
+            }
+        }
+    }
+
+    [Collection("StatePriority")]
+    public class ProbeShareTests
+    {
+        [Fact]
+        public void TheRecordedAgentIsLinkedIntoTheShareInPlaceOfAStaleCopyAndAFileOfAnotherChecksumIsNoValidAgent()
+        {
+            string version = "7.7.7." + new Random().Next(1000);
+            string cached = Utility.GetCachedAgentInstallerPath(version);
+            string share = Path.Combine(Utility.GetProbeShareFolder(), Utility.GetAgentInstallerName());
+            Directory.CreateDirectory(Path.GetDirectoryName(cached));
+            Directory.CreateDirectory(Utility.GetProbeShareFolder());
+            File.WriteAllText(cached, "agent " + version);
+            File.WriteAllText(share, "stale agent");
+            NAPreInstallerChanges changes = new NAPreInstallerChanges(new AgentLog(LogManager.GetLogger(typeof(ProbeShareTests))));
+            try
+            {
+                changes.UpdateCachedAgentData(version);
+                Assert.Equal(cached, ProbeRepositoryConfig.Instance.LatestAgentInstallerPath);
+                Assert.True(changes.IsValidAgent(cached));
+                Assert.False(changes.IsValidAgent(share));
+
+                Assert.True(changes.VerifyAndFixNAShareAgent());
+                Assert.Equal("agent " + version, File.ReadAllText(share));
+                // A link: what the cache's file gets, the share's has
+                File.AppendAllText(cached, "!");
+                Assert.Equal("agent " + version + "!", File.ReadAllText(share));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(cached), true);
+                Directory.Delete(Utility.GetProbeShareFolder(), true);
             }
         }
     }

@@ -128,10 +128,6 @@ namespace dradaria.agent.framework.cache
 
         public QuavoTiaVersion ConvertFileDescriptorToQuavoTiaVersion(ref FileDescription fd)
         {
-            if (_logger.IsDebugEnabled)
-            {
-                _logger.DebugFormat("ConvertFileDescriptorToQuavoTiaVersion:: version:{0} Uri:{1} path:{2} size:{3} checksum:{4}", fd.Version, fd.DownloadUri, fd.ResourcePath, fd.Size, fd.Checksum);
-            }
             if (fd == null)
             {
                 if (_logger.IsErrorEnabled)
@@ -139,6 +135,10 @@ namespace dradaria.agent.framework.cache
                     _logger.Error("ConvertFileDescriptorToQuavoTiaVersion: fd null");
                 }
                 return null;
+            }
+            if (_logger.IsDebugEnabled)
+            {
+                _logger.DebugFormat("ConvertFileDescriptorToQuavoTiaVersion:: version:{0} Uri:{1} path:{2} size:{3} checksum:{4}", fd.Version, fd.DownloadUri, fd.ResourcePath, fd.Size, fd.Checksum);
             }
             bool noGood = string.IsNullOrEmpty(fd.DownloadUri);
             noGood |= string.IsNullOrEmpty(fd.ResourcePath);
@@ -230,6 +230,8 @@ namespace dradaria.agent.framework.cache
                 InitExit();
                 return;
             }
+            // The share's link, which DeleteOldVersionFiles removed, to the server's version
+            new NAPreInstallerChanges(_logger).VerifyAndFixNAShareAgent();
             _cacheMgr.ClearOldCache();
             InitExit();
         }

@@ -285,7 +285,7 @@ namespace dradaria.agent.framework.cache
 
             foreach(string dir in allDirs)
             {
-                string[] temp = dir.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] temp = dir.Split(new char[] { '\\', Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 if (temp.Length > 0)
                 {
                     if (IsValidDirectory(temp[temp.Length - 1]))

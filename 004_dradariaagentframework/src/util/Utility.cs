@@ -41,6 +41,31 @@ namespace dradaria.agent.framework.util
             return Path.Combine(ApplianceBaseDirectory, Keys.AgentRepositoryDirectory);
         }
 
+        /// <summary>
+        /// The probe's share (NAShare), where the agents of its site find the agent installer.
+        /// </summary>
+        public static string GetProbeShareFolder()
+        {
+            return Path.Combine(ApplianceBaseDirectory, "NAShare");
+        }
+
+        /// <summary>
+        /// The agent installer's file name, in the probe's cache and its share.
+        /// </summary>
+        public static string GetAgentInstallerName()
+        {
+            return "WindowsAgentSetup.exe";
+        }
+
+        /// <summary>
+        /// Where the probe caches that version of the agent installer: quavotia/&lt;version&gt; in the
+        /// repository (QuavoTiaCacheManager's layout).
+        /// </summary>
+        public static string GetCachedAgentInstallerPath(string version)
+        {
+            return Path.Combine(GetRepositoryFolder(), "quavotia", version, GetAgentInstallerName());
+        }
+
         public static string GetPatchManagementFolder()
         {
             return Path.Combine(ApplianceBaseDirectory, "PatchManagement");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using dradaria.agent.framework.cache;
 using dradaria.agent.framework.Communication.DataStructures;
 using dradaria.agent.framework.Communication.SIS;
 using dradaria.agent.framework.util;
@@ -49,9 +50,30 @@ namespace dradaria.agent.framework.Communication.APC.ServerSide
 
         /// <summary>
         /// The agent installer from the probe's QuavoTia cache, quavotia/&lt;Version&gt;/&lt;file&gt; in the
-        /// repository (QuavoTiaCacheManager's layout), when it is there and matches; else Failed.
+        /// repository (QuavoTiaCacheManager's layout), when it is there and matches. Else, when the
+        /// description says where to get it (QuavoTiaCache takes it), the cache starts that download
+        /// and the answer is Queued; otherwise Failed.
         /// </summary>
         public byte[] GetQuavoTiaResourceDownloadInfo(FileDescription fd, int offset, int size, out DownloadStatus probeDownloadStatus)
+        {
+            byte[] block = GetCachedBlock(fd, offset, size, out probeDownloadStatus);
+            if (block == null && QuavoTiaCache.Instance.ConvertFileDescriptorToQuavoTiaVersion(ref fd) != null)
+            {
+                QuavoTiaCache.Instance.InitWithParamAsync(fd);
+                probeDownloadStatus = DownloadStatus.Queued;
+            }
+            return block;
+        }
+
+        /// <summary>
+        /// A whole agent asset image from the same cache (AgentAssetImageCache keeps them there).
+        /// </summary>
+        public byte[] GetAssetImageInfo(FileDescription fd, out DownloadStatus probeDownloadStatus)
+        {
+            return GetCachedBlock(fd, 0, 0, out probeDownloadStatus);
+        }
+
+        private static byte[] GetCachedBlock(FileDescription fd, int offset, int size, out DownloadStatus probeDownloadStatus)
         {
             string path = new FileDescription(Path.Combine("quavotia", fd.Version ?? "", fd.ResourcePath)).LocalPath;
             if (fd.IsFileValid(path))
@@ -60,14 +82,6 @@ namespace dradaria.agent.framework.Communication.APC.ServerSide
             }
             probeDownloadStatus = DownloadStatus.Failed;
             return null;
-        }
-
-        /// <summary>
-        /// A whole agent asset image from the same cache (AgentAssetImageCache keeps them there).
-        /// </summary>
-        public byte[] GetAssetImageInfo(FileDescription fd, out DownloadStatus probeDownloadStatus)
-        {
-            return GetQuavoTiaResourceDownloadInfo(fd, 0, 0, out probeDownloadStatus);
         }
 
         public bool DeleteRepositoryResource(FileDescription fileDescription)
