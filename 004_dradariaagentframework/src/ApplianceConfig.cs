@@ -211,5 +211,10 @@ namespace dradaria.agent.framework
         /// Patch management searches and installs through the WSUS server only (InstallUtil.OnlyUseWSUS).
         /// </summary>
         [ConfigurationItem] public bool PatchOnlyUseWSUS = false;
+
+        /// <summary>
+        /// The update installer also takes a search that succeeded with errors (WUAInstallerWrapper).
+        /// </summary>
+        [ConfigurationItem] public bool PatchIgnoreSucceededWithErrorsResultCode = false;
     }
 }

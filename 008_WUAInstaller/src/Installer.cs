@@ -14,8 +14,9 @@ namespace WUAInstaller
 {
     /// <summary>
     /// Installs approved patches through one update-agent session. Each approval's Error,
-    /// RecacheFiles, RebootRequired and IsLanguagePack are written in place, so callers read the
-    /// results from the same Metric objects they passed in.
+    /// RecacheFiles, RebootRequired and IsLanguagePack are written in place, and CurrentState
+    /// Complete for each one installed, so callers read the results from the same Metric objects
+    /// they passed in.
     /// </summary>
     class Installer
     {
@@ -149,6 +150,9 @@ namespace WUAInstaller
                         _logger.TraceFormat("ProcessInstallResult => [{0}] {1} is Installed. Reboot required: [{2}] ", guid, update.Title, updateNeedsReboot);
 
                         metric.RebootRequired = updateNeedsReboot;
+                        // The one mark of an installed approval: one the search did not find, or
+                        // that was skipped, keeps the state it came with.
+                        metric.CurrentState = Metric.State.Complete;
                     }
                     else
                     {

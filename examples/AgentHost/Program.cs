@@ -171,6 +171,9 @@ namespace dradaria.agent.AgentHost
             List<Dictionary<string, string>> codeDrops = CodeDrop.CollectCodeDropResults(Logger);
             if (codeDrops.Count > 0)
                 CodeDrop.SubmitCodeDropResults(codeDrops, Logger);
+            // The approved patches due now, where they install at once (the service installs on its schedule)
+            if (PatchManager.PatchManager.Instance.WillInstallPatchesImmediately())
+                dradaria.agent.framework.PatchManagement.Managers.InstallMngr.Instance.InstallApprovalsDueNow();
 
             string reason = null;
             ManualResetEvent shutdown = new ManualResetEvent(false);

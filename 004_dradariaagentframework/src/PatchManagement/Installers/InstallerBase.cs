@@ -133,7 +133,7 @@ namespace dradaria.agent.framework.PatchManagement.Installers
 
         protected abstract ProcessStartInfo GetInstallProcessStartInfo(string filePath);
 
-        protected int GetInstallTimeout()
+        internal static int GetInstallTimeout()
         {
             // A missing setting falls back to 30 minutes. A configured 0 is passed through as is,
             // and WaitForExit(0) returns at once.

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using dradaria.agent.framework.PatchManagement.Managers;
 using dradaria.agent.framework.PatchManagement.Objects;
+using dradaria.agent.framework.PatchManagement.Utilities;
 using static dradaria.agent.framework.PatchManagement.Searchers.WUAScannerWrapper.OomTroubleMakerPatternProvider;
 using dradaria.agent.framework.util;
 
@@ -27,6 +29,41 @@ namespace dradaria.agent.framework.PatchManagement.Installers.WUAInstallerWrappe
         public WUAInstallerWrapper(IAgentLog logger)
         {
             _logger = logger;
+        }
+
+        /// <summary>
+        /// Installs the approvals in one run of the installer, with the agent's settings: WSUS only,
+        /// Windows Update as a source where the probe is skipped (cache timeout 0) or may time out,
+        /// PatchIgnoreSucceededWithErrorsResultCode, and the install time limit. Gives them back with
+        /// each one's Error, RecacheFiles, RebootRequired and IsLanguagePack, Complete when it was
+        /// installed and OnSchedule otherwise, as the other installers leave a patch. Throws with the
+        /// run's error, when it gave no result, and when it ran out of memory and no approval is a
+        /// known troublemaker (WUAScannerWrapper's rule, over the approvals' metadata).
+        /// </summary>
+        public List<Metric> Install(List<Metric> approvals)
+        {
+            bool isAllowedToGoDirect = PatchManager.PatchManager.Instance.IsProbeCacheTimeoutEnabled || ConfigUtil.GetPatchConfigValue<int?>("ProbeCacheTimeoutInMins") == 0;
+            var result = LaunchProcess(approvals, InstallUtil.Instance.OnlyUseWSUS(), isAllowedToGoDirect, ApplianceConfig.Instance.PatchIgnoreSucceededWithErrorsResultCode,
+                InstallerBase.GetInstallTimeout() * 60);
+            if (result == null)
+            {
+                throw new Exception("Patch installation failed: " + FILENAME + " gave no result.");
+            }
+            if (!string.IsNullOrEmpty(result.Error))
+            {
+                throw new Exception(result.Error);
+            }
+            var metadata = result.OomExceptionOccured ? ThirdPartyMngr.Instance.ReadPatchMetadata() : null;
+            if (metadata != null && !Searchers.WUAScannerWrapper.WUAScannerWrapper.HasOomTroublemaker(
+                approvals.Where(a => metadata.ContainsKey(a.Guid)).Select(a => CreateOomCandidate(metadata[a.Guid])), _logger))
+            {
+                throw new Exception("Patch installation failed: " + FILENAME + " ran out of memory.");
+            }
+            foreach (var approval in result.Approvals.Where(a => a.CurrentState != Metric.State.Complete || !string.IsNullOrEmpty(a.Error)))
+            {
+                approval.CurrentState = Metric.State.OnSchedule;
+            }
+            return result.Approvals;
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace dradaria.agent.framework.PatchManagement.Searchers.WUAScannerWrapper
             {
                 throw new Exception(result.Error);
             }
-            if (!string.IsNullOrEmpty(result.OomException) && !HasOomTroublemaker(result.Metadata))
+            if (!string.IsNullOrEmpty(result.OomException) && !HasOomTroublemaker(result.Metadata.Select(CreateOomCandidate), _logger))
             {
                 throw new Exception(result.OomException);
             }
@@ -76,26 +76,27 @@ namespace dradaria.agent.framework.PatchManagement.Searchers.WUAScannerWrapper
         /// <summary>
         /// The scanner stops gathering file information at its first out-of-memory error. When an
         /// update it found matches a troublemaker pattern (title, and size where the pattern has
-        /// one), that update is the known cause and the list itself is complete.
+        /// one), that update is the known cause and the list itself is complete. The installer's
+        /// out-of-memory result is judged the same way (WUAInstallerWrapper).
         /// </summary>
-        private bool HasOomTroublemaker(List<PatchMetadata> metadata)
+        internal static bool HasOomTroublemaker(IEnumerable<OomCandidate> candidates, IAgentLog logger)
         {
             List<OomTroublemakerPattern> patterns;
             try
             {
-                patterns = new OomTroubleMakerPatternProvider(_logger).GetMetadata().ToList();
+                patterns = new OomTroubleMakerPatternProvider(logger).GetMetadata().ToList();
             }
             catch (Exception ex)
             {
-                _logger.WarnFormat("HasOomTroublemaker => no troublemaker patterns. {0}", ex.Message);
+                logger.WarnFormat("HasOomTroublemaker => no troublemaker patterns. {0}", ex.Message);
                 return false;
             }
-            var troublemakers = metadata.Select(CreateOomCandidate)
+            var troublemakers = candidates
                 .Where(c => patterns.Any(p => Regex.IsMatch(c.Title ?? string.Empty, p.TitlePattern, RegexOptions.IgnoreCase) && (!p.Size.HasValue || p.Size == c.Size)))
                 .ToList();
             foreach (var troublemaker in troublemakers)
             {
-                _logger.WarnFormat("HasOomTroublemaker => out of memory on known troublemaker [{0}] {1}", troublemaker.Guid, troublemaker.Title);
+                logger.WarnFormat("HasOomTroublemaker => out of memory on known troublemaker [{0}] {1}", troublemaker.Guid, troublemaker.Title);
             }
             return troublemakers.Any();
         }
