@@ -481,7 +481,7 @@ namespace Agent.Tests
             return new Metric(Path.GetFileNameWithoutExtension(file)) { Error = string.Empty, IndexedFileInfo = { new IndexedFileInfo(1) { ArchivePath = file } } };
         }
 
-        private static void Program(string path)
+        internal static void Program(string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.Copy(Path.Combine(Utility.GetBinFolder(), "RecordingProgram.exe"), path);
@@ -1849,6 +1849,11 @@ namespace Agent.Tests
         private readonly List<Process> programs = new List<Process>();
         private int pushes;
 
+        /// <summary>
+        /// Environment variables of the programs it starts, beside TMPDIR.
+        /// </summary>
+        public readonly Dictionary<string, string> Variables = new Dictionary<string, string>();
+
         public AgentService(string serverFolder)
         {
             server = serverFolder;
@@ -1885,6 +1890,8 @@ namespace Agent.Tests
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             info.EnvironmentVariables["TMPDIR"] = Path.Combine(Root, "tmp");
+            foreach (KeyValuePair<string, string> variable in Variables)
+                info.EnvironmentVariables[variable.Key] = variable.Value;
             Process process = Process.Start(info);
             process.OutputDataReceived += (sender, e) => { lock (Output) Output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
@@ -2099,6 +2106,134 @@ namespace Agent.Tests
                 Assert.True(ServerLinkTests.WaitFor(() => service.Printed("Reactive helper on"), 30));
                 service.StartHost();
                 Assert.True(ServerLinkTests.WaitFor(() => service.Printed("UpdateWebsocketProtocol dradaria.agent.ReactiveManagement.UpdateWebsocketProtocol ws"), 20));
+            }
+        }
+    }
+}
+
+namespace Agent.Tests
+{
+    using System.Xml.Linq;
+    using dradaria.agent.framework.PatchManagement.Managers;
+    using dradaria.agent.framework.PatchManagement.Objects;
+
+    /// <summary>
+    /// Approved patches installed as the agent service installs them at start (examples/AgentHost
+    /// with no task): Windows Update's through WUAInstaller.exe over an update catalog, a patch's
+    /// own exe and a DISM package through stubs/RecordingProgram.
+    /// </summary>
+    [Collection("ServerLink")]
+    public class PatchInstallHostTests
+    {
+        private readonly ManagementServerFixture server;
+
+        public PatchInstallHostTests(ManagementServerFixture server)
+        {
+            this.server = server;
+        }
+
+        internal static string Update(string id, string rebootBehavior)
+        {
+            return "<Update Id='" + id + "' Date='2024-01-09T00:00:00Z' RebootBehavior='" + rebootBehavior + "'><Update Id='" + id + "-file'><Content Url='http://download/" + id + "' /></Update></Update>";
+        }
+
+        /// <summary>
+        /// An install approval due now, of one file.
+        /// </summary>
+        internal static string Approval(string guid, string origin, string file)
+        {
+            return "<Metric><Guid>" + guid + "</Guid><IndexedFileInfo><IndexedFileInfo><Index>1</Index><DownloadUrl>http://download/" + guid + "</DownloadUrl><ArchivePath>" + file
+                + "</ArchivePath></IndexedFileInfo></IndexedFileInfo><Type>utSoftware</Type><Origin>" + origin + "</Origin><Approval>Install</Approval><CurrentState>Now</CurrentState></Metric>";
+        }
+
+        /// <summary>
+        /// Starts the host over two Windows Update patches of the catalog (m1 asks for a reboot), an
+        /// exe patch and a cab package, all approved and due now; the approval file's path.
+        /// </summary>
+        private static string StartHost(AgentService service, bool immediate)
+        {
+            string files = Directory.CreateDirectory(Path.Combine(service.Root, "files")).FullName;
+            File.WriteAllText(Path.Combine(files, "catalog.xml"), "<Catalog>" + Update("m1", "AlwaysRequiresReboot") + Update("m2", "NeverReboots") + "</Catalog>");
+            foreach (string cab in new[] { "m1.cab", "m2.cab", "KB5005678.cab" })
+                File.WriteAllText(Path.Combine(files, cab), "cab");
+            PatchInstallerTests.Program(Path.Combine(service.Root, "Windows", "Sysnative", "dism.exe"));
+            PatchInstallerTests.Program(Path.Combine(files, "tp1.exe"));
+            string approvals = Path.Combine(Directory.CreateDirectory(Path.Combine(service.Agent, "PatchManagement")).FullName, "approvals.xml");
+            File.WriteAllText(approvals, "<Approvals><ApprovalsList>" + Approval("m1", "WUA", Path.Combine(files, "m1.cab")) + Approval("m2", "WUA", Path.Combine(files, "m2.cab"))
+                + Approval("tp1", "TPP", Path.Combine(files, "tp1.exe")) + Approval("kb5005678", "SecurityUpdates", Path.Combine(files, "KB5005678.cab")) + "</ApprovalsList></Approvals>");
+            File.WriteAllText(Path.Combine(service.Agent, "config", "PatchConfig.xml"), "<PatchConfig><InstallSchedule>" + immediate.ToString().ToLower() + "</InstallSchedule></PatchConfig>");
+            service.Variables["WUA_CATALOG"] = Path.Combine(files, "catalog.xml");
+            service.Variables["windir"] = Path.Combine(service.Root, "Windows");
+            // The approvals due are installed before the push channel logs in
+            service.StartHost();
+            return approvals;
+        }
+
+        private static IEnumerable<string> Installed(AgentService service)
+        {
+            return XDocument.Load(service.Variables["WUA_CATALOG"]).Root.Elements("Update").Where(u => (string)u.Attribute("Installed") == "1").Select(u => (string)u.Attribute("Id"));
+        }
+
+        [Fact]
+        public void TheApprovalsDueAreInstalledAtStartWhenApprovedPatchesInstallAtOnce()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                string approvals = StartHost(service, true);
+
+                string files = Path.Combine(service.Root, "files"), dism = Path.Combine(service.Root, "Windows", "Sysnative", "dism.exe");
+                Assert.Equal(new[] { "m1", "m2" }, Installed(service));
+                Assert.Equal(Path.Combine(files, "tp1.exe") + " /q /norestart", File.ReadAllText(Path.Combine(files, "tp1.exe.log")).Trim());
+                Assert.Equal(dism + " /Online /Add-Package /PackagePath:" + Path.Combine(files, "KB5005678.cab") + " /quiet /norestart", File.ReadAllText(dism + ".log").Trim());
+                Dictionary<string, XElement> written = XDocument.Load(approvals).Descendants("Metric").ToDictionary(m => (string)m.Element("Guid"));
+                Assert.All(written.Values, m => Assert.Equal("Complete", (string)m.Element("CurrentState")));
+                Assert.Equal("true", (string)written["m1"].Element("RebootRequired"));
+            }
+        }
+
+        [Fact]
+        public void NothingIsInstalledWhenApprovedPatchesWaitForTheInstallSchedule()
+        {
+            using (AgentService service = new AgentService(server.Folder))
+            {
+                string approvals = StartHost(service, false);
+
+                Assert.Empty(Installed(service));
+                Assert.False(File.Exists(Path.Combine(service.Root, "files", "tp1.exe.log")));
+                Assert.All(XDocument.Load(approvals).Descendants("CurrentState"), state => Assert.Equal("Now", state.Value));
+            }
+        }
+    }
+
+    /// <summary>
+    /// InstallMngr's install of the approvals due, as the host calls it, in this process.
+    /// </summary>
+    [Collection("ProcessEnvironment")]
+    public class PatchInstallTests
+    {
+        [Fact]
+        public void AMissingFileIsADownloadFailureAnUpdateTheCatalogLacksIsNoSuccessAndARebootIsKept()
+        {
+            using (new PatchMachine(PatchInstallHostTests.Update("m1", "AlwaysRequiresReboot"), "Running"))
+            {
+                string cab = Path.GetTempFileName();
+                File.WriteAllText(Approvals.PatchApprovalFile, "<Approvals><ApprovalsList>" + PatchInstallHostTests.Approval("m1", "WUA", cab)
+                    + PatchInstallHostTests.Approval("m9", "WUA", cab) + PatchInstallHostTests.Approval("x1", "TPP", cab + ".missing.exe") + "</ApprovalsList></Approvals>");
+                InstallMngr.Instance.RebootRequired = false;
+                try
+                {
+                    InstallMngr.Instance.InstallApprovalsDueNow();
+
+                    List<Metric> written = ApprovalsMngr.Instance.CurrentApprovals().ApprovalsList;
+                    Assert.Equal(new[] { Metric.State.Complete, Metric.State.OnSchedule, Metric.State.OnSchedule }, written.Select(m => m.CurrentState).ToArray());
+                    Assert.Equal(new[] { null, null, "Download Failure" }, written.Select(m => m.Error));
+                    Assert.True(InstallMngr.Instance.RebootRequired);
+                }
+                finally
+                {
+                    InstallMngr.Instance.RebootRequired = false;
+                    File.Delete(cab);
+                }
             }
         }
     }

@@ -54,6 +54,7 @@ namespace Agent.Tests
             Assert.Equal(new[] { null, null, "Failed to install. 0x8024600B WU_E_DM_CONTENTCHANGED A download must be restarted because the update content changed in a new revision." },
                 approvals.Select(a => a.Error));
             Assert.Equal(new[] { false, false, true }, approvals.Select(a => a.RecacheFiles));
+            Assert.Equal(new[] { Metric.State.Complete, Metric.State.Complete, Metric.State.None }, approvals.Select(a => a.CurrentState).ToArray());
             Assert.All(approvals, a => Assert.Equal(rebootRequired, a.RebootRequired));
         }
     }
