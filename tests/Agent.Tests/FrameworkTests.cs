@@ -1928,7 +1928,15 @@ namespace Agent.Tests
         /// </summary>
         public void Push(int messageId, params string[] parameters)
         {
-            string file = Path.Combine(server, "push", (++pushes).ToString("D3") + ".xml");
+            Push(server, (++pushes).ToString("D3"), messageId, parameters);
+        }
+
+        /// <summary>
+        /// A message body, name=value parameters, for the server in serverFolder to push as name.
+        /// </summary>
+        public static void Push(string serverFolder, string name, int messageId, params string[] parameters)
+        {
+            string file = Path.Combine(serverFolder, "push", name + ".xml");
             File.WriteAllText(file + ".tmp", "<request><messageid>" + messageId + "</messageid><parameters>"
                 + string.Concat(parameters.Select(p => "<parameter><name>" + p.Split('=')[0] + "</name><value>" + p.Split('=')[1] + "</value></parameter>")) + "</parameters></request>");
             File.Move(file + ".tmp", file);
@@ -2326,9 +2334,7 @@ namespace Agent.Tests
 
         public void PushVersion(string version)
         {
-            string file = Path.Combine(Server, "push", "cache" + (++pushes).ToString("D3") + ".xml");
-            File.WriteAllText(file + ".tmp", "<request><messageid>1</messageid><parameters><parameter><name>Installation: Deployment Product Version</name><value>" + version + "</value></parameter></parameters></request>");
-            File.Move(file + ".tmp", file);
+            AgentService.Push(Server, "cache" + (++pushes).ToString("D3"), 1, "Installation: Deployment Product Version=" + version);
         }
 
         /// <summary>
