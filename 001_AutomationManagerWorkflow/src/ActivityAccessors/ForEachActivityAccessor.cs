@@ -42,9 +42,9 @@ namespace AutomationManager.Workflow.ActivityAccessors
             var sourceArgument = policyDescription.FindLinkSource(collectionArgument);
             if (sourceArgument == null)
                 return null;
-            // ToList takes a snapshot of the source's properties. This throws if the source has
-            // null ComplexObjectProperties.
-            return sourceArgument.ComplexObjectProperties.ToList();
+            // ToList takes a snapshot of the source's properties. A source with null
+            // ComplexObjectProperties yields null.
+            return sourceArgument.ComplexObjectProperties?.ToList();
 
         }
 
