@@ -232,7 +232,8 @@ namespace AutomationManager.Workflow.ActivityAccessors
 				DisplayName = inArgument.DisplayName,
 				Type = inArgument.ArgType.GetTypeByLiteral(),
 				DisplayValue = inArgument.DisplayArg,
-				Value = ((InArgument)inArgument.Arg).GetValueDescription()
+				Value = ((InArgument)(inArgument.Arg ?? inArgument.Item)).GetValueDescription(),
+				SourceValuePropertyName = inArgument.ItemProp
 			};
 		}
 
