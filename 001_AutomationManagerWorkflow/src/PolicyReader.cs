@@ -68,7 +68,10 @@ namespace AutomationManager.Workflow
 
             foreach (var activity in acquiredSequenceDescription.Activities)
             {
-                activity.ParentSequence = acquiredSequenceDescription;
+                if (activity != null)
+                {
+                    activity.ParentSequence = acquiredSequenceDescription;
+                }
             }
 
             return acquiredSequenceDescription;
