@@ -42,7 +42,7 @@ namespace AutomationManager.Workflow.Utilities
 
         public static bool HasProperty(this Type type, string propertyName)
         {
-            return type.GetProperty(propertyName) != null;
+            return type.GetProperties().Any(p => p.Name == propertyName);
         }
 
         public static PropertyInfo GetAccesibleProperty(this Type type, string propertyName)
