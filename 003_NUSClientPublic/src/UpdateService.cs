@@ -270,8 +270,9 @@ namespace NUSClientPublic
                 {
                     try
                     {
-                        // This deletes while outputStream still holds the file open, so it can
-                        // throw and leave the partial file in place; that case is only logged.
+                        // The stream is closed first so the partial file can be deleted; a
+                        // failure to delete is only logged.
+                        outputStream.Close();
                         File.Delete(destination);
                     }
                     catch (Exception ex)
