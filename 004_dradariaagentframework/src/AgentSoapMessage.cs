@@ -122,7 +122,8 @@ namespace dradaria.agent.framework
             if (_ContainsInParamsValues && _InParamsValues == null)
             {
                 AgentSoapMessage msg = FromFile(_FullFileName);
-                _InParamsValues = msg._InParamsValues;
+                if (msg != null)
+                    _InParamsValues = msg._InParamsValues;
             }
             return _InParamsValues;
         }
@@ -178,8 +179,8 @@ namespace dradaria.agent.framework
                                     if (currentArray.Length > 0)
                                     {
                                         object firstElem = currentArray.GetValue(0);
-                                        Type firstElemType = firstElem.GetType();
-                                        if (firstElemType.IsPrimitive || firstElemType == typeof(string))
+                                        Type firstElemType = firstElem == null ? null : firstElem.GetType();
+                                        if (firstElemType != null && (firstElemType.IsPrimitive || firstElemType == typeof(string)))
                                         {
                                             paramsValues[i] = firstElem.ToString();
                                         }
