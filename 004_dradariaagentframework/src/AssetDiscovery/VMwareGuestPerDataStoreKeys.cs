@@ -16,10 +16,11 @@ namespace dradaria.agent.framework.AssetDiscovery
         };
 
         /// <summary>
-        /// Keyed by guest ID only, so one row per guest even when a guest spans several datastores.
+        /// Keyed by guest ID and datastore name, so one row per guest per datastore.
         /// </summary>
         public static readonly CimKey[] VMWARE_GUESTPERDATASTORE_KEYS = {
-           new CimKey(GUESTID, true)
+           new CimKey(GUESTID, true),
+           new CimKey(DATASTORENAME, true)
         };
 
         public const string GUESTID = "GuestID";        
