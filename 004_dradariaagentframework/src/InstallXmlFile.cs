@@ -79,8 +79,8 @@ namespace dradaria.agent.framework
 
         /// <summary>
         /// load only checks that the file exists and reads no values. When that check fails, the
-        /// .backup file is tried, and in every case a fresh save follows, which also refreshes the
-        /// backup.
+        /// .backup file is tried and copied back over the settings file; without a backup a fresh
+        /// save follows, which also refreshes the backup.
         /// </summary>
         public void Load()
         {
@@ -99,7 +99,7 @@ namespace dradaria.agent.framework
                     try
                     {
                         load(backupPath, true);
-                        Save();
+                        restoreBackup(GetDir(AppDomain.CurrentDomain.BaseDirectory));
                     }
                     catch
                     {
@@ -129,7 +129,7 @@ namespace dradaria.agent.framework
                     try
                     {
                         load(backupPath, true);
-                        Save(dir);
+                        restoreBackup(dir);
                     }
                     catch
                     {
@@ -261,9 +261,9 @@ namespace dradaria.agent.framework
                                         node.SetAttributeValue(att.XmlAttribute[i].AttName, att.XmlAttribute[i].AttValue);
                                     }
 
-                                    // A null value becomes null text in the CDATA node.
+                                    // A null value becomes empty text in the CDATA node.
                                     String valueData = ConvertToString(value);
-                                    XCData data = new XCData(valueData);
+                                    XCData data = new XCData(valueData ?? String.Empty);
                                     node.Add(data);
 
                                     if (!String.IsNullOrEmpty(att.XmlComment))
