@@ -314,17 +314,31 @@ namespace dradaria.agent.framework.PatchManagement.Installers
 			var allPackagesInfo = this._dismPackageList.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 			foreach (string packageInfo in allPackagesInfo)
 			{
-				// The first row containing the KB text wins; a KB number that is a substring of
-				// another can match the wrong package.
-				if (packageInfo.Contains(metric.Kbid))
+				// With /Format:Table the package identity is the first pipe-separated column.
+				var packageName = packageInfo.Split('|')[0].Trim();
+				// The first identity containing the KB number, not adjoined by other digits, wins.
+				if (ContainsWholeNumber(packageName, metric.Kbid))
 				{
-					// With /Format:Table the package identity is the first pipe-separated column.
-					var packageName = packageInfo.Split('|')[0].Trim();
 					this._logger.DebugFormat("    Found package [{0}] for KB:{1}", packageName, metric.Kbid);
 					return packageName;
 				}
 			}
 			return null;
+		}
+
+		private static bool ContainsWholeNumber(string text, string number)
+		{
+			int index = text.IndexOf(number, StringComparison.Ordinal);
+			while (index >= 0)
+			{
+				int end = index + number.Length;
+				bool startOk = index == 0 || !char.IsDigit(text[index - 1]) || !char.IsDigit(number[0]);
+				bool endOk = end >= text.Length || !char.IsDigit(text[end]) || !char.IsDigit(number[number.Length - 1]);
+				if (startOk && endOk)
+					return true;
+				index = text.IndexOf(number, index + 1, StringComparison.Ordinal);
+			}
+			return false;
 		}
 
 		private ProcessStartInfo GetUninstallProcessStartInfo(Metric metric)
