@@ -69,9 +69,10 @@ namespace dradaria.agent.framework.PatchManagement.Installers
                     if (process.WaitForExit(installTimeout * 60 * 1000))
                     {
                         this._logger.DebugFormat("{0} => Installation finished with exit code '{1}'.", this.InstallerName, process.ExitCode);
-                        // rebootRequired is reassigned for each file, so with several files only
-                        // the last file's result is returned.
-                        ProcessInstallationResult(metric, process.ExitCode, out rebootRequired);
+                        // rebootRequired stays set once any file's result asks for a reboot.
+                        bool fileRebootRequired;
+                        ProcessInstallationResult(metric, process.ExitCode, out fileRebootRequired);
+                        rebootRequired = rebootRequired || fileRebootRequired;
                         process.Close();
                         process.Dispose();
                     }
