@@ -26,9 +26,8 @@ namespace dradaria.agent.framework.PatchManagement.Installers
             }
             string filePath = patch.IndexedFileInfo.First().ArchivePath;
             Type type;
-            // The match is case-sensitive: "PATCH.EXE" does not end with ".exe" and goes to
-            // DismInstaller.
-            if (!string.IsNullOrEmpty(filePath) && filePath.EndsWith(".exe"))
+            // The match ignores case: "PATCH.EXE" goes to ExeInstaller.
+            if (!string.IsNullOrEmpty(filePath) && filePath.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
             {
                 type = typeof(ExeInstaller);
             }
