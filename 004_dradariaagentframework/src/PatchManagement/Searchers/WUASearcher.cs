@@ -450,20 +450,21 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
             _searchCallback.UpdateSearcher = searcher;
             _searchCallback.SearchCompleted += OnSearchCompleted;
 
+            // Start the timer for this search operation
+            _timer.Start();
+
             try
             {
-                // The timer starts only after BeginSearch returns, so a failed BeginSearch throws
-                // without leaving a timer running.
+                // The timer starts before BeginSearch, so a search that completes at once stops it;
+                // a failed BeginSearch stops it before throwing.
                 _searchJob = searcher.BeginSearch(criteria, _searchCallback, null);
             }
             catch (COMException e)
             {
+                _timer.Stop();
                 _logger.ErrorFormat("WuS::AsynchronousSearch => {0}", e.ToString());
                 throw;
             }
-
-            // Start the timer for this search operation
-            _timer.Start();
 
             // Wait for the search to complete or time out
             _logger.Debug("WuS::AsynchronousSearch => waiting");
@@ -603,8 +604,8 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
             _searchCallback.SearchCompleted -= OnSearchCompleted;
             try
             {
-                // If RequestAbort throws, the rethrow happens on the timer thread and _searchOver
-                // is never set by this handler.
+                // If RequestAbort throws, the rethrow happens on the timer thread; the finally
+                // block still reports the timeout.
                 _searchJob.RequestAbort();
             }
             catch (COMException exc)
@@ -615,9 +616,12 @@ namespace dradaria.agent.framework.PatchManagement.Searchers
                 }
                 throw;
             }
-            // Report the result of the timeout
-            _timerTimedOut = true;
-            _searchOver = true;
+            finally
+            {
+                // Report the result of the timeout
+                _timerTimedOut = true;
+                _searchOver = true;
+            }
         }
 
         #endregion
