@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using dradaria.agent.framework.PatchManagement.Objects;
 
 namespace dradaria.agent.framework.PatchManagement.Utilities
@@ -125,9 +126,8 @@ namespace dradaria.agent.framework.PatchManagement.Utilities
         }
 
         /// <summary>
-        /// Takes the first table row containing the KB number and returns its first pipe-separated
-        /// column, trimmed. Any row containing the substring matches, so "KB123" would also match a
-        /// row for KB1234.
+        /// Takes the first table row whose first pipe-separated column contains "KB" followed by the
+        /// KB number and no further digit, and returns that column, trimmed.
         /// </summary>
         private string FindPackageName(string dismTable, string kb)
         {
@@ -140,9 +140,9 @@ namespace dradaria.agent.framework.PatchManagement.Utilities
             var packages = dismTable.Split(new []{Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
             foreach (var package in packages)
             {
-                if (package.Contains(kb))
+                var packageName = package.Split('|')[0].Trim();
+                if (Regex.IsMatch(packageName, "KB" + Regex.Escape(kb) + @"(?!\d)", RegexOptions.IgnoreCase))
                 {
-                    var packageName = package.Split('|')[0].Trim();
                     _logger.DebugFormat("    Found package [{0}] for KB:{1}", packageName, kb);
                     return packageName;
                 }
