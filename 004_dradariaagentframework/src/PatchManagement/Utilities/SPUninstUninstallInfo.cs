@@ -63,9 +63,9 @@ namespace dradaria.agent.framework.PatchManagement.Utilities
             DirectoryInfo[] dirInfos = di.GetDirectories("$NtUninstall*");
             foreach (DirectoryInfo dirInfo in dirInfos)
             {
-                // The first $NtUninstall folder whose path contains the KB wins. A KB that is a
-                // prefix of another KB can pick up the wrong folder.
-                if (dirInfo.FullName.Contains(metric.Kbid))
+                // The first $NtUninstall folder whose path contains the KB, not followed by
+                // another digit, wins.
+                if (ContainsKb(dirInfo.FullName, metric.Kbid))
                 {
                     info.WorkingDirectory = Path.Combine(dirInfo.FullName, "spuninst");
                     info.FileName = Path.Combine(info.WorkingDirectory, "spuninst.exe");
@@ -83,6 +83,21 @@ namespace dradaria.agent.framework.PatchManagement.Utilities
             }
 
             return info;
+        }
+
+        private static bool ContainsKb(string name, string kb)
+        {
+            int index = name.IndexOf(kb, StringComparison.Ordinal);
+            while (index >= 0)
+            {
+                int end = index + kb.Length;
+                if (end >= name.Length || !char.IsDigit(name[end]))
+                {
+                    return true;
+                }
+                index = name.IndexOf(kb, index + 1, StringComparison.Ordinal);
+            }
+            return false;
         }
     }
 }
