@@ -82,9 +82,9 @@ namespace dradaria.agent.framework
                     case SoapMessageStage.AfterDeserialize:
                         _OutParamsInfo = _MethodInfo.OutParameters;
                         _OutParamsValues = new Object[_OutParamsInfo.Length];
-                        foreach (ParameterInfo param in _OutParamsInfo)
+                        for (int i = 0; i < _OutParamsInfo.Length; i++)
                         {
-                            _OutParamsValues[param.Position] = message.GetOutParameterValue(param.Position);
+                            _OutParamsValues[i] = message.GetOutParameterValue(i);
                         }
                         _returnValue = message.GetReturnValue();
                         try
