@@ -704,9 +704,8 @@ namespace dradaria.agent.framework.StateEvaluation
                     else
                         cookedPlusState = new serverproxy.T_CookedWithState[0];
 
-                    // A null Cooked array throws here, so a T_Data with no cooked readings aborts
-                    // the whole batch.
-                    foreach (serverproxy.T_Cooked cooked in cookedCDO)
+                    // A null Cooked array is read as empty here.
+                    foreach (serverproxy.T_Cooked cooked in cookedCDO ?? new serverproxy.T_Cooked[0])
                     {
                         serverproxy.T_CookedWithState newCooked = new serverproxy.T_CookedWithState();
                         int cookState = UNKNOWN_STATE;
@@ -783,8 +782,9 @@ namespace dradaria.agent.framework.StateEvaluation
 
                     serverproxy.T_DataWithState dataCDOPlusState = new serverproxy.T_DataWithState();
 
-                    // With no cooked items dtoRequest is still null here, so an empty Cooked array
-                    // aborts the batch.
+                    // With no cooked items dtoRequest is still null here, so it is fetched now.
+                    if (dtoRequest == null)
+                        dtoRequest = TaskRequestTableAdapter.Instance.GetDTORequest(data.TaskID.Value);
                     dtoRequest.CurrentState = TaskStateEval;
                     if (Logger.IsDebugEnabled)
                         Logger.DebugFormat("ProcessCooked_ESX(): TaskID : {0}, Current state of the task is {1}", data.TaskID, dtoRequest.CurrentState);
