@@ -348,12 +348,10 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
                     {
                         if (uisWua[i].Date != null)
                         {
-                            // The date is round-tripped through invariant-culture text and then
-                            // passed to ToLocalTime. An Unspecified kind is treated as UTC, so a
-                            // value already local stays unchanged only if its kind is Local. Any
-                            // failure leaves the date as it was.
-                            var time = Convert.ToDateTime(uisWua[i].Date.Value.ToString(CultureInfo.InvariantCulture),
-                                CultureInfo.InvariantCulture).ToLocalTime();
+                            // The date is passed to ToLocalTime with its kind kept. An Unspecified
+                            // kind is treated as UTC, so a value already local stays unchanged only
+                            // if its kind is Local. Any failure leaves the date as it was.
+                            var time = uisWua[i].Date.Value.ToLocalTime();
                             ui.Date = time;
                             // The copy is written back into the list so the change sticks even if
                             // UpdateInfo is a value type.
