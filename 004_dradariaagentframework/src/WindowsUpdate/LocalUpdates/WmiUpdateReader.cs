@@ -128,9 +128,9 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
             {
                 EnsureInitialization();
                 var correctedKb = CorrectKb(kbNumber);
-                // This is a substring match, so "KB12" also counts as installed when "KB1234" is
-                // present.
-                var filterUpdate = _installedUpdates.Any(p => p.Kb != null && p.Kb.Contains(correctedKb));
+                // This is a whole-value match that ignores case, so "KB12" does not count as
+                // installed when only "KB1234" is present.
+                var filterUpdate = _installedUpdates.Any(p => p.Kb != null && string.Equals(p.Kb, correctedKb, StringComparison.OrdinalIgnoreCase));
                 return filterUpdate;
             }
             catch (Exception ex)
@@ -149,7 +149,7 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
             {
                 EnsureInitialization();
                 var correctedKb = CorrectKb(kbNumber);
-                filterUpdate = _installedUpdates.FirstOrDefault(p => p.Kb != null && p.Kb.Contains(correctedKb));
+                filterUpdate = _installedUpdates.FirstOrDefault(p => p.Kb != null && string.Equals(p.Kb, correctedKb, StringComparison.OrdinalIgnoreCase));
                 if (filterUpdate != null && !string.IsNullOrEmpty(filterUpdate.InstalledDate))
                 {
                     // Only d/M/yyyy is accepted, so "5/3/2020" means 5 March. Any other shape goes
