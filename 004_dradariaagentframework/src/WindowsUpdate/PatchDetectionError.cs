@@ -58,8 +58,9 @@ namespace dradaria.agent.framework.WindowsUpdate
                     }
                 }
 
-                // A record read back with no Errors list would throw here; the exception is logged
-                // and nothing is saved.
+                // A record read back with no Errors list gets a new, empty list before the add.
+                if (patchDetectionError.Errors == null)
+                    patchDetectionError.Errors = new List<string>();
                 patchDetectionError.Errors.Add(error);
                 SaveConfiguration(patchDetectionError);
             }
