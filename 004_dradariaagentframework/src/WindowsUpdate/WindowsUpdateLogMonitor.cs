@@ -850,15 +850,19 @@ namespace dradaria.agent.framework.WindowsUpdate
                 return false;
             }
 
-            // The word after "reboot" decides: "NOT" (any case) means no reboot, anything else
-            // means reboot.
+            // "NOT" (any case) in one of the two words after "reboot", or "no" just before it,
+            // means no reboot; anything else means reboot.
             string rotd = text.Substring(rebootIdx);
             string[] idxReboot = rotd.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
             if (idxReboot.Length < 2)
             {
                 return false;
             }
-            value = String.Equals(idxReboot[1], "NOT", StringComparison.OrdinalIgnoreCase) ? "no reboot" : "reboot";
+            string[] beforeReboot = text.Substring(0, rebootIdx).Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+            bool notRequired = String.Equals(idxReboot[1], "NOT", StringComparison.OrdinalIgnoreCase)
+                || (idxReboot.Length > 2 && String.Equals(idxReboot[2], "NOT", StringComparison.OrdinalIgnoreCase))
+                || (beforeReboot.Length > 0 && String.Equals(beforeReboot[beforeReboot.Length - 1], "no", StringComparison.OrdinalIgnoreCase));
+            value = notRequired ? "no reboot" : "reboot";
             return true;
         }
 
