@@ -1037,6 +1037,7 @@ namespace dradaria.agent.framework.cache
 
                         if (Logger.IsInfoEnabled) Logger.Info("Succeed to save data to cache file: " + FileName);
                     }
+                    SetFileSecurity(FileName);
                 }
                 catch (Exception ex)
                 {
