@@ -173,11 +173,20 @@ namespace dradaria.agent.framework.cache
                 if (info.Length == 0)
                 {
                     logger.InfoFormat("NAPreInstallerCache:Size zero for file :{0}",preInstallerLocalPath);
+                    File.Delete(preInstallerLocalPath);
                     return;
                 }
                 if (info.Length != pre.FileSize)
                 {
                     logger.InfoFormat("NAPreInstallerCache:Size {0} of the file {1} doesn't match the one on server:{2}",info.Length,preInstallerLocalPath,pre.FileSize);
+                    File.Delete(preInstallerLocalPath);
+                    return;
+                }
+                if (!string.IsNullOrEmpty(pre.Checksum) &&
+                        string.Compare(SHA1Helper.ComputeFileChecksum(preInstallerLocalPath, null), pre.Checksum, true) != 0)
+                {
+                    logger.InfoFormat("NAPreInstallerCache:Checksum of the file {0} doesn't match the one on server",preInstallerLocalPath);
+                    File.Delete(preInstallerLocalPath);
                     return;
                 }
                 logger.GlobalTrace("Preinstaller downloaded to cache.");
