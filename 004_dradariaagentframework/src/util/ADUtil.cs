@@ -57,15 +57,16 @@ namespace dradaria.agent.framework.util
 
             try
             {
-                // Resolves the local host's DNS name. It must exactly match a controller's name,
-                // case included, or the result is false.
+                // Resolves the local host's DNS name. It must match a controller's name, or its
+                // first label, ignoring case, or the result is false.
                 string localHost = Dns.GetHostEntry("localhost").HostName;
 
                 Domain domain = Domain.GetComputerDomain();
                 DomainControllerCollection dcc = domain.DomainControllers;
                 foreach (DomainController dc in dcc)
                 {
-                    if (dc.Name == localHost)
+                    if (string.Equals(dc.Name, localHost, StringComparison.OrdinalIgnoreCase) ||
+                        (dc.Name != null && dc.Name.StartsWith(localHost + ".", StringComparison.OrdinalIgnoreCase)))
                     {
                         isDC = true;
                         break;
@@ -224,27 +225,29 @@ namespace dradaria.agent.framework.util
         public static string GetNetBoisName(Domain domain)
         {
             string netbois = "";
-            DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE");
+            using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE"))
             // Cross-reference objects for all naming contexts live under CN=Partitions of the
             // configuration partition.
-            DirectoryEntry partitions = new DirectoryEntry("LDAP://cn=Partitions," + rootDSE.Properties["configurationNamingContext"].Value);
-
-            DirectoryEntry root = domain.GetDirectoryEntry();
-            string filter = "(&(objectCategory=crossRef)(ncName=" +
-                root.Path.Replace("LDAP://", string.Empty).Replace(domain.Name + "/", string.Empty) + "))";
-
-            DirectorySearcher ds = new DirectorySearcher(partitions)
+            using (DirectoryEntry partitions = new DirectoryEntry("LDAP://cn=Partitions," + rootDSE.Properties["configurationNamingContext"].Value))
+            using (DirectoryEntry root = domain.GetDirectoryEntry())
             {
-                Filter = filter,
-                SearchScope = SearchScope.Subtree,
-                PropertiesToLoad = { "nETBIOSName" }
-            };
+                string filter = "(&(objectCategory=crossRef)(ncName=" +
+                    root.Path.Replace("LDAP://", string.Empty).Replace(domain.Name + "/", string.Empty) + "))";
 
-            SearchResultCollection flatResult = ds.FindAll();
-            if (flatResult.Count != 0 )
-            {
-                // Only the first match is used. With no match the result stays "".
-                netbois = flatResult[0].Properties["nETBIOSName"][0].ToString();
+                using (DirectorySearcher ds = new DirectorySearcher(partitions)
+                {
+                    Filter = filter,
+                    SearchScope = SearchScope.Subtree,
+                    PropertiesToLoad = { "nETBIOSName" }
+                })
+                using (SearchResultCollection flatResult = ds.FindAll())
+                {
+                    if (flatResult.Count != 0 )
+                    {
+                        // Only the first match is used. With no match the result stays "".
+                        netbois = flatResult[0].Properties["nETBIOSName"][0].ToString();
+                    }
+                }
             }
 
             return netbois;
