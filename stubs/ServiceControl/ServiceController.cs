@@ -97,6 +97,15 @@ namespace System.ServiceProcess
             Set("Status", ServiceControllerStatus.Stopped);
         }
 
+        /// <summary>Waits with no time limit, as the real one does.</summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        {
+            while (Status != desiredStatus)
+            {
+                Thread.Sleep(250);
+            }
+        }
+
         /// <summary>Polls the file every 250 ms, as the real one polls the SCM.</summary>
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
         {

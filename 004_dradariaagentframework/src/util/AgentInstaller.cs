@@ -69,20 +69,24 @@ namespace dradaria.agent.framework.util
                     Logger.Warn("Preparing to stop service");
                 }
                 // The service is stopped before copying so the agent does not hold the dlls open;
-                // Stop only requests the stop and does not wait for the Stopped state.
+                // stopService waits until the Stopped state is reached.
                 stopService(serviceName);
-                foreach (String dll in dllList)
+                try
                 {
-                    String dllPath = new StringBuilder(dllRepository).Append(@"//").Append(dll).ToString();
-                    String agentDllPath = new StringBuilder(moduleDirectory).Append(@"//").Append(dll).ToString();
-                    FileInfo dllInfo = new FileInfo(dllPath);
-                    // If any copy throws, startService below is never reached and the service
-                    // stays stopped.
-                    dllInfo.CopyTo(agentDllPath, true);
+                    foreach (String dll in dllList)
+                    {
+                        String dllPath = new StringBuilder(dllRepository).Append(@"//").Append(dll).ToString();
+                        String agentDllPath = new StringBuilder(moduleDirectory).Append(@"//").Append(dll).ToString();
+                        FileInfo dllInfo = new FileInfo(dllPath);
+                        // If any copy throws, the service is still started again below.
+                        dllInfo.CopyTo(agentDllPath, true);
+                    }
                 }
-                // Start is only issued when the status reads Stopped, so a service still stopping
-                // from the request above is not restarted here.
-                startService(serviceName);
+                finally
+                {
+                    // Start is only issued when the status reads Stopped.
+                    startService(serviceName);
+                }
             }
         }
 
@@ -108,6 +112,7 @@ namespace dradaria.agent.framework.util
             if (service.Status == ServiceControllerStatus.Running)
             {
                 service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped);
             }
         }
         
