@@ -292,8 +292,6 @@ namespace dradaria.agent.framework.util
 						try
 						{
 							AppDomain.Unload(appDomain);
-							GC.Collect();
-							GC.WaitForPendingFinalizers();
 						}
 						catch(ThreadAbortException){}
 						catch(Exception ex)
@@ -326,6 +324,13 @@ namespace dradaria.agent.framework.util
 						catch{}
 					}
 				}
+			}
+
+			if (success)
+			{
+				// Collected after lockObject is released, because pending finalizers may need that lock.
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
 			}
 
 			return success;
