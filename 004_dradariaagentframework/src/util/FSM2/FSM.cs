@@ -293,6 +293,10 @@ namespace dradaria.agent.framework.util.FSM2
                 {
                     logger.Debug("ThreadAbortException caught.");
                 }
+                if (threadingMode == FSMThreadingMode.SameThread)
+                {
+                    System.Threading.Thread.ResetAbort();
+                }
             }
             catch (Exception err)
             {
@@ -325,6 +329,7 @@ namespace dradaria.agent.framework.util.FSM2
             if(ThreadingMode==FSMThreadingMode.SameThread)
             {
                 // Blocks the caller until the final state has run or an exception ends the loop.
+                workerThread = System.Threading.Thread.CurrentThread;
                 DoWork();
                 running = false;
                 return;
@@ -339,8 +344,8 @@ namespace dradaria.agent.framework.util.FSM2
         {
             if (running)
             {
-                // workerThread is only assigned in threaded mode; in same-thread mode Start has
-                // already returned with running false, so this branch does not run.
+                // In same-thread mode workerThread is the thread that called Start; the abort is
+                // reset in DoWork so Start returns normally to that caller.
                 workerThread.Abort();
             }
         }
