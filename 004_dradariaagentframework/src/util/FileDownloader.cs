@@ -80,7 +80,7 @@ namespace dradaria.agent.framework.util
                             responseStream = webRequest.GetResponse().GetResponseStream();
                           
                             int numBytesRead;
-                            using (FileStream fs = File.Open(localFileName, FileMode.Append, FileAccess.Write)) {
+                            using (FileStream fs = File.Open(localFileName, FileMode.Create, FileAccess.Write)) {
                                 while ((numBytesRead = responseStream.Read(dataBuffer, 0, m_downloadBlockSize)) > 0) {
                                     fs.Write(dataBuffer, 0, numBytesRead);
                                 }
@@ -94,6 +94,7 @@ namespace dradaria.agent.framework.util
                             }
                         } catch (Exception ex) {
                             Logger.ErrorFormat("DownloadFile => exception caught: {0}", ex.Message);
+                            if (File.Exists(localFileName)) File.Delete(localFileName);
                         } finally {
                             try {
                                 if (responseStream != null) {
@@ -109,12 +110,14 @@ namespace dradaria.agent.framework.util
 
                     if (!File.Exists(localFileName)) {
                         Logger.ErrorFormat("DownloadFile => failed downloading file: {0}", uri);                          
+                        throw new IOException("Failed downloading file: " + uri);
                     } else {
                         Logger.TraceFormat("DownloadFile => download done: uri:{0} file:{1}", uri, localFileName);
                     }
                 }
             } catch (Exception ex) {
                 Logger.ErrorFormat("DownloadFile => unexpected exception caught: {0}", ex.Message);
+                throw;
             }          
         }
        
@@ -140,7 +143,9 @@ namespace dradaria.agent.framework.util
 
         private static IWebProxy CreateSystemProxy()
         {       
-            return null;
+            IWebProxy systemProxy = WebRequest.GetSystemWebProxy();
+            systemProxy.Credentials = CredentialCache.DefaultCredentials;
+            return systemProxy;
         }
 
 

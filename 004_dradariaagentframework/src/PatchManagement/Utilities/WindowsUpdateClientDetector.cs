@@ -101,7 +101,15 @@ namespace dradaria.agent.framework.PatchManagement.Utilities
                 return null;
             }
             var local = Path.Combine(Utility.GetTempFolder(), Path.GetFileName(name));
-            FileDownloader.DownloadFromServer(ApplianceConfig.Instance.SISServerURL + "/" + name, local);
+            try
+            {
+                FileDownloader.DownloadFromServer(ApplianceConfig.Instance.SISServerURL + "/" + name, local);
+            }
+            catch (Exception e)
+            {
+                _logger.WarnFormat("WindowsUpdateClientDetector => [{0}] not downloaded: {1}", name, e.Message);
+                return null;
+            }
             return File.Exists(local) ? local : null;
         }
     }
