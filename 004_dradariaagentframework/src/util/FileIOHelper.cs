@@ -35,7 +35,8 @@ namespace dradaria.agent.framework.util
                     }
                 }
 
-                File.Copy(source, target.Replace(':', '$'), true);
+                target = target.Replace(':', '$');
+                File.Copy(source, target, true);
             } else {
                 File.Copy(source, target, true);
             }
@@ -691,7 +692,8 @@ namespace dradaria.agent.framework.util
                     zip.ZipError += ZipError;
                     foreach (var item in FileOrDirectory)
                     {
-                        logger.DebugFormat("adding : {0}",item);
+                        if (logger != null)
+                            logger.DebugFormat("adding : {0}",item);
                         zip.AddItem(item);
                     }
                     zip.Save(stream);
@@ -751,7 +753,8 @@ namespace dradaria.agent.framework.util
                         }
                         else
                         {
-                            logger.DebugFormat("adding Currenttarget: {0}", currenttarget);
+                            if (logger != null)
+                                logger.DebugFormat("adding Currenttarget: {0}", currenttarget);
                             if (isFolder(currenttarget))
                                 zip.AddItem(currenttarget,item);
                             else
@@ -765,7 +768,8 @@ namespace dradaria.agent.framework.util
                         ms.CopyTo(stream);
                     }
                     move = zip.Count;
-                    logger.DebugFormat("number of files zipped: {0}", move);
+                    if (logger != null)
+                        logger.DebugFormat("number of files zipped: {0}", move);
                    
                 }
             }
