@@ -551,12 +551,16 @@ namespace dradaria.agent.framework.util
                     e.InnerText = info.AutomationManagerTaskID.ToString();
                     taskNode.AppendChild(e);
 
+                    e = doc.CreateElement("AutomationManagerTaskInstanceID");
+                    e.InnerText = info.AutomationManagerTaskInstanceID ?? string.Empty;
+                    taskNode.AppendChild(e);
+
                     e = doc.CreateElement("ResultsOutputFileUncompressedLimitSize");
-                    e.InnerText = info.ResultsOutputFileUncompressedLimitSize.ToString();
+                    e.InnerText = info.ResultsOutputFileUncompressedLimitSize ?? string.Empty;
                     taskNode.AppendChild(e);
 
                     e = doc.CreateElement("ResultsOutputLimitSize");
-                    e.InnerText = info.ResultsOutputLimitSize.ToString();
+                    e.InnerText = info.ResultsOutputLimitSize ?? string.Empty;
                     taskNode.AppendChild(e);
 
                     e = doc.CreateElement("ProvidedCredsFailed");
