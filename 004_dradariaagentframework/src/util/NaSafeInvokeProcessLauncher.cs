@@ -104,7 +104,7 @@ namespace dradaria.agent.framework.util
                     }
 
                     // Throws if the process is still running or has no exit code; the outer catch
-                    // then leaves ExitCode at 0.
+                    // then sets ExitCode to -1.
                     result.ExitCode = process.ExitCode;
 
                     // Output is not redirected, so on a normal run this text is what ends up in
@@ -123,6 +123,8 @@ namespace dradaria.agent.framework.util
             catch(Exception ex1)
             {
                 logger.Report("LaunchProcess", ex1);
+                result.ExitCode = -1;
+                result.ProcessErrorOutput = ex1.Message;
             }
             finally
             {
