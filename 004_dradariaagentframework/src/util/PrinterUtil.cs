@@ -366,17 +366,18 @@ namespace dradaria.agent.framework.util
 
             if (true == GetPrinterData(szPrinterName,	1, out pData) )
             {
+                IntPtr dataAddress = lastDataAddress;
                 IntPtr pBuffer = Marshal.AllocHGlobal(pData.Length);
                 Marshal.Copy(pData, 0, pBuffer, pData.Length);
 
                 PRINTER_INFO_1 pInfo1 = (PRINTER_INFO_1)Marshal.PtrToStructure(
                     pBuffer, typeof(PRINTER_INFO_1));
 
-                Marshal.FreeHGlobal(pBuffer);
-
                 dwFlags = pInfo1.Flags;
-                szComment = Marshal.PtrToStringAuto(pInfo1.pComment);
-                szDescription = Marshal.PtrToStringAuto(pInfo1.pDescription);
+                szComment = ReadBufferString(pInfo1.pComment, dataAddress, pBuffer);
+                szDescription = ReadBufferString(pInfo1.pDescription, dataAddress, pBuffer);
+
+                Marshal.FreeHGlobal(pBuffer);
 
                 result = true;
             }
@@ -395,13 +396,12 @@ namespace dradaria.agent.framework.util
 
             if (true == GetPrinterData(szPrinterName,	2, out pData) )
             {
+                IntPtr dataAddress = lastDataAddress;
                 IntPtr pBuffer = Marshal.AllocHGlobal(pData.Length);
                 Marshal.Copy(pData, 0, pBuffer, pData.Length);
 
                 PRINTER_INFO_2 pInfo2 = (PRINTER_INFO_2)Marshal.PtrToStructure(
                     pBuffer, typeof(PRINTER_INFO_2));
-
-                Marshal.FreeHGlobal(pBuffer);
 
                 pi2 = new PrinterInfo();
                 // AveragePPM is not copied and stays 0.
@@ -413,17 +413,19 @@ namespace dradaria.agent.framework.util
                 pi2.Status = pInfo2.Status;
                 pi2.cJobs = pInfo2.cJobs;
 
-                pi2.szServerName = Marshal.PtrToStringAuto(pInfo2.pServerName);
-                pi2.szPrinterName = Marshal.PtrToStringAuto(pInfo2.pPrinterName);
-                pi2.szShareName = Marshal.PtrToStringAuto(pInfo2.pShareName);
-                pi2.szPortName = Marshal.PtrToStringAuto(pInfo2.pPortName);
-                pi2.szDriverName = Marshal.PtrToStringAuto(pInfo2.pDriverName);
-                pi2.szComment = Marshal.PtrToStringAuto(pInfo2.pComment);
-                pi2.szLocation = Marshal.PtrToStringAuto(pInfo2.pLocation);
-                pi2.szSepFile = Marshal.PtrToStringAuto(pInfo2.pSepFile);
-                pi2.szPrintProcessor = Marshal.PtrToStringAuto(pInfo2.pPrintProcessor);
-                pi2.szDatatype = Marshal.PtrToStringAuto(pInfo2.pDatatype);
-                pi2.szParameters = Marshal.PtrToStringAuto(pInfo2.pParameters);
+                pi2.szServerName = ReadBufferString(pInfo2.pServerName, dataAddress, pBuffer);
+                pi2.szPrinterName = ReadBufferString(pInfo2.pPrinterName, dataAddress, pBuffer);
+                pi2.szShareName = ReadBufferString(pInfo2.pShareName, dataAddress, pBuffer);
+                pi2.szPortName = ReadBufferString(pInfo2.pPortName, dataAddress, pBuffer);
+                pi2.szDriverName = ReadBufferString(pInfo2.pDriverName, dataAddress, pBuffer);
+                pi2.szComment = ReadBufferString(pInfo2.pComment, dataAddress, pBuffer);
+                pi2.szLocation = ReadBufferString(pInfo2.pLocation, dataAddress, pBuffer);
+                pi2.szSepFile = ReadBufferString(pInfo2.pSepFile, dataAddress, pBuffer);
+                pi2.szPrintProcessor = ReadBufferString(pInfo2.pPrintProcessor, dataAddress, pBuffer);
+                pi2.szDatatype = ReadBufferString(pInfo2.pDatatype, dataAddress, pBuffer);
+                pi2.szParameters = ReadBufferString(pInfo2.pParameters, dataAddress, pBuffer);
+
+                Marshal.FreeHGlobal(pBuffer);
             }
 
             return pi2;
@@ -560,6 +562,18 @@ namespace dradaria.agent.framework.util
 			return szStatusCollection;
 		}
 
+		[ThreadStatic]
+		private static IntPtr lastDataAddress;
+
+		private static string ReadBufferString(IntPtr p, IntPtr oldBase, IntPtr newBase)
+		{
+			if (p == IntPtr.Zero)
+			{
+				return null;
+			}
+			return Marshal.PtrToStringAuto(new IntPtr(newBase.ToInt64() + (p.ToInt64() - oldBase.ToInt64())));
+		}
+
 		/// <summary>
 		/// Get printer data of the given level.
 		/// Printer is opened by OpenPrinter() on Windows 5.1/5.2, otherwise by OpenPrinter2()
@@ -606,7 +620,10 @@ namespace dradaria.agent.framework.util
 				GetPrinter(pHandle, level, pBuffer1, (uint)pBuffer1.Length, ref cbNeeded);
 
 				data = new byte[cbNeeded];
+				GCHandle hData = GCHandle.Alloc(data, GCHandleType.Pinned);
 				result = GetPrinter(pHandle, level, data, cbNeeded, ref cbNeeded);
+				lastDataAddress = hData.AddrOfPinnedObject();
+				hData.Free();
 
 				ClosePrinter( pHandle );
 			}
@@ -896,9 +913,9 @@ namespace dradaria.agent.framework.util
                         pd.DriverVersion = string.Empty;
                         pd.DriverInstallDate = string.Empty;
 
-                        // If DriverName is null, IndexOf throws for each row. The catch only logs
-                        // it, so the driver fields stay empty.
-                        if (collDriver != null)
+                        // If DriverName is null or empty, no driver row is searched, so the
+                        // driver fields stay empty.
+                        if (collDriver != null && !string.IsNullOrEmpty(pd.DriverName))
 					    {
 						    foreach (ManagementObject objDrv in collDriver)
 						    {
