@@ -37,6 +37,7 @@ namespace dradaria.agent.framework.util
         private bool shouldWeSubmitZipFile;
         private bool isAutomationResultsFile;
         private OutputParameters automationManagerOutputParameters;
+        private bool outputFileLoadFailed;
 
         public RemoteExecutionTaskInfo(IAgentLog IN_Logger)
         {
@@ -69,6 +70,7 @@ namespace dradaria.agent.framework.util
 
         public void LoadExecutionOutputFile()
         {
+            outputFileLoadFailed = false;
             if (outputFileInfo != null)
             {
                 try
@@ -301,6 +303,7 @@ namespace dradaria.agent.framework.util
                 }
                 catch (Exception e)
                 {
+                    outputFileLoadFailed = true;
                     if (this.Logger.IsErrorEnabled)
                     {
                         this.Logger.ErrorFormat("RemoteExecutionTaskInfo: 101 loadExecutionOutputFile() *** ERROR Failed to load file: {0}", e.Message);
@@ -411,6 +414,11 @@ namespace dradaria.agent.framework.util
                 outputFileInfo = IN_outputFileInfo;
 
                 LoadExecutionOutputFile();
+
+                if (outputFileLoadFailed)
+                {
+                    return;
+                }
 
                 FileInfo textOutputFile = CreateTextOutputFileForExecutionTask(outputFileInfo, accountWithDomain);
 
