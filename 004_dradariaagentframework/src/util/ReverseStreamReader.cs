@@ -89,10 +89,13 @@ namespace dradaria.agent.framework.util
                         if (nextbyte == '\r')
                             break;
 
-                        // The byte just read was not '\r', so move forward one byte so that it
+                        // The byte just read was not '\r', so return to that byte so that it
                         // begins the next line.
-                        _position++;
-                        BaseStream.Seek(1, SeekOrigin.Current);
+                        if (nextbyte != -1)
+                        {
+                            _position++;
+                            BaseStream.Seek(_position, SeekOrigin.Begin);
+                        }
                         break;
                     }
                     else
