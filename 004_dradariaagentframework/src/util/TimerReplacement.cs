@@ -187,6 +187,17 @@ namespace dradaria.agent.framework.util
                         if (StatusMachine.Instance.Status != AgentStatus.Stop)
 						    if (logger != null && logger.IsErrorEnabled)
 							    logger.Error("TimerReplacement Exception:", e);
+
+						// Wait out the interval here too, so a failing handler cannot make the loop spin.
+						try
+						{
+							Thread.Sleep(interval);
+						}
+						catch (ThreadInterruptedException ) {}
+						catch (Exception ) 
+						{
+							Thread.Sleep(1000);
+						}
 					}
 				}
 			}
