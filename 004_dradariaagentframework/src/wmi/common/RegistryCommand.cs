@@ -489,8 +489,13 @@ namespace dradaria.agent.framework.wmi.common
 
                 value = ListSubKeys(ConvertRootKey(rootKey), subKey, recursive);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (Logger.IsErrorEnabled)
+                {
+                    Logger.ErrorFormat("ListSubKeys: Exception caught: {0}", ex.Message);
+                }
+                throw;
             }
             return value;
 
@@ -1318,7 +1323,7 @@ namespace dradaria.agent.framework.wmi.common
                         {
                             for (int i = 0; i < sNames.Length; i++)
                             {
-                                if (sNames[i] == sValueName)
+                                if (String.Equals(sNames[i], sValueName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     return (RegType)types[i];
                                 }
