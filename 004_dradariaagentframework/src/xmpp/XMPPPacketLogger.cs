@@ -105,7 +105,10 @@ namespace dradaria.agent.framework.xmpp
 
                 try
                 {
-                    logObj = logQueue.Dequeue();
+                    lock (qLock)
+                    {
+                        logObj = logQueue.Dequeue();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -222,9 +225,10 @@ namespace dradaria.agent.framework.xmpp
                     {
                         XmlDocument doc = new XmlDocument();
                         string read = reader.ReadLine();
-                        // Expects one request or reply per line in the "prefix|xml" shape; the
-                        // timestamp line form written by Write has a different layout.
-                        String[] reqres = read.Split('|');
+                        // Expects one request or reply per line in the "timestamp | prefix:xml" shape
+                        // written by Write.
+                        string entry = read.Substring(read.IndexOf(" | ") + 3);
+                        String[] reqres = entry.Split(new char[] { ':' }, 2);
 
 
                         doc.LoadXml(reqres[1]);
