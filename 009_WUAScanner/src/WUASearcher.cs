@@ -411,19 +411,20 @@ namespace WUAScanner
       // of them decides the outcome.
       _searchCallback.SearchCompleted += OnSearchCompleted;
 
+      // The timer starts before BeginSearch, so a callback that arrives at once stops it; a failed
+      // BeginSearch stops it before throwing.
+      _timer.Start();
       try
       {
         _searchJob = searcher.BeginSearch(criteria, _searchCallback, null);
       }
       catch (COMException ex)
       {
+        _timer.Stop();
         _logger.ErrorFormat("WuS::AsynchronousSearch => {0}", ex.ToString());
         throw;
       }
 
-      // The timer starts only after BeginSearch returns; a callback that arrives before that still
-      // ends the wait, and its Stop happens before the Start.
-      _timer.Start();
       _logger.Debug("WuS::AsynchronousSearch => waiting");
 
       // Polls the flags every half second; neither the flags nor the wait are synchronised, and
@@ -481,8 +482,10 @@ namespace WUAScanner
         {
           _logger.ErrorFormat("WuS::OnSearchTimer => {0}", ex.ToString());
         }
-        // If the abort fails, the rethrow happens on the timer thread and _searchOver is never set
-        // here, so the wait loop keeps going.
+        // If the abort fails, the wait is still ended as a timeout before the error is rethrown on
+        // the timer thread.
+        _timerTimedOut = true;
+        _searchOver = true;
         throw;
       }
       _timerTimedOut = true;
