@@ -381,6 +381,8 @@ namespace Agent.Tests
             Assert.Equal("cd", reader.ReadLine());
             Assert.Equal("ab", reader.ReadLine());
             Assert.Null(reader.ReadLine());
+            reader = new ReverseStreamReader(new MemoryStream(Encoding.ASCII.GetBytes("a\nbc")));
+            Assert.Equal(new[] { "bc", "a", null }, new[] { reader.ReadLine(), reader.ReadLine(), reader.ReadLine() });
         }
 
         [Fact]
@@ -499,15 +501,19 @@ namespace Agent.Tests
             File.WriteAllText(exe + ".exitcode", "13");
             var cab = Path.Combine(folder, "KB5005678.cab");
             File.WriteAllText(cab, "cab");
-            Metric exePatch = Patch(exe), cabPatch = Patch(cab);
-            bool exeReboot, cabReboot;
+            var upperExe = Path.Combine(folder, "KB5009999.EXE");
+            Program(upperExe);
+            Metric exePatch = Patch(exe), cabPatch = Patch(cab), upperExePatch = Patch(upperExe);
+            bool exeReboot, cabReboot, upperExeReboot;
 
             InstallerResolver.Resolve(exePatch, Log).Install(exePatch, out exeReboot);
             InstallerResolver.Resolve(cabPatch, Log).Install(cabPatch, out cabReboot);
+            InstallerResolver.Resolve(upperExePatch, Log).Install(upperExePatch, out upperExeReboot);
 
-            string exeRun = File.ReadAllText(exe + ".log"), dismRun = File.ReadAllText(dism + ".log");
+            string exeRun = File.ReadAllText(exe + ".log"), dismRun = File.ReadAllText(dism + ".log"), upperExeRun = File.ReadAllText(upperExe + ".log");
             Directory.Delete(folder, true);
             Assert.Equal(exe + " /q /norestart", exeRun.Trim());
+            Assert.Equal(upperExe + " /q /norestart", upperExeRun.Trim());
             Assert.Equal(dism + " /Online /Add-Package /PackagePath:" + cab + " /quiet /norestart", dismRun.Trim());
             Assert.Equal(new object[] { Metric.State.OnSchedule, true, "Recache files required", false },
                 new object[] { exePatch.CurrentState, exePatch.RecacheFiles, exePatch.Error, exeReboot });
@@ -863,7 +869,8 @@ namespace Agent.Tests
             FileDownloader.DownloadFromServer("/download/" + name, local);
 
             Assert.Equal(content, File.ReadAllBytes(local));
-            File.Delete(local);
+            Assert.Throws<IOException>(() => FileDownloader.DownloadFromServer("/download/missing-" + name, local));
+            Assert.False(File.Exists(local));
         }
 
         [Fact]

@@ -200,6 +200,7 @@ namespace Agent.Tests
         [Theory]
         [InlineData("Count", "5")]
         [InlineData("Missing", null)]
+        [InlineData("Value", null)]
         public void Properties_ValueOrDefaultGivesTextOrDefault(string property, string expected)
         {
             Assert.Equal(expected, typeof(Base).GetPropertyValueOrDefault<string>(new Derived { Count = 5 }, property));
