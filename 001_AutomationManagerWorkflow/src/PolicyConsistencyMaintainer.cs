@@ -127,26 +127,26 @@ namespace AutomationManager.Workflow
         /// </summary>
         public void EnsureLinksConsistency(PolicyDescription policy)
         {
-            var areThereRestrictedOrRemovedLinks = false;
+            var noLinksCleared = false;
             var iterationsNumber = 0;
-            while (!areThereRestrictedOrRemovedLinks)
+            while (!noLinksCleared)
             {
                 var validLinks = GetValidLinks(policy);
 
                 var links = policy.Find<InArgumentDescription>(a => a.Value != null && a.Value.IsReference);
                 // A link also has to carry a value type that the target accepts. A null
                 // ActualValueType is never contained, so such links are cleared.
-                var areValidLinks = validLinks.Select(l => l.TargetArgument).Where(a => a.SupportedTypes.Contains(a.ActualValueType));
+                var validLinkTargets = validLinks.Select(l => l.TargetArgument).Where(a => a.SupportedTypes.Contains(a.ActualValueType));
                 // Except compares the argument descriptions themselves and drops duplicates, so
                 // each invalid argument is cleared once.
-                var invalidLinks = links.Except(areValidLinks).ToArray();
+                var invalidLinks = links.Except(validLinkTargets).ToArray();
 
                 foreach (var invalidLink in invalidLinks)
                 {
                     policy.Editor.CleanValue(invalidLink);
                 }
                 
-                areThereRestrictedOrRemovedLinks = !invalidLinks.Any();
+                noLinksCleared = !invalidLinks.Any();
                 iterationsNumber++;
                 // The loop is capped at 1000 passes so that a state whose clean-up never settles
                 // throws instead of hanging.

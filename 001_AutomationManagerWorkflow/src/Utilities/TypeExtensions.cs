@@ -15,7 +15,7 @@ namespace AutomationManager.Workflow.Utilities
                         IEnumerable<PropertyInfo> properties)
         {
             var duplicatedProps = properties.GroupBy(p => p.Name).Where(g => g.Count() > 1);
-            var accesibleProps = Enumerable.Empty<PropertyInfo>();
+            var hiddenProps = Enumerable.Empty<PropertyInfo>();
 
             foreach (var group in duplicatedProps)
             {
@@ -23,10 +23,10 @@ namespace AutomationManager.Workflow.Utilities
                 // from string, so the string one is kept.
                 var accesibleProperty = group.Aggregate((prop1, prop2) =>
                     prop1.PropertyType.IsAssignableFrom(prop2.PropertyType) ? prop2 : prop1);
-                accesibleProps = accesibleProps.Concat(group.Where(p => p != accesibleProperty));
+                hiddenProps = hiddenProps.Concat(group.Where(p => p != accesibleProperty));
             }
 
-            return properties.Except(accesibleProps);
+            return properties.Except(hiddenProps);
         }
 
         public static IEnumerable<PropertyInfo> GetPropertiesOfType(this Type type, Type propertyType)
