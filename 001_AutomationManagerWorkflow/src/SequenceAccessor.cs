@@ -43,8 +43,7 @@ namespace AutomationManager.Workflow
         public IEnumerable<object> GetActivityObjects(object policySequenceObject)
         {
             var type = policySequenceObject.GetType();
-            var activities = type.GetPropertyValue<IEnumerable<Activity>>(policySequenceObject, "Activities");
-            return activities;
+            return type.GetPropertyValue<IEnumerable<Activity>>(policySequenceObject, "Activities");
         }
 
         public void AddVariable(SequenceDescription sequence, string variableName, Type variableType, RawPolicyData rawPolicyData, object defaultValue)

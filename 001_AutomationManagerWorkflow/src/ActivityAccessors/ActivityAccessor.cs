@@ -134,8 +134,7 @@ namespace AutomationManager.Workflow.ActivityAccessors
 
         protected override IEnumerable<string> GetOutArgsList(object activityObj, RawPolicyData rawPolicyData)
         {
-            var argsList = activityObj.GetType().GetPropertiesOfType<OutArgument>().Select(p => p.Name);
-            return argsList;
+            return activityObj.GetType().GetPropertiesOfType<OutArgument>().Select(p => p.Name);
         }
 
         /// <summary>

@@ -42,9 +42,7 @@ namespace AutomationManager.Workflow.Utilities
             {
                 var expressionType = typeof(Literal<>).MakeGenericType(argument.StorageType);
 
-                var literalExpression = (Activity)Activator.CreateInstance(expressionType, new[] { typedValue });
-
-                return literalExpression;
+                return (Activity)Activator.CreateInstance(expressionType, new[] { typedValue });
             }
         }
 
@@ -58,9 +56,7 @@ namespace AutomationManager.Workflow.Utilities
 
             var vbExpressionType = typeof(VisualBasicValue<>).MakeGenericType(returnType);
 
-            var expression = (Activity)Activator.CreateInstance(vbExpressionType, new[] { fullExpression });
-
-            return expression;
+            return (Activity)Activator.CreateInstance(vbExpressionType, new[] { fullExpression });
         }
 
         /// <summary>
