@@ -49,8 +49,7 @@ namespace dradaria.agent.AVDefenderModule
                 // collection built fresh from the task ID with none of the defaults below set, so
                 // the server gets an empty result instead of a service-down alert.
                 scanDetails = new ScanDetailCollection<BitDefenderStatusServiceScanDetails>(taskParameter.TaskID);
-                DTOResponse response = new DTOResponse(new T_Data[] {scanDetails.GenerateTData()});
-                return response;
+                return new DTOResponse(new T_Data[] {scanDetails.GenerateTData()});
             }
 
             scanDetails = new ScanDetailCollection<BitDefenderStatusServiceScanDetails>(taskParameter.TaskID);
@@ -281,8 +280,8 @@ namespace dradaria.agent.AVDefenderModule
                     // The start time is a Unix timestamp in seconds and the duration is in
                     // milliseconds, e.g. start 1000000000 plus 90000 ms gives a finish 1.5 minutes
                     // after that instant.
-                    DateTime scsncompletetime = AVDefenderUtil.AVDefenderUtil.ConvertFromUnixTimestamp(Convert.ToDouble(scanLogEvent.Starttime)).ToLocalTime();
-                    DateTime finishTime = scsncompletetime.Add(timespan);
+                    DateTime scanStartTime = AVDefenderUtil.AVDefenderUtil.ConvertFromUnixTimestamp(Convert.ToDouble(scanLogEvent.Starttime)).ToLocalTime();
+                    DateTime finishTime = scanStartTime.Add(timespan);
 
                     // If successfull set scan time in UI
                     scanDetails[BitDefenderStatusServiceScanDetails.BT_LAST_SEC_SCAN_DATE_TIME] = finishTime.ToString("yyyy-MM-dd HH:mm:ss");
@@ -442,9 +441,9 @@ namespace dradaria.agent.AVDefenderModule
                         // A startTime of 0 (attribute missing) gives the Unix epoch as the finish
                         // time, so days since last scan comes out as the whole span since 1970 and
                         // not the install-date fallback.
-                        DateTime scsncompletetime = AVDefenderUtil.AVDefenderUtil.ConvertFromUnixTimestamp(ScanSummaryStartTime).ToLocalTime();
+                        DateTime scanStartTime = AVDefenderUtil.AVDefenderUtil.ConvertFromUnixTimestamp(ScanSummaryStartTime).ToLocalTime();
 
-                        DateTime finishTime = scsncompletetime.Add(timespan);
+                        DateTime finishTime = scanStartTime.Add(timespan);
 
                         scanDetails[BitDefenderStatusServiceScanDetails.BT_LAST_SEC_SCAN_DATE_TIME] = finishTime.ToString("yyyy-MM-dd HH:mm:ss");
                         TimeSpan span = (DateTime.Now - finishTime);
@@ -1019,8 +1018,7 @@ namespace dradaria.agent.AVDefenderModule
         /// </summary>
         private string ConcatStateInfo(string STATUS, string DETAIL)
         {
-            string result = (!string.IsNullOrEmpty(DETAIL)) ? STATUS + "$$$$$" + DETAIL : STATUS;
-            return result;
+            return (!string.IsNullOrEmpty(DETAIL)) ? STATUS + "$$$$$" + DETAIL : STATUS;
         }
 
         /// <summary>
