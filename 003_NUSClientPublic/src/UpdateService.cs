@@ -40,7 +40,7 @@ namespace NUSClientPublic
         /// </summary>
         private static readonly NUSClientPublicLogger _log = new NUSClientPublicLogger();
         private const string UPDATE_SERVICE_CHANNEL = "UpdateService";
-        private readonly NUSPublic.UpdateService _o;
+        private readonly NUSPublic.UpdateService _remoteService;
 
         /// <summary>
         /// The remoting channel is registered once per process under a fixed name, so later
@@ -64,9 +64,9 @@ namespace NUSClientPublic
                 ChannelServices.RegisterChannel(channel, false);
             }
 
-            _o = (NUSPublic.UpdateService)Activator.GetObject(typeof(NUSPublic.UpdateService), GetConnectionString(ip, port));
+            _remoteService = (NUSPublic.UpdateService)Activator.GetObject(typeof(NUSPublic.UpdateService), GetConnectionString(ip, port));
 
-            if (_o == null)
+            if (_remoteService == null)
             {
                 throw new ArgumentNullException("Could not get object of type " + typeof(NUSPublic.UpdateService));
             }
@@ -75,7 +75,7 @@ namespace NUSClientPublic
             {
                 // The proxy's sink timeout is set again, because a channel registered earlier may
                 // carry a different value; a failure here is only logged.
-                var p = ChannelServices.GetChannelSinkProperties(_o);
+                var p = ChannelServices.GetChannelSinkProperties(_remoteService);
                 _log.Info("Current Timeout:" + p["timeout"]);
                 p["timeout"] = 600000;
                 _log.Info("Set Timeout:" + p["timeout"]);
@@ -88,13 +88,13 @@ namespace NUSClientPublic
 
         public void Hello()
         {
-            if (_o == null)
+            if (_remoteService == null)
             {
                 throw new ArgumentNullException("Could not get object of type " + typeof(NUSPublic.UpdateService));
             }
             try
             {
-                _o.Hello();
+                _remoteService.Hello();
             }
             catch (System.Exception e)
             {
@@ -112,29 +112,29 @@ namespace NUSClientPublic
 
         public void Submit(string uuid, string url, string filename, string name, string sizeNeededInBytes, string kbs, string version, string architecture, string language, bool recache)
         {
-            if (_o == null)
+            if (_remoteService == null)
             {
                 throw new ArgumentNullException("Could not get object of type " + typeof(NUSPublic.UpdateService));
             }
-            _o.Submit(uuid, url, filename, name, sizeNeededInBytes, kbs, version, architecture, language, recache);
+            _remoteService.Submit(uuid, url, filename, name, sizeNeededInBytes, kbs, version, architecture, language, recache);
         }
 
         public List<string> ListAllUpdates()
         {
-            if (_o == null)
+            if (_remoteService == null)
             {
                 throw new ArgumentNullException("Could not get object of type " + typeof(NUSPublic.UpdateService));
             }
-            return _o.ListAllUpdates();
+            return _remoteService.ListAllUpdates();
         }
 
         public Dictionary<string, string> DownloadInfo(string uuid)
         {
-            if (_o == null)
+            if (_remoteService == null)
             {
                 throw new ArgumentNullException("Could not get object of type " + typeof(NUSPublic.UpdateService));
             }
-            return _o.DownloadInfo(uuid);
+            return _remoteService.DownloadInfo(uuid);
         }
 
         /// <summary>
@@ -286,11 +286,11 @@ namespace NUSClientPublic
 
         private byte[] DownloadInternal(string uuid, string location, long offset, int size)
         {
-            if (_o == null)
+            if (_remoteService == null)
             {
                 throw new ArgumentNullException("Could not get object of type " + typeof(NUSPublic.UpdateService));
             }
-            return _o.Download(uuid, location, offset, size);
+            return _remoteService.Download(uuid, location, offset, size);
         }
 
         private String GetSHA1HashFromFile(string filename)
