@@ -26,7 +26,7 @@ namespace dradaria.agent.Lwt
         /// </summary>
         public string ExecuteGolangCmd(string cmd, IAgentLog logger)
         {
-            ProcessLauncher.ProcessExecutionResult result = _processLauncher.LaunchProcess(null, cmd, 300, logger, true);
+            ProcessLauncher.ProcessExecutionResult result = _processLauncher.LaunchProcess(null, cmd, LwtKeys.DefaultExecutionTimeOutInSeconds, logger, true);
 
             if (result == null)
             {
