@@ -1429,8 +1429,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
             // This uses the task id parsed into TaskParams. MinimumPatchResponse uses the id from
             // the request directly.
             var data = new T_Data { TaskID = _params.TaskId, LocalScanTime = Utility.GetCurrentTimeString(), Cooked = (T_Cooked[])cookedData.ToArray(typeof(T_Cooked)) };
-            var datas = new[] { data };
-            return new DTOResponse(datas);
+            return new DTOResponse(new[] { data });
         }
 
         /// <summary>
@@ -1502,13 +1501,13 @@ namespace dradaria.agent.module.PatchMonitoringModule
                     Logger.Error("BuildInstallStatusString: NEW framework");
                     try
                     {
-                        var next5minEvent = false;
+                        var installsImmediately = false;
                         var methodResult = methodInfo.Invoke(PatchManager.PatchManager.Instance, null);
                         // The result is converted through its text form, so only values whose text
                         // reads "True" or "False" are recognised. A null return value throws here
                         // and is caught below.
-                        bool.TryParse(methodResult.ToString(), out next5minEvent);
-                        if (next5minEvent)
+                        bool.TryParse(methodResult.ToString(), out installsImmediately);
+                        if (installsImmediately)
                         {
                             result = "Installation window configured to patch immediately on approval.";
                         }
@@ -1575,12 +1574,12 @@ namespace dradaria.agent.module.PatchMonitoringModule
             }
 
             var actualMsUpdateDLSource = PatchManager.PatchManager.Instance.DownloadSource;
-            var skipProbeRepoEnabled = PatchManager.PatchManager.Instance.IsProbeCacheTimeoutEnabled;
-            var skipProbeDownloadEnabled = IsSkipProbeRepoEnabled();
+            var probeCacheTimeoutEnabled = PatchManager.PatchManager.Instance.IsProbeCacheTimeoutEnabled;
+            var skipProbeRepoEnabled = IsSkipProbeRepoEnabled();
 
             // A probe cache timeout of 0 in the patch configuration file sends downloads straight
             // to Windows Update, even if a probe source is known.
-            if (skipProbeDownloadEnabled)
+            if (skipProbeRepoEnabled)
             {
                 return "Windows Update";
             }
@@ -1591,7 +1590,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
 
             // With no probe source, the IsProbeCacheTimeoutEnabled flag decides whether falling
             // back to Windows Update is allowed.
-            return !skipProbeRepoEnabled ? "No source (Probe unavailable, Windows Update not allowed)" : "Windows Update (Probe unavailable)";
+            return !probeCacheTimeoutEnabled ? "No source (Probe unavailable, Windows Update not allowed)" : "Windows Update (Probe unavailable)";
         }
 
         private string getTPDownloadStatus()
@@ -1609,10 +1608,10 @@ namespace dradaria.agent.module.PatchMonitoringModule
             // The third-party source is taken from the same DownloadSource value as the Microsoft
             // source.
             var actualTPDLSource = PatchManager.PatchManager.Instance.DownloadSource;
-            var skipProbeRepoEnabled = PatchManager.PatchManager.Instance.IsProbeCacheTimeoutEnabled;
-            var skipProbeDownloadEnabled = IsSkipProbeRepoEnabled();
+            var probeCacheTimeoutEnabled = PatchManager.PatchManager.Instance.IsProbeCacheTimeoutEnabled;
+            var skipProbeRepoEnabled = IsSkipProbeRepoEnabled();
 
-            if (skipProbeDownloadEnabled)
+            if (skipProbeRepoEnabled)
             {
                 return "Direct from vendors";
             }
@@ -1621,7 +1620,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
                 return "Probe " + actualTPDLSource;
             }
 
-            return !skipProbeRepoEnabled ? "No source (Probe unavailable, Direct from vendors not allowed)" : "Direct from vendors (Probe unavailable)";
+            return !probeCacheTimeoutEnabled ? "No source (Probe unavailable, Direct from vendors not allowed)" : "Direct from vendors (Probe unavailable)";
         }
 
         private void GetWindowsUpdateClientInfo()
@@ -1879,7 +1878,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
             }
             else
             {
-                // If the Windows Update service is "disabled", we treat it as a Manual service and allow the service to start. (CN-113057, IS-51097) 
+                // If the Windows Update service is "disabled", we treat it as a Manual service and allow the service to start.
                 if (ServiceUtil.IsDisabled(WuaService) && PatchManager.PatchManager.Instance.IsPatchManagementEnabled == false)
                 {
                     Logger.TraceFormat("IsWuaServiceRunning => Windows Update service is disabled by user And PatchManagement is not enabled; will not attempt restart.");
@@ -2099,7 +2098,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
         {
             private const string PatchTypeList = "Patch_Type_List";
             private const string PatchAgeLimit = "age_limit";
-            private const string PatchIncludeOnline = "include_offline";
+            private const string PatchIncludeOffline = "include_offline";
             private const string PatchExclusiveOffline = "exclusive_offline";
 
             private readonly int _taskId;
@@ -2113,7 +2112,7 @@ namespace dradaria.agent.module.PatchMonitoringModule
                 _taskId = taskId;
                 // Convert.ToBoolean on a string accepts only "True" or "False", in any case. Other
                 // text throws here and Execute reports error 102.
-                _includeOffline = t.ContainsKey(PatchIncludeOnline) && Convert.ToBoolean((string)t[PatchIncludeOnline]);
+                _includeOffline = t.ContainsKey(PatchIncludeOffline) && Convert.ToBoolean((string)t[PatchIncludeOffline]);
                 _exlusiveOffline = t.ContainsKey(PatchExclusiveOffline) && Convert.ToBoolean((string)t[PatchExclusiveOffline]);
                 // If no age limit is given, updates older than 60 days are listed by age. Text
                 // that is not a number throws and leads to error 102.
