@@ -105,8 +105,7 @@ namespace WUAInstaller
                 _logger.Warn("InstallUpdates => System reboot is needed before install.");
             }
 
-            WUApiLib.IInstallationResult installationResult = updateInstaller.Install();
-            return installationResult;
+            return updateInstaller.Install();
         }
 
         /// <summary>
@@ -348,7 +347,7 @@ namespace WUAInstaller
                 _updateSearcher.IncludePotentiallySupersededUpdates = true;
 
                 WUApiLib.IUpdateServiceManager updateServiceManager = _updateSession.CreateUpdateServiceManager();
-                bool hasWsus = false;
+                bool hasMicrosoftUpdate = false;
                 bool hasWindowsUpdate = false;
                 foreach (WUApiLib.IUpdateService service in updateServiceManager.Services)
                 {
@@ -359,14 +358,14 @@ namespace WUAInstaller
                             break;
                         case "7971f918-a847-4430-9279-4a52d1efe18d":
                             // use MS Update Service if it is registered
-                            hasWsus = true;
+                            hasMicrosoftUpdate = true;
                             break;
                     }
                 }
 
                 // When both services are registered, the first one is preferred. Without either
                 // service the searcher keeps its defaults and only an error is logged.
-                if (hasWsus)
+                if (hasMicrosoftUpdate)
                 {
                     //use MS Update Service if it is registered
                     _updateSearcher.ServiceID = "7971f918-a847-4430-9279-4a52d1efe18d";
