@@ -77,8 +77,7 @@ namespace WUAScanner
         scanResult = new WUAScannerResult {Metadata = Enumerable.Empty<PatchMetadata>().ToList(), Error = ex.Message };
       }
 
-      var wuaScannerResultProvider = new WUAScannerResultProvider(_logger);
-      wuaScannerResultProvider.SerializeResultToFile(scanResult);
+      new WUAScannerResultProvider(_logger).SerializeResultToFile(scanResult);
       _logger.TraceFormat("WUAScanner => End");
       Console.WriteLine(@"WUAScanner => End");
     }

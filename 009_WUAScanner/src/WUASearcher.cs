@@ -241,7 +241,7 @@ namespace WUAScanner
 
       IUpdateService wuaUpdate = null;
       IUpdateService msUpdate = null;
-      IUpdateService asuUpdate = null;
+      IUpdateService wsusUpdate = null;
 
       IUpdateServiceManager serviceManager;
 
@@ -255,7 +255,7 @@ namespace WUAScanner
         {
           case "9482f4b4-e343-43b6-b170-9a65bc822c77": wuaUpdate = updateService; break;
           case "7971f918-a847-4430-9279-4a52d1efe18d": msUpdate = updateService; break;
-          case "3da21691-e39d-4da6-8a4b-b43877bcb1b7": asuUpdate = updateService; break;
+          case "3da21691-e39d-4da6-8a4b-b43877bcb1b7": wsusUpdate = updateService; break;
         }
       }
 
@@ -268,9 +268,9 @@ namespace WUAScanner
           if (_ut.IsUsingWSUS())
           {
             _logger.TraceFormat("WuS::SetPreferredUpdateService =>  WSUS is in use");
-            // asuUpdate is null when its service ID was not registered; the resulting exception is
+            // wsusUpdate is null when its service ID was not registered; the resulting exception is
             // logged by the catch below and the search keeps default settings.
-            _logger.TraceFormat("WuS::SetPreferredUpdateService => wsusUpdate.ServiceUrl :{0}", asuUpdate.ServiceUrl);
+            _logger.TraceFormat("WuS::SetPreferredUpdateService => wsusUpdate.ServiceUrl :{0}", wsusUpdate.ServiceUrl);
             searcher.ServiceID = "3da21691-e39d-4da6-8a4b-b43877bcb1b7";
             searcher.ServerSelection = ServerSelection.ssManagedServer;
           }
@@ -378,7 +378,7 @@ namespace WUAScanner
             // occurrence.
             if (!supersededGuids.Contains(id))
             {
-              supersededGuids.Add(id.ToString());
+              supersededGuids.Add(id);
             }
           }
         }
