@@ -117,12 +117,12 @@ namespace dradaria.agent.framework.WindowsUpdate
         {
             try
             {
-                PatchDetectionError discoveryError = ReadConfiguration();
+                PatchDetectionError patchDetectionError = ReadConfiguration();
 
-                if (discoveryError != null)
+                if (patchDetectionError != null)
                 {
-                    discoveryError.FoundPatchesForAsset = val;
-                    SaveConfiguration(discoveryError);
+                    patchDetectionError.FoundPatchesForAsset = val;
+                    SaveConfiguration(patchDetectionError);
                 }
             }
             catch (Exception exception)
@@ -139,12 +139,12 @@ namespace dradaria.agent.framework.WindowsUpdate
         {
             try
             {
-                PatchDetectionError discoveryError = ReadConfiguration();
+                PatchDetectionError patchDetectionError = ReadConfiguration();
 
                 // if there is no error means, it doesn't need to notify anything
-                if (discoveryError != null && discoveryError.Errors != null && discoveryError.Errors.Count > 0)
+                if (patchDetectionError != null && patchDetectionError.Errors != null && patchDetectionError.Errors.Count > 0)
                 {
-                    return discoveryError.FoundPatchesForAsset;
+                    return patchDetectionError.FoundPatchesForAsset;
                 }
             }
             catch (Exception exception)
@@ -170,13 +170,13 @@ namespace dradaria.agent.framework.WindowsUpdate
                 // and we don't create new file to keep backward compatibility
                 if (keepErrorDate)
                 {
-                    PatchDetectionError discoveryError = ReadConfiguration();
-                    if (discoveryError != null)
+                    PatchDetectionError patchDetectionError = ReadConfiguration();
+                    if (patchDetectionError != null)
                     {
                         // Errors set to null makes GetFoundPatchesForAsset fall back to true.
-                        discoveryError.Errors = null;
-                        discoveryError.FoundPatchesForAsset = true;
-                        SaveConfiguration(discoveryError);
+                        patchDetectionError.Errors = null;
+                        patchDetectionError.FoundPatchesForAsset = true;
+                        SaveConfiguration(patchDetectionError);
                     }
                 }
                 else

@@ -800,14 +800,14 @@ namespace dradaria.agent.framework.WindowsUpdate
             value = "";
             // Accepted only when "END", "Handler:" and "Command Line Install" appear in that
             // order; value stays empty, so only the count of such lines is reported.
-            int completeIdx = text.IndexOf("END");
-            if (completeIdx == -1)
+            int endIdx = text.IndexOf("END");
+            if (endIdx == -1)
             {
                 return false;
             }
 
-            int ipcCompleteIdx = text.IndexOf("Handler:");
-            if (ipcCompleteIdx == -1)
+            int handlerIdx = text.IndexOf("Handler:");
+            if (handlerIdx == -1)
             {
                 return false;
             }
@@ -818,7 +818,7 @@ namespace dradaria.agent.framework.WindowsUpdate
                 return false;
             }
 
-            if ((completeIdx >= ipcCompleteIdx) || (ipcCompleteIdx >= commandlineIdx))
+            if ((endIdx >= handlerIdx) || (handlerIdx >= commandlineIdx))
             {
                 return false;
             }
@@ -837,9 +837,9 @@ namespace dradaria.agent.framework.WindowsUpdate
         private bool GetInstallCompleteAu(string text, out string value)
         {
             value = "";
-            // There is an installation but not installed
-            int notInstalled = text.IndexOf("Install complete for all calls");
-            if (notInstalled == -1)
+            // The line reports that the install completed
+            int installCompleteIdx = text.IndexOf("Install complete for all calls");
+            if (installCompleteIdx == -1)
             {
                 return false;
             }
@@ -852,15 +852,15 @@ namespace dradaria.agent.framework.WindowsUpdate
 
             // "NOT" (any case) in one of the two words after "reboot", or "no" just before it,
             // means no reboot; anything else means reboot.
-            string rotd = text.Substring(rebootIdx);
-            string[] idxReboot = rotd.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-            if (idxReboot.Length < 2)
+            string fromReboot = text.Substring(rebootIdx);
+            string[] wordsFromReboot = fromReboot.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+            if (wordsFromReboot.Length < 2)
             {
                 return false;
             }
             string[] beforeReboot = text.Substring(0, rebootIdx).Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-            bool notRequired = String.Equals(idxReboot[1], "NOT", StringComparison.OrdinalIgnoreCase)
-                || (idxReboot.Length > 2 && String.Equals(idxReboot[2], "NOT", StringComparison.OrdinalIgnoreCase))
+            bool notRequired = String.Equals(wordsFromReboot[1], "NOT", StringComparison.OrdinalIgnoreCase)
+                || (wordsFromReboot.Length > 2 && String.Equals(wordsFromReboot[2], "NOT", StringComparison.OrdinalIgnoreCase))
                 || (beforeReboot.Length > 0 && String.Equals(beforeReboot[beforeReboot.Length - 1], "no", StringComparison.OrdinalIgnoreCase));
             value = notRequired ? "no reboot" : "reboot";
             return true;

@@ -278,8 +278,8 @@ namespace dradaria.agent.framework.PatchManagement.Installers
 				var errorOutput = process.StandardError.ReadToEnd();
 				// The wait is 180 seconds; the returned value is true when the process exited, so
 				// false means a timeout and the list stays null.
-				var timeoutOccured = process.WaitForExit(180000);
-				if (!timeoutOccured)
+				var hasExited = process.WaitForExit(180000);
+				if (!hasExited)
 				{
 					_logger.ErrorFormat("Gathering DISM package list - process timeouted. Std output: {0}, error output: {1}", output, errorOutput);
 					return;

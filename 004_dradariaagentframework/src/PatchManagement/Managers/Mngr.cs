@@ -52,7 +52,7 @@ namespace dradaria.agent.framework.PatchManagement.Managers
             }
             public static TimedLock Lock(object o, TimeSpan timeout)
             {
-                var list = new TimedLock(o);
+                var timedLock = new TimedLock(o);
                 // Fails rather than blocks forever: if the monitor is not acquired within the
                 // timeout, LockTimeoutException is thrown and no lock is held, so no Dispose is
                 // owed.
@@ -60,7 +60,7 @@ namespace dradaria.agent.framework.PatchManagement.Managers
                 {
                     throw new LockTimeoutException();
                 }
-                return list;
+                return timedLock;
             }
 
             private object target;

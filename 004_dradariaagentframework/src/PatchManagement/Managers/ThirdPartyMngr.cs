@@ -24,7 +24,7 @@ namespace dradaria.agent.framework.PatchManagement.Managers
 
         #region Singleton
 
-        public static ThirdPartyMngr Instance { get { return Object; } }
+        public static ThirdPartyMngr Instance { get { return _instance; } }
 
         public AgentLog Logger { get { return _logger; } }
 
@@ -64,7 +64,7 @@ namespace dradaria.agent.framework.PatchManagement.Managers
         /// Initialized with the other statics, so the first access to Instance builds the logger
         /// and traces the start banner exactly once.
         /// </summary>
-        private static readonly ThirdPartyMngr Object = new ThirdPartyMngr();
+        private static readonly ThirdPartyMngr _instance = new ThirdPartyMngr();
 
         public List<PatchMetadata> GetAvailablePatchesForReactive()
         {

@@ -402,14 +402,14 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
                 return;
             }
 
-            var ui = CreateUpdateRecord(key);
+            var iur = CreateUpdateRecord(key);
 
             int index;
             // Only the first record found for each KB is kept. Later duplicates that turn up
             // deeper in the tree are dropped without merging.
-            if (ui.IsValidKb() && ui.IsValidName() && !_ut.ContainsInstalledUpdateRecord(ref iurs, ui, out index))
+            if (iur.IsValidKb() && iur.IsValidName() && !_ut.ContainsInstalledUpdateRecord(ref iurs, iur, out index))
             {
-                iurs.Add(ui);
+                iurs.Add(iur);
             }
 
             key.Close();
