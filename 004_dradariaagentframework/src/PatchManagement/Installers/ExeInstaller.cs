@@ -15,13 +15,14 @@ namespace dradaria.agent.framework.PatchManagement.Installers
         /// Exit codes are checked in order: reboot first, then recache, then success. A code in
         /// none of these lists counts as a failure.
         /// </summary>
-        private readonly ICollection<int> _successExitCodes = new List<int> { 0 }; /** The installation ran to completion */
-        private readonly ICollection<int> _rebootExitCodes = new List<int> { 1641, 3010 }; /** Reboot is required for the installation to continue. */
+        private readonly ICollection<int> _successExitCodes = new List<int> { MsiExecErrorCodes.ERROR_SUCCESS }; /** The installation ran to completion */
+        private readonly ICollection<int> _rebootExitCodes = new List<int> { MsiExecErrorCodes.ERROR_SUCCESS_REBOOT_INITIATED, MsiExecErrorCodes.ERROR_SUCCESS_REBOOT_REQUIRED }; /** Reboot is required for the installation to continue. */
         /// <summary>
         /// A recache code asks for the files to be deleted and downloaded again, and the patch is
         /// left OnSchedule.
         /// </summary>
-        private readonly ICollection<int> _rechacheExitCodes = new List<int> { 13, 1610, 1612, 1619, 1620 }; /** These errors may be solved by removing and redownloading the files to recache. */
+        private readonly ICollection<int> _rechacheExitCodes = new List<int> { MsiExecErrorCodes.ERROR_INVALID_DATA, MsiExecErrorCodes.ERROR_BAD_CONFIGURATION,
+            MsiExecErrorCodes.ERROR_INSTALL_SOURCE_ABSENT, MsiExecErrorCodes.ERROR_INSTALL_PACKAGE_OPEN_FAILED, MsiExecErrorCodes.ERROR_INSTALL_PACKAGE_INVALID }; /** These errors may be solved by removing and redownloading the files to recache. */
 
         public ExeInstaller(IAgentLog logger) : 
             base(logger, "MsiExeInstaller")
