@@ -189,7 +189,7 @@ namespace dradaria.agent.framework.StateEvaluation
                         Logger.DebugFormat("TaskID : {0}, Current state of the task is {1}", data.TaskID, dtoRequest.CurrentState);
 
 
-                    // UEM-10119 - Client display version that was selfhealed during task status processing
+                    // Client display version that was selfhealed during task status processing
                     if (dtoRequest.SelfhealStatus != null && dtoRequest.SelfhealStatus.SelfHealStatus != null)
                     {
                         dataCDOPlusState.SelfHealing = dtoRequest.SelfhealStatus;
@@ -534,7 +534,7 @@ namespace dradaria.agent.framework.StateEvaluation
                 //Specific scenario handling for  WMI  connection , SNMP connection
                 if (containsWMIConnectError(strErrorMsgLocal) || containsSNMPConnectError(strErrorMsgLocal) || containsODBCConnectError(strErrorMsgLocal))
                 {
-                    state = (int)GetStateCode_Specialhandling();
+                    state = GetStateCode_Specialhandling();
                     if (Logger.IsDebugEnabled)
                         Logger.Debug(" GetStateByError: Specialhandling for error code - Determined state is: " + state);
                     return state;
@@ -641,7 +641,6 @@ namespace dradaria.agent.framework.StateEvaluation
 
         }
 
-        // UAM-3203
         private bool containsODBCConnectError(string errorMsg)
         {
             if (errorMsg.Contains("AG_ERR_ODBC_001") || errorMsg.Contains("AG_ERR_VERIT_001"))
@@ -815,8 +814,7 @@ namespace dradaria.agent.framework.StateEvaluation
             long ConvertedLocalScantime = Convert.ToDateTime(LocalScanTime).Ticks;            
             long elapsedTime = Utility.getElapsedTime(ConvertedLocalScantime);
             // The cast truncates, so an elapsed value above int.MaxValue wraps.
-            int dataDelay = (int)elapsedTime;
-            return dataDelay;
+            return (int)elapsedTime;
         }
 
         private static AgentLog Logger = new AgentLog(LogManager.GetLogger(typeof(ThresholdEngine)));

@@ -562,9 +562,7 @@ namespace dradaria.agent.framework.cache
             String lLocalScanTime = data.LocalScanTime;
             DateTime lLScanTime = DateTime.Parse(lLocalScanTime);
             TimeSpan lSpan = new TimeSpan(DateTime.Now.Ticks - lLScanTime.Ticks);
-            int lDelay = (int)lSpan.TotalSeconds;
-
-            return lDelay;
+            return (int)lSpan.TotalSeconds;
         }
 
         /// <summary>

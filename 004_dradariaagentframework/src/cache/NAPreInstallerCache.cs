@@ -46,7 +46,7 @@ namespace dradaria.agent.framework.cache
             timerDelegate = new TimerCallback(TimerCallBack);
             timer = new Timer(timerDelegate, new object(), MINUTE, FIVE_MINUTE);
             this.logger = new AgentLog(log4net.LogManager.GetLogger(typeof(QuavoTiaCache)),
-                                (ILayout)null, (ILayout)null);
+                                null, null);
         }
 
         internal bool GetPreInstallerInfoFromServer()

@@ -521,8 +521,8 @@ namespace dradaria.agent.framework.cache
         private QuavoTiaCache()
         {
             _logger = new AgentLog(log4net.LogManager.GetLogger(typeof(QuavoTiaCache)),
-                                 (ILayout)null /*layout*/,
-                                 (ILayout)null /*layout*/);
+                                 null /*layout*/,
+                                 null /*layout*/);
             _net4Mgr = Net4Cache.Instance;
             _preInstallerMgr = NAPreInstallerCache.Instance;
             _cacheMgr = new QuavoTiaCacheManager();

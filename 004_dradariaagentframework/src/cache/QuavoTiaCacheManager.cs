@@ -16,8 +16,8 @@ namespace dradaria.agent.framework.cache
         public QuavoTiaCacheManager()
         {
             _logger = new AgentLog(log4net.LogManager.GetLogger(typeof(QuavoTiaCache)),
-                                 (log4net.Layout.ILayout)null /*layout*/,
-                                 (log4net.Layout.ILayout)null /*layout*/);
+                                 null /*layout*/,
+                                 null /*layout*/);
         }
 
         public string CacheFolder
@@ -82,7 +82,7 @@ namespace dradaria.agent.framework.cache
                     }
                     else
                     {
-                        string hash = SHA1Helper.ComputeFileChecksum(path, (IAgentLog)null);
+                        string hash = SHA1Helper.ComputeFileChecksum(path, null);
                         if (string.Equals(hash, av.Checksum, StringComparison.OrdinalIgnoreCase))
                         {
                             _logger.InfoFormat("IsAgentCached: SHA1 Checksum matched , valid file ");
@@ -342,8 +342,8 @@ namespace dradaria.agent.framework.cache
             public VersionComparer()
             {
                 _logger = new AgentLog(log4net.LogManager.GetLogger(typeof(QuavoTiaCache)),
-                                    (log4net.Layout.ILayout)null /*layout*/,
-                                    (log4net.Layout.ILayout)null /*layout*/);
+                                    null /*layout*/,
+                                    null /*layout*/);
             }
 
             public int Compare(string x, string y)

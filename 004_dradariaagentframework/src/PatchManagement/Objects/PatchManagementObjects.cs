@@ -400,8 +400,7 @@ namespace dradaria.agent.framework.PatchManagement.Objects
             {
                 if (item.Guid == guid)
                 {
-                    DateTime dt = item.DateTime;
-                    return dt;
+                    return item.DateTime;
                 }
             }
 

@@ -351,8 +351,7 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
                             // The date is passed to ToLocalTime with its kind kept. An Unspecified
                             // kind is treated as UTC, so a value already local stays unchanged only
                             // if its kind is Local. Any failure leaves the date as it was.
-                            var time = uisWua[i].Date.Value.ToLocalTime();
-                            ui.Date = time;
+                            ui.Date = uisWua[i].Date.Value.ToLocalTime();
                             // The copy is written back into the list so the change sticks even if
                             // UpdateInfo is a value type.
                             uisWua[i] = ui;

@@ -130,8 +130,7 @@ namespace dradaria.agent.framework.WindowsUpdate.LocalUpdates
                 var correctedKb = CorrectKb(kbNumber);
                 // This is a whole-value match that ignores case, so "KB12" does not count as
                 // installed when only "KB1234" is present.
-                var filterUpdate = _installedUpdates.Any(p => p.Kb != null && string.Equals(p.Kb, correctedKb, StringComparison.OrdinalIgnoreCase));
-                return filterUpdate;
+                return _installedUpdates.Any(p => p.Kb != null && string.Equals(p.Kb, correctedKb, StringComparison.OrdinalIgnoreCase));
             }
             catch (Exception ex)
             {

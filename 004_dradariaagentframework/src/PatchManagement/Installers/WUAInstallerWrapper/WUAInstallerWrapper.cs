@@ -90,10 +90,7 @@ namespace dradaria.agent.framework.PatchManagement.Installers.WUAInstallerWrappe
                 // The parameters file path is the process's only argument.
                 processLauncher.LaunchProcess(resourceFilePath, provider.FilePath, timeoutInSeconds, _logger);
 
-                var resultProvider = new WUAInstallerResultProvider(_logger);
-                var wrapperResult = resultProvider.Load();
-
-                return wrapperResult;
+                return new WUAInstallerResultProvider(_logger).Load();
             }
             catch (System.Exception ex)
             {
