@@ -294,7 +294,7 @@ namespace dradaria.agent.framework.util
         /// than the running one; the out path is then the per-role RC config file in the shared
         /// data folder, and it is empty on every false return.
         /// </summary>
-        public bool IsValidRCConfig(out string RCConfigTempPath)// when RC process started, do a version check for connection string , if it is old copy RC config and use otherwise no changes done Jira  MSP-9305
+        public bool IsValidRCConfig(out string RCConfigTempPath)// when RC process started, do a version check for connection string , if it is old copy RC config and use otherwise no changes done
         {
             RCConfigTempPath = "";
             try
@@ -577,7 +577,7 @@ namespace dradaria.agent.framework.util
                         }
 
                         bool isAgent = false;
-                        var version = ProbeOragent(out isAgent);
+                        var fileName = ProbeOragent(out isAgent);
 
                         // The directory is created before writing, because the shared data folder
                         // is not guaranteed to exist after a reset.
@@ -614,7 +614,7 @@ namespace dradaria.agent.framework.util
         {
             try
             {
-                string filePath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                string filePath = AppDomain.CurrentDomain.BaseDirectory;
                 if (!filePath.EndsWith(@"\"))
                     filePath += @"\";
                 filePath += "Startup.ini";
@@ -698,7 +698,7 @@ namespace dradaria.agent.framework.util
         /// </summary>
         private static string ProbeOragent(out bool isAgent)
         {
-            string version = "";
+            string fileName = "";
             isAgent = false;
 
             try
@@ -708,25 +708,25 @@ namespace dradaria.agent.framework.util
                 string agentExe = Path.Combine(Utility.GetBinFolder(), "agent.exe");
                 if (File.Exists(probeExe))
                 {
-                    return version = "ConnectionString_Probe.xml";                                   
+                    return fileName = "ConnectionString_Probe.xml";                                   
                 }
                 else if (File.Exists(agentExe))
                 {
                     isAgent = true;
-                    return version = "ConnectionString_Agent.xml"; 
+                    return fileName = "ConnectionString_Agent.xml"; 
                 }
                 else
                 {
                     configLogger.TraceFormat("Checked for [{0}]",probeExe);
                     configLogger.TraceFormat("Checked for [{0}]",agentExe);
                     configLogger.TraceFormat("probe or agent EXE not Found returning empty for ProbeOragent()");                   
-                    return version;
+                    return fileName;
                 }            
             }
             catch(Exception e)
             {
                 configLogger.TraceFormat("error getting agent or probe folders {0}", e);
-                return version;
+                return fileName;
             }           
         }
 
@@ -736,7 +736,7 @@ namespace dradaria.agent.framework.util
         /// </summary>
         private static string RcConfigProbeOragent(out bool isAgent)
         {
-            string version = "";
+            string fileName = "";
             isAgent = false;
             try
             {
@@ -745,25 +745,25 @@ namespace dradaria.agent.framework.util
                 string agentExe = Path.Combine(Utility.GetBinFolder(), "agent.exe");
                 if (File.Exists(probeExe))
                 {
-                    return version = "RCConfig_Probe.xml";
+                    return fileName = "RCConfig_Probe.xml";
                 }
                 else if (File.Exists(agentExe))
                 {
                     isAgent = true;
-                    return version = "RCConfig_Agent.xml";
+                    return fileName = "RCConfig_Agent.xml";
                 }
                 else
                 {
                     configLogger.TraceFormat("Checked for [{0}]", probeExe);
                     configLogger.TraceFormat("Checked for [{0}]", agentExe);
                     configLogger.TraceFormat("probe or agent EXE not Found returning empty for  ProbeOragent()");
-                    return version;
+                    return fileName;
                 }
             }
             catch (Exception e)
             {
                 configLogger.TraceFormat("error getting agent or probe folders {0}", e);
-                return version;
+                return fileName;
             }
         }
 
@@ -776,13 +776,13 @@ namespace dradaria.agent.framework.util
             try
             {
                 configLogger.TraceFormat("Warning Startup.ini Detected new install or re-install in progress");
-                string conncetExpirefile = GetConnectionStringFile();
+                string connectionStringFile = GetConnectionStringFile();
 
-                configLogger.TraceFormat("Deleting programData ConnectionString [{0}]", conncetExpirefile);
-                if (File.Exists(conncetExpirefile))
+                configLogger.TraceFormat("Deleting programData ConnectionString [{0}]", connectionStringFile);
+                if (File.Exists(connectionStringFile))
                 {
-                    configLogger.TraceFormat("ProgramData ConnectionString Deleting File [{0}]", conncetExpirefile);
-                    System.IO.File.Delete(conncetExpirefile);
+                    configLogger.TraceFormat("ProgramData ConnectionString Deleting File [{0}]", connectionStringFile);
+                    System.IO.File.Delete(connectionStringFile);
                 }
                
             }
@@ -815,7 +815,7 @@ namespace dradaria.agent.framework.util
         /// </summary>
         private static void DeleteLegacyFiles()
         {
-            //Delete the old programData xmlversion File to keep things neat and tidy - donot need this file anymore MSP-9272
+            //Delete the old programData xmlversion File to keep things neat and tidy - donot need this file anymore
             string fullSystemPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows);
             string strTempConnStringPath = Path.Combine(fullSystemPath, "Temp");
             configLogger.TraceFormat("Service Started -- Checking-Deleting Legacy ConnectionString in  [{0}] moved to programdata,", strTempConnStringPath);
@@ -892,10 +892,10 @@ namespace dradaria.agent.framework.util
                 string curFile = Path.Combine(configDirInfo.FullName, RCConfigFilename);
 
                 bool isAgent = false;
-                var version = RcConfigProbeOragent(out isAgent);
+                var fileName = RcConfigProbeOragent(out isAgent);
                 //Get the program data path. This is not same for probe / agent
                 string sDataPath = GetProgramDataLocation(isAgent);
-                string newFilepath = Path.Combine(sDataPath, version);
+                string newFilepath = Path.Combine(sDataPath, fileName);
 
                 //Copy RCConfig.xml to the program data folder
                 if (File.Exists(curFile))
@@ -928,19 +928,19 @@ namespace dradaria.agent.framework.util
         internal static string GetConnectionStringFile() 
         {
             bool isAgent = false;
-            var version = ProbeOragent(out isAgent);
-            string GetConnectionString = Path.Combine(GetProgramDataLocation(isAgent), version);
-            configLogger.TraceFormat("GetConnectionString [{0}]", GetConnectionString);
-            return GetConnectionString;
+            var fileName = ProbeOragent(out isAgent);
+            string path = Path.Combine(GetProgramDataLocation(isAgent), fileName);
+            configLogger.TraceFormat("GetConnectionString [{0}]", path);
+            return path;
         }
 
         private static string GetRcConfigFile() 
         {
             bool isAgent = false;
-            var version = RcConfigProbeOragent(out isAgent);
-            string GetRcConfig = Path.Combine(GetProgramDataLocation(isAgent), version);
-            configLogger.TraceFormat("GetRcConfigFile [{0}]", GetRcConfig);
-            return GetRcConfig;
+            var fileName = RcConfigProbeOragent(out isAgent);
+            string path = Path.Combine(GetProgramDataLocation(isAgent), fileName);
+            configLogger.TraceFormat("GetRcConfigFile [{0}]", path);
+            return path;
         }
 
         /// <summary>
@@ -971,14 +971,14 @@ namespace dradaria.agent.framework.util
                     file.Read(data, 0, (int)file.Length);
 
                     configLogger.TraceFormat("DumpConfig config data.Length [{0}] ", data.Length);
-                    // Remove BOM for log files MSP-8948
+                    // Remove BOM for log files
                     if (data.Length >= 3)
                     {
                         // The UTF-8 encoder with BOM enabled supplies the three-byte preamble that
                         // is compared against the start of the file.
-                        UTF8Encoding reader = new UTF8Encoding(true);
+                        UTF8Encoding utf8WithBom = new UTF8Encoding(true);
 
-                        Byte[] preamble = reader.GetPreamble();
+                        Byte[] preamble = utf8WithBom.GetPreamble();
                         // The preamble is stripped so the log shows the text without a leading
                         // marker. A file of exactly three bytes that is only a preamble is dumped
                         // as empty.
@@ -989,15 +989,15 @@ namespace dradaria.agent.framework.util
                             // we have BOM
                             if (data.Length >= 4)
                             {
-                                byte[] newdata;
+                                byte[] withBom;
                                 configLogger.TraceFormat("DumpConfig config BOM and and data.Length > 4 ");
-                                newdata = data;
+                                withBom = data;
 
                                 // For example, a 10-byte file with a preamble leaves 7 bytes,
                                 // copied from offset 3.
-                                data = new byte[newdata.Length - 3];
+                                data = new byte[withBom.Length - 3];
 
-                                Array.Copy(newdata, 3, data, 0, (newdata.Length - 3));
+                                Array.Copy(withBom, 3, data, 0, (withBom.Length - 3));
                             }
                             else
                             {
