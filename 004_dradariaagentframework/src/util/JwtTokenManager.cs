@@ -174,12 +174,12 @@ namespace dradaria.agent.framework.util
                 Logger.InfoFormat("New token with jwtId {0} for proxy type {1} confirmed and saved.", tokenId, proxyType);
         }
 
-        private JwtDecoder LoadToken(string jwt)
+        private JwtDecoder LoadToken(string token)
         {
-            var token = JwtDecoder.ReadToken(jwt);
-            if (token == null)
+            var jwt = JwtDecoder.ReadToken(token);
+            if (jwt == null)
                 throw new ArgumentException("Invalid JWT token.");
-            return token;
+            return jwt;
         }
 
         private string ReadToken(ServerProxyType proxyType)

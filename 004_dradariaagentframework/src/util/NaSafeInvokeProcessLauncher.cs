@@ -34,7 +34,7 @@ namespace dradaria.agent.framework.util
 
         private bool processExitEventHandlerCalled = false;
 
-        private int processExitCodeEventHandler = 0;
+        private int exitedEventExitCode = 0;
 
         private Process process = null;
 
@@ -189,9 +189,9 @@ namespace dradaria.agent.framework.util
             {
                 logger.Log("*************** process_Exited begin: {0}",process.Id);
                 processExitEventHandlerCalled = true;
-                processExitCodeEventHandler = process.ExitCode;
+                exitedEventExitCode = process.ExitCode;
 
-                logger.Log("*************** process_Exited exitCode: {0}",processExitCodeEventHandler);
+                logger.Log("*************** process_Exited exitCode: {0}",exitedEventExitCode);
             }
             catch(Exception ex)
             {

@@ -94,10 +94,10 @@ public class RemoteServiceUtil
 
     /// <summary>
     /// Calls Start only when the service is Stopped; a service in any other state is left alone.
-    /// When waitForStop is true the call blocks until the service reports Running, and
+    /// When waitForStart is true the call blocks until the service reports Running, and
     /// WaitForStatus throws a timeout exception if the timeout passes first.
     /// </summary>
-    public static void StartService(string serviceName, string remoteDevice, bool waitForStop, TimeSpan timeout)
+    public static void StartService(string serviceName, string remoteDevice, bool waitForStart, TimeSpan timeout)
     {
 
         ServiceController service = new ServiceController(serviceName, remoteDevice);
@@ -107,7 +107,7 @@ public class RemoteServiceUtil
             service.Start();
         }
 
-        if (waitForStop)
+        if (waitForStart)
         {
             service.WaitForStatus(ServiceControllerStatus.Running, timeout);
         }

@@ -7,7 +7,7 @@ namespace dradaria.agent.framework.util
 {
 	public class TimerReplacement : IDisposable
 	{
-		public event IntervalElapsedEventHandler Elapsed { add { lock (this) { lh =  (IntervalElapsedEventHandler)System.Delegate.Combine(lh, value);} } remove { lock(this) { lh = (IntervalElapsedEventHandler)Delegate.Remove(lh, value); } } }
+		public event IntervalElapsedEventHandler Elapsed { add { lock (this) { elapsedHandlers =  (IntervalElapsedEventHandler)System.Delegate.Combine(elapsedHandlers, value);} } remove { lock(this) { elapsedHandlers = (IntervalElapsedEventHandler)Delegate.Remove(elapsedHandlers, value); } } }
 
 		int interval = -1;
 		public int Interval 
@@ -68,7 +68,7 @@ namespace dradaria.agent.framework.util
 		IAgentLog logger = null;
 		IThreadInfo workerThread = null;
 		bool skipNextIteration = false;
-		IntervalElapsedEventHandler lh = null;
+		IntervalElapsedEventHandler elapsedHandlers = null;
 
 		public TimerReplacement(string threadName, IAgentLog logger, int intervalMilliseconds)
 		{
@@ -162,8 +162,8 @@ namespace dradaria.agent.framework.util
 							if (pd != null)
 								pd();
 
-							if (enabled && lh != null)
-								lh();
+							if (enabled && elapsedHandlers != null)
+								elapsedHandlers();
 						}
 						else
 							skipNextIteration = false;
