@@ -113,7 +113,7 @@ namespace dradaria.agent.framework.util
                             // constructor throws, and the method returns null.
                             byte[] sid = (byte[])rootdomainEntry.Properties["objectSid"].Value;
                             SecurityIdentifier sidObj = new SecurityIdentifier(sid, 0);
-                            propertyValue = sidObj.Value.ToString();
+                            propertyValue = sidObj.Value;
                             break;
                     }
                 }
@@ -144,12 +144,12 @@ namespace dradaria.agent.framework.util
                 // separating dot, is the controller's CN. Example: "dc1.corp.local" in
                 // "corp.local" gives "dc1".
                 int indexOf = domainController.Name.IndexOf(domain.Name);
-                string ldapFilter =
+                string ldapPath =
                     string.Format("LDAP://{0}/OU=Domain Controllers", domain.Name);
                 if (indexOf > 0)
                 {
                     string dcHost = domainController.Name.Substring(0, indexOf - 1);
-                    ldapFilter =
+                    ldapPath =
                         string.Format(
                             "LDAP://{0}/CN={1},OU=Domain Controllers",
                             domain.Name,
@@ -161,11 +161,11 @@ namespace dradaria.agent.framework.util
                 string[] domainNames = domain.Name.Split(splitter);
                 foreach (string name in domainNames)
                 {
-                    ldapFilter += ",DC=" + name;
+                    ldapPath += ",DC=" + name;
                 }
 
                 using (System.DirectoryServices.DirectoryEntry entry =
-                        new System.DirectoryServices.DirectoryEntry(ldapFilter))
+                        new System.DirectoryServices.DirectoryEntry(ldapPath))
                 {
                     byte[] objectGuid = (byte[])entry.Properties["objectGuid"].Value;
                     // objectGuid is read as 16 bytes in Guid byte order, so the string matches the

@@ -10,7 +10,7 @@ namespace dradaria.agent.framework.util
     {
         private IAgentLog    ZipLogger;
         private Dictionary<string, string> failedZipEntries = new Dictionary<string, string>();
-        #region Mthods added as part of id 108379
+        #region WNetConnection share helpers
         public static void Copy(WNetConnection conn, string source, string target)
         {
             Copy(conn, source, target, false);
@@ -460,8 +460,7 @@ namespace dradaria.agent.framework.util
                 if (dirInfo.Exists)
                 {
                     FileInfo[] files = dirInfo.GetFiles(filter);
-                    var fileInfo = new FileInfoComparator(true);
-                    Array.Sort(files, fileInfo);
+                    Array.Sort(files, new FileInfoComparator(true));
                     return files;                    
                 }
             }
@@ -722,7 +721,7 @@ namespace dradaria.agent.framework.util
         /// <returns></returns>
         public Dictionary<string,string> CompresstoStreamReactive(string path, List<string> targetList, out string returnMessage, Stream stream, IAgentLog logger)
         {
-            int move = 0;
+            int zippedCount = 0;
             returnMessage = null;
             failedZipEntries = new Dictionary<string, string>();
 
@@ -767,9 +766,9 @@ namespace dradaria.agent.framework.util
                         ms.Position = 0; // set the offset to begining so that it reads the stream from scratch
                         ms.CopyTo(stream);
                     }
-                    move = zip.Count;
+                    zippedCount = zip.Count;
                     if (logger != null)
-                        logger.DebugFormat("number of files zipped: {0}", move);
+                        logger.DebugFormat("number of files zipped: {0}", zippedCount);
                    
                 }
             }

@@ -26,9 +26,9 @@ namespace dradaria.agent.framework.util
             }
             else
             {
-                List<int> newUNCpath = new List<int>();
-                newUNCpath.Add(taskID);
-                m_refList.Add(UNCPATH, newUNCpath);
+                List<int> taskIds = new List<int>();
+                taskIds.Add(taskID);
+                m_refList.Add(UNCPATH, taskIds);
             }
         }
 

@@ -29,7 +29,7 @@ namespace dradaria.agent.framework.util
         private string statusString;
         private string limitedOutput;
         protected IAgentLog Logger;
-        private RemoteExecutionTaskFileIOUtil remoteExecutionTaskUtil;
+        private RemoteExecutionTaskFileIOUtil fileIOUtil;
         private int resultsOutputLimitSize;
         private int resultsOutputFileUncompressedLimitSize;
         private string processReturnedErrorString;
@@ -42,7 +42,7 @@ namespace dradaria.agent.framework.util
         public RemoteExecutionTaskInfo(IAgentLog IN_Logger)
         {
             this.Logger = IN_Logger;
-            remoteExecutionTaskUtil = new RemoteExecutionTaskFileIOUtil(this.Logger);
+            fileIOUtil = new RemoteExecutionTaskFileIOUtil(this.Logger);
             isAutomationResultsFile = false;
             resultsOutputLimitSize = -1;
             resultsOutputFileUncompressedLimitSize = -1;
@@ -57,7 +57,7 @@ namespace dradaria.agent.framework.util
             this.Logger = IN_Logger;
             taskId = IN_taskId;
             isAutomationResultsFile = IN_isAutomationResultsFile;
-            remoteExecutionTaskUtil = new RemoteExecutionTaskFileIOUtil(this.Logger);
+            fileIOUtil = new RemoteExecutionTaskFileIOUtil(this.Logger);
             resultsOutputLimitSize = -1;
             resultsOutputFileUncompressedLimitSize = -1;
             returnCode = int.MinValue;
@@ -106,16 +106,16 @@ namespace dradaria.agent.framework.util
                         // because the id is read from the file only for ordinary tasks.
                         if (!isAutomationResultsFile)
                         {
-                            taskId = int.Parse(node[remoteExecutionTaskUtil.TASK_ID].InnerText);
+                            taskId = int.Parse(node[fileIOUtil.TASK_ID].InnerText);
                         }
 
-                        processReturnedErrorString = node[remoteExecutionTaskUtil.STD_ERROR].InnerText;
+                        processReturnedErrorString = node[fileIOUtil.STD_ERROR].InnerText;
 
-                        processReturnedOutputString = node[remoteExecutionTaskUtil.STD_OUTPUT].InnerText;
+                        processReturnedOutputString = node[fileIOUtil.STD_OUTPUT].InnerText;
 
-                        processStartTimeString = node[remoteExecutionTaskUtil.START_TIME].InnerText;
-                        processFinishTimeString = node[remoteExecutionTaskUtil.FINISH_TIME].InnerText;
-                        processExitCode = node[remoteExecutionTaskUtil.EXIT_CODE].InnerText;
+                        processStartTimeString = node[fileIOUtil.START_TIME].InnerText;
+                        processFinishTimeString = node[fileIOUtil.FINISH_TIME].InnerText;
+                        processExitCode = node[fileIOUtil.EXIT_CODE].InnerText;
                     }
 
                     //do not rely on automation manager. 
@@ -243,27 +243,27 @@ namespace dradaria.agent.framework.util
                             // The search covers the whole document. Only a single match is
                             // deserialized; zero matches or several matches leave the parameters
                             // unset.
-                            XmlNodeList assertions = doc.SelectNodes("//OutputParameters");
+                            XmlNodeList outputParameterNodes = doc.SelectNodes("//OutputParameters");
 
-                            if (assertions != null && assertions.Count == 1 && assertions[0] != null)
+                            if (outputParameterNodes != null && outputParameterNodes.Count == 1 && outputParameterNodes[0] != null)
                             {
-                                string assertionsXmlString = assertions[0].OuterXml.ToString();
+                                string outputParametersXml = outputParameterNodes[0].OuterXml;
 
-                                if (!string.IsNullOrEmpty(assertionsXmlString))
+                                if (!string.IsNullOrEmpty(outputParametersXml))
                                 {
                                     // The node is deserialized from its own XML text. Its element
                                     // name must therefore match the root expected by the
                                     // OutputParameters type.
                                     XmlSerializer deserializer = new XmlSerializer(typeof(OutputParameters));
-                                    automationManagerOutputParameters = (OutputParameters)deserializer.Deserialize(new StringReader(assertionsXmlString));
+                                    automationManagerOutputParameters = (OutputParameters)deserializer.Deserialize(new StringReader(outputParametersXml));
 
                                     if (automationManagerOutputParameters != null && automationManagerOutputParameters.Items != null && automationManagerOutputParameters.Items.Length > 0)
                                     {
                                         if (this.Logger.IsInfoEnabled)
                                         {
-                                            foreach (OutputParametersParameter assertion in automationManagerOutputParameters.Items)
+                                            foreach (OutputParametersParameter outputParameter in automationManagerOutputParameters.Items)
                                             {
-                                                this.Logger.InfoFormat("RemoteExecutionTaskInfo: Automation Policy output parameter. Display Name: {0}  Value: {1}", assertion.DisplayName, assertion.Value);
+                                                this.Logger.InfoFormat("RemoteExecutionTaskInfo: Automation Policy output parameter. Display Name: {0}  Value: {1}", outputParameter.DisplayName, outputParameter.Value);
                                             }
                                         }
                                     }
@@ -422,7 +422,7 @@ namespace dradaria.agent.framework.util
 
                 FileInfo textOutputFile = CreateTextOutputFileForExecutionTask(outputFileInfo, accountWithDomain);
 
-                outputCaptureFile = remoteExecutionTaskUtil.CreateZipedOutputFileAsLimitedByteArray(textOutputFile.FullName, resultsOutputFileUncompressedLimitSize);
+                outputCaptureFile = fileIOUtil.CreateZipedOutputFileAsLimitedByteArray(textOutputFile.FullName, resultsOutputFileUncompressedLimitSize);
 
                 // The XML file is deleted only after compression has succeeded, so the result data
                 // is never removed before it is packaged.
@@ -449,7 +449,7 @@ namespace dradaria.agent.framework.util
                 // For automation results, the standard output element holds a file path rather
                 // than text. That file is compressed first, before the output string is replaced
                 // below.
-                outputCaptureFile = remoteExecutionTaskUtil.CreateZipedOutputFileAsLimitedByteArray(processReturnedOutputString, resultsOutputFileUncompressedLimitSize);
+                outputCaptureFile = fileIOUtil.CreateZipedOutputFileAsLimitedByteArray(processReturnedOutputString, resultsOutputFileUncompressedLimitSize);
                 // The error element is compared to the literal "Success". If it is null, the call
                 // throws and the catch below logs it. In that case the output and error strings
                 // are left exactly as they were loaded.
@@ -458,7 +458,7 @@ namespace dradaria.agent.framework.util
                     // On success, the file at the output path is cut down to the uncompressed
                     // limit. Its text becomes the output, and the error is cleared so
                     // getLimitedOutput reports the output instead.
-                    FileInfo smallerOutput = remoteExecutionTaskUtil.CreateSmallerFile(new FileInfo(processReturnedOutputString), resultsOutputFileUncompressedLimitSize);
+                    FileInfo smallerOutput = fileIOUtil.CreateSmallerFile(new FileInfo(processReturnedOutputString), resultsOutputFileUncompressedLimitSize);
                     string text = File.ReadAllText(smallerOutput.FullName);
                     processReturnedOutputString = text;
                     processReturnedErrorString = null;
@@ -468,7 +468,7 @@ namespace dradaria.agent.framework.util
                     // On failure, the same file's text is reported as the error stream and the
                     // output is cleared. When collectOutputAndError is false, both strings keep
                     // the values that were loaded.
-                    FileInfo smallerOutput = remoteExecutionTaskUtil.CreateSmallerFile(new FileInfo(processReturnedOutputString), resultsOutputFileUncompressedLimitSize);
+                    FileInfo smallerOutput = fileIOUtil.CreateSmallerFile(new FileInfo(processReturnedOutputString), resultsOutputFileUncompressedLimitSize);
                     string errortext = File.ReadAllText(smallerOutput.FullName);
                     processReturnedOutputString = null;
                     processReturnedErrorString = errortext;
