@@ -520,8 +520,7 @@ namespace dradaria.agent.framework.ssh
             {
                 // The raw JSON reply is returned unparsed. It is null when the helper is not
                 // running and empty when the send fails.
-                var response = SendRequestWithTimeoutAsync(request, true, (int)timeout.TotalSeconds).GetAwaiter().GetResult();
-                return response;
+                return SendRequestWithTimeoutAsync(request, true, (int)timeout.TotalSeconds).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -812,7 +811,7 @@ namespace dradaria.agent.framework.ssh
             }
 
             // Seconds to milliseconds for the read wait. The default 300 gives 300000 ms.
-            var databaseTimeoutMs = (timeoutSeconds) * 1000; // Convert to milliseconds
+            var readTimeoutMs = (timeoutSeconds) * 1000; // Convert to milliseconds
             // A new client connection is opened for every request, so each request and its
             // response use their own pipe instance.
             using (var client = new NamedPipeClientStream(".", _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous))
@@ -867,7 +866,7 @@ namespace dradaria.agent.framework.ssh
                     // If the delay wins, the read task is left running. Leaving the using block
                     // then disposes the pipe, which ends that read with an exception nobody
                     // observes.
-                    var readCompleted = await Task.WhenAny(readTask, Task.Delay(databaseTimeoutMs));
+                    var readCompleted = await Task.WhenAny(readTask, Task.Delay(readTimeoutMs));
                     if (readCompleted != readTask)
                     {
                         throw new System.TimeoutException("The operation timed out while waiting for a response from the server.");

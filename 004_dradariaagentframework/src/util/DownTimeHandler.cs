@@ -36,8 +36,7 @@ namespace dradaria.agent.framework.util
             lock (downTimeListLock)
             {
                 // Example: tasks "a" and "b" give "a , b"; an empty list gives an empty string.
-                string tasklist = string.Join(" , ", this.downTimeTaskList.ToArray());
-                return tasklist;
+                return string.Join(" , ", this.downTimeTaskList.ToArray());
             }
         }
         public bool ReomveFromTaskList(string Taskid)

@@ -84,8 +84,7 @@ namespace dradaria.agent.framework.util
                 default:
                     throw new System.Exception("Not a legal base64 string!");
             }
-            var ByteString = Convert.FromBase64String(Incoming);
-            return System.Text.Encoding.UTF8.GetString(ByteString);
+            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Incoming));
         }
 
         private static DateTime FromUnixTime(long unixTime)

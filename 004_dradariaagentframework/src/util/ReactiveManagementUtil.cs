@@ -61,8 +61,7 @@ namespace dradaria.agent.framework.util
             // The properties element carries this namespace, while the property children built
             // here carry none.
             XNamespace jiveNS = "http://www.jivesoftware.com/xmlns/xmpp/properties";
-            XElement properties = new XElement(jiveNS + "properties");
-            return properties;
+            return new XElement(jiveNS + "properties");
         }
 
         public String GetValue(XElement inputElement, String elementname)

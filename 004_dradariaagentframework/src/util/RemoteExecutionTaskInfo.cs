@@ -459,8 +459,7 @@ namespace dradaria.agent.framework.util
                     // limit. Its text becomes the output, and the error is cleared so
                     // getLimitedOutput reports the output instead.
                     FileInfo smallerOutput = fileIOUtil.CreateSmallerFile(new FileInfo(processReturnedOutputString), resultsOutputFileUncompressedLimitSize);
-                    string text = File.ReadAllText(smallerOutput.FullName);
-                    processReturnedOutputString = text;
+                    processReturnedOutputString = File.ReadAllText(smallerOutput.FullName);
                     processReturnedErrorString = null;
                 }
                 else if (collectOutputAndError)

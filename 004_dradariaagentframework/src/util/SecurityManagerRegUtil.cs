@@ -57,10 +57,10 @@ namespace dradaria.agent.framework.util
         /// <returns></returns>
         public static String GetAVInstallPath(AgentLog logger)
         {
-            String invalidation_file = String.Empty;
+            String installLocation = String.Empty;
             try
             {
-                invalidation_file = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE,
+                installLocation = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE,
                     REGSUBKEY_UNINSTALL,
                     REGKEYNAME_DISPLAYNAME, AVDProductNameInRegistry,
                     REGKEYNAME_INSTALL_LOCATION);
@@ -71,7 +71,7 @@ namespace dradaria.agent.framework.util
                     logger.ErrorFormat(" *** ERROR *** Failed to get AV install location from registry. Error: {0}", e.StackTrace);
             }
 
-            return invalidation_file;
+            return installLocation;
         }
 
         /// <summary>
@@ -83,11 +83,10 @@ namespace dradaria.agent.framework.util
             string setup_path = String.Empty;
             try
             {
-                String result = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE,
+                return RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE,
                     REGSUBKEY_UNINSTALL,
                     REGKEYNAME_DISPLAYNAME, AVDProductNameInRegistry,
                     REGKEYNAME_SETUP_PATH);
-                return result;
             }
             catch (Exception e)
             {
