@@ -232,23 +232,23 @@ namespace dradaria.agent.framework.util
                 try
                 {                   
                     XmlDocument doc = new XmlDocument();                    
-                    XmlNode cn = null;
+                    XmlNode root = null;
                     bool createdRootNode = false; 
                     if (File.Exists(managementTaskFilename))
                     {
                         doc.Load(managementTaskFilename);
-                        cn = doc.FirstChild;
+                        root = doc.FirstChild;
                     }
                     else
                     {
                         createdRootNode = true; 
                         doc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
-                        cn = doc.CreateNode(XmlNodeType.Element, "ManagementTasks", string.Empty);
-                        doc.AppendChild(cn);
+                        root = doc.CreateNode(XmlNodeType.Element, "ManagementTasks", string.Empty);
+                        doc.AppendChild(root);
                     }
 
                     XmlNode taskNode = doc.CreateNode(XmlNodeType.Element, "ManagementTaskInfo", string.Empty);
-                    cn.AppendChild(taskNode);
+                    root.AppendChild(taskNode);
                     AddCommonNodes(doc, taskNode, info, logger);                                      
 
                     doc.Save(managementTaskFilename);
@@ -526,23 +526,23 @@ namespace dradaria.agent.framework.util
                 try
                 {
                     XmlDocument doc = new XmlDocument();
-                    XmlNode cn = null;
+                    XmlNode root = null;
                     bool createdRootNode = false; 
                     if (File.Exists(automationManagerTaskFilename))
                     {
                         doc.Load(automationManagerTaskFilename);
-                        cn = doc.FirstChild;
+                        root = doc.FirstChild;
                     }
                     else
                     {
                         createdRootNode = true; 
                         doc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
-                        cn = doc.CreateNode(XmlNodeType.Element, "AutomationManagerTasks", string.Empty);
-                        doc.AppendChild(cn);
+                        root = doc.CreateNode(XmlNodeType.Element, "AutomationManagerTasks", string.Empty);
+                        doc.AppendChild(root);
                     }
 
                     XmlNode taskNode = doc.CreateNode(XmlNodeType.Element, "AutomationManagerTaskInfo", string.Empty);
-                    cn.AppendChild(taskNode);
+                    root.AppendChild(taskNode);
 
                     AddCommonNodes(doc, taskNode, info, logger);     
 
