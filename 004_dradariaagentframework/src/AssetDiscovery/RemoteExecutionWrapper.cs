@@ -995,8 +995,8 @@ namespace dradaria.agent.framework.AssetDiscovery
 
             try
             {
-                Dictionary<string, string> netAdapBagProperties = new Dictionary<string, string>();
                 Dictionary<string, string> nacBagProperties = new Dictionary<string, string>();
+                Dictionary<string, string> netAdapBagProperties = new Dictionary<string, string>();
 
                 NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
 
@@ -1009,13 +1009,13 @@ namespace dradaria.agent.framework.AssetDiscovery
                         && netadapter.NetworkInterfaceType != NetworkInterfaceType.Tunnel
                         && netadapter.NetworkInterfaceType != NetworkInterfaceType.Unknown)
                     {
-                        netAdapBagProperties = new Dictionary<string, string>();
                         nacBagProperties = new Dictionary<string, string>();
+                        netAdapBagProperties = new Dictionary<string, string>();
                         // The interface Id is a GUID in braces. The braces are removed, so
                         // {1A2B-...} is stored as 1A2B-....
-                        CimHelper.AddDataValue(nacBagProperties, "AdapterID", Regex.Replace(netadapter.Id, "[\\{\\}]", ""));  // indexed name for netadapters
+                        CimHelper.AddDataValue(netAdapBagProperties, "AdapterID", Regex.Replace(netadapter.Id, "[\\{\\}]", ""));  // indexed name for netadapters
 
-                        CimHelper.AddDataValue(netAdapBagProperties, "AdapterType", "");
+                        CimHelper.AddDataValue(nacBagProperties, "AdapterType", "");
 
                         IPInterfaceProperties ipProperties = netadapter.GetIPProperties();
 
@@ -1025,35 +1025,35 @@ namespace dradaria.agent.framework.AssetDiscovery
                         // 1A 2B gives 00:1A:2B. An interface without a physical address gives "".
                         string macAddress = string.Join(":", bytes.Select(x => x.ToString("X2")));
 
-                        CimHelper.AddDataValue(netAdapBagProperties, "MACAddress", macAddress);
                         CimHelper.AddDataValue(nacBagProperties, "MACAddress", macAddress);
-                        CimHelper.AddDataValue(netAdapBagProperties, "Description", netadapter.Description);
+                        CimHelper.AddDataValue(netAdapBagProperties, "MACAddress", macAddress);
                         CimHelper.AddDataValue(nacBagProperties, "Description", netadapter.Description);
+                        CimHelper.AddDataValue(netAdapBagProperties, "Description", netadapter.Description);
 
                         // get network parameters
                         IPAddressCollection ipdnsaddrCol = ipProperties.DnsAddresses;
                         // IPv6 link-local, multicast, site-local and Teredo addresses are left
                         // out. IPv4 and other IPv6 addresses are kept, separated by ", ".
                         string ipdnsaddrColResult = string.Join<IPAddress>(", ", ipdnsaddrCol.Where(addr => !addr.IsIPv6LinkLocal && !addr.IsIPv6Multicast && !addr.IsIPv6SiteLocal && !addr.IsIPv6Teredo));
-                        CimHelper.AddDataValue(netAdapBagProperties, "DNSServer", ipdnsaddrColResult);
+                        CimHelper.AddDataValue(nacBagProperties, "DNSServer", ipdnsaddrColResult);
 
                         IPAddressCollection ipdhcpaddrCol = ipProperties.DhcpServerAddresses;
                         string ipdhcpaddrColResult = string.Join<IPAddress>(", ", ipdhcpaddrCol.Where(addr => !addr.IsIPv6LinkLocal && !addr.IsIPv6Multicast && !addr.IsIPv6SiteLocal && !addr.IsIPv6Teredo)); 
                         // ignore other types of addresses
-                        CimHelper.AddDataValue(netAdapBagProperties, "DHCPServer", ipdhcpaddrColResult);
+                        CimHelper.AddDataValue(nacBagProperties, "DHCPServer", ipdhcpaddrColResult);
 
                         string ipUnicastColResult = string.Join<IPAddress>(", ", ipProperties.UnicastAddresses.Where(addr => !addr.Address.IsIPv6LinkLocal && !addr.Address.IsIPv6Multicast && !addr.Address.IsIPv6SiteLocal && !addr.Address.IsIPv6Teredo)
                                 .Select(x => x.Address));
                         if (ipUnicastColResult != null) ipUnicastColResult = ipUnicastColResult.Trim();
 
-                        CimHelper.AddDataValue(netAdapBagProperties, "IPAddresses", ipUnicastColResult);
+                        CimHelper.AddDataValue(nacBagProperties, "IPAddresses", ipUnicastColResult);
 
                         string gatewayListResult = string.Join<IPAddress>(", ", ipProperties.GatewayAddresses.Where(addr => !addr.Address.IsIPv6LinkLocal && !addr.Address.IsIPv6Multicast && !addr.Address.IsIPv6SiteLocal && !addr.Address.IsIPv6Teredo)
                                 .Select(x => x.Address));
-                        CimHelper.AddDataValue(netAdapBagProperties, "Gateway", gatewayListResult);
+                        CimHelper.AddDataValue(nacBagProperties, "Gateway", gatewayListResult);
 
-                        alNACs.Add(netAdapBagProperties);
-                        alNetAdapters.Add(nacBagProperties);
+                        alNACs.Add(nacBagProperties);
+                        alNetAdapters.Add(netAdapBagProperties);
                     }
                 }
 

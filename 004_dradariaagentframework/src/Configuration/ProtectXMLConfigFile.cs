@@ -46,10 +46,10 @@ namespace dradaria.agent.framework.Configuration
 			try
 			{
 				byte[] origfile = ReadFile(encFile);
-				byte[] wrappedfile = Unprotect(origfile);
+				byte[] plainBytes = Unprotect(origfile);
 				// The ".dat" file is overwritten in place with the decrypted bytes, so the name
 				// keeps its ".dat" extension after decryption.
-				WriteFile(encFile, wrappedfile);
+				WriteFile(encFile, plainBytes);
 			}
 			catch (Exception e)
 			{
@@ -74,10 +74,10 @@ namespace dradaria.agent.framework.Configuration
 			try
 			{
 				byte[] origfile = ReadFile(encFile);
-				byte[] unwrappedfile = Protect(origfile);
+				byte[] protectedBytes = Protect(origfile);
 				// Writes to a new "<name>.dat" file; the plain original is left as it is, and an
 				// existing ".dat" copy is replaced.
-				WriteFile(encFile + extension, unwrappedfile);
+				WriteFile(encFile + extension, protectedBytes);
         }
 			catch (Exception e)
 			{
