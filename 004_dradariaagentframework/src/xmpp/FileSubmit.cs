@@ -766,7 +766,7 @@ namespace dradaria.agent.framework.xmpp
         
         private static List<string> GetWua()
         {
-            /*PATCHCACHE00733959: added to handle issue with WMIC.exe being deprecated in
+            /*Added to handle issue with WMIC.exe being deprecated in
              * Windows10 - look to getWUALog10() that will now override for Windows10.*/
             bool isWindows10 = new PatchHelper().Windows10UpdateLog(Logger);
             List<string> logdirs = new List<string>();
@@ -827,14 +827,14 @@ namespace dradaria.agent.framework.xmpp
                 // PowerShell to read it as one argument.
                 string args = "Get-WindowsUpdateLog -LogPath " + wua10log + " -ForceFlush -InformationAction SilentlyContinue -Confirm:$false";
                 // Set timeout to 15 mins
-                int TimeoutInMin = 15 * 60;
+                int timeoutSeconds = 15 * 60;
                 // 15 * 60 = 900. LaunchProcess receives the same kind of value as BDSupportLogs'
                 // 3600-second, one-hour timeout.
-                Logger.DebugFormat("getWUALog10(): LaunchingProcess Command [{0}] Args [{1}] Timeout in Mins [{2}]", command, args, TimeoutInMin);
+                Logger.DebugFormat("getWUALog10(): LaunchingProcess Command [{0}] Args [{1}] Timeout in Mins [{2}]", command, args, timeoutSeconds);
                 DateTime start = DateTime.UtcNow;
 
                 ProcessLauncher pl = new ProcessLauncher();
-                ProcessLauncher.ProcessExecutionResult result = pl.LaunchProcess(command, args, TimeoutInMin, (IAgentLog)Logger);
+                ProcessLauncher.ProcessExecutionResult result = pl.LaunchProcess(command, args, timeoutSeconds, Logger);
                 DateTime end = DateTime.UtcNow;
                 TimeSpan duration = end.Subtract(start);
                 Logger.DebugFormat("getWUALog10(): Process completed in [{0:hh\\:mm\\:ss}] with exit code [{1}]", duration, result.ExitCode);
@@ -893,8 +893,6 @@ namespace dradaria.agent.framework.xmpp
         }
 
         /// <summary>
-        /// VSA-69348
-        /// 
         /// start PME diagnostics. takes a minute to finish
         /// </summary>
         /// <returns></returns>
@@ -1067,11 +1065,10 @@ namespace dradaria.agent.framework.xmpp
                     logDirs.Add(logDir); // add avdefender logs from Tools/log
                 }
 
-                // This is CommonApplicationData, whatever the variable name says. Only *.bin files
-                // at its top level are gathered.
-                String programFilesDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-                if (Directory.Exists(programFilesDir)) {
-                    List<string> avdefenderInstallLogs = new List<String>(Directory.GetFiles(programFilesDir, "*.bin"));
+                // Only *.bin files at the top level of CommonApplicationData are gathered.
+                String commonAppDataDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
+                if (Directory.Exists(commonAppDataDir)) {
+                    List<string> avdefenderInstallLogs = new List<String>(Directory.GetFiles(commonAppDataDir, "*.bin"));
                     if (avdefenderInstallLogs != null && avdefenderInstallLogs.Count > 0) {
                         // The folder is cleared before copying so that stale .bin files from an
                         // earlier request are not sent. It is not in the temp list, and cleanup
@@ -1089,7 +1086,7 @@ namespace dradaria.agent.framework.xmpp
                     }
                 }
 
-                String traceLogDir = Path.Combine(programFilesDir, "Branovik Technologies\\AVDefender\\Logs");
+                String traceLogDir = Path.Combine(commonAppDataDir, "Branovik Technologies\\AVDefender\\Logs");
                 if (Directory.Exists(traceLogDir) && Directory.GetFiles(traceLogDir) != null) {
                     logDirs.Add(traceLogDir); // add avdefender traces
                 }
