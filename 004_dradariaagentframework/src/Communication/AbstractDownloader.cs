@@ -69,7 +69,7 @@ namespace dradaria.agent.framework.Communication
             WorkPayload tag = new WorkPayload();
             // Generic downloads start with a fresh payload that has no endpoint, so the ranked
             // current probe is chosen inside GetResource.
-            return this.GetResource(tag, fileDescription, (Func<bool>)null, DownloadType.GenericFiles);
+            return this.GetResource(tag, fileDescription, null, DownloadType.GenericFiles);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace dradaria.agent.framework.Communication
                                 bool downloadDirectlyFromSIS = false
                                 )
         {
-            return GetResource(payload, fileDescription, (Func<bool>)null, ArcServeOrGenericFiles, noCaching, downloadDirectlyFromSIS);
+            return GetResource(payload, fileDescription, null, ArcServeOrGenericFiles, noCaching, downloadDirectlyFromSIS);
         }
 
         /// <summary>
@@ -858,7 +858,7 @@ namespace dradaria.agent.framework.Communication
 
 
                 if (ApplianceConfig.Instance.RepositoryTimestamp == 0 ||
-                    (repositoryXMLLastDownloadDate.HasValue && repositoryXMLLastDownloadDate < DateTime.Now.AddDays(-1)) // Check if the file is at least a day old 
+                    (repositoryXMLLastDownloadDate.HasValue && repositoryXMLLastDownloadDate < DateTime.Now - ONE_DAY) // Check if the file is at least a day old 
                     || (!System.IO.File.Exists(repositoryLocalPath)))                                          // and/or is never been downloaded before.
                 {
                     if (this.logger.IsDebugEnabled)
@@ -967,10 +967,10 @@ namespace dradaria.agent.framework.Communication
                 //
 
                 const string repositoryXMLFileName = "/Repository.xml";
-                const string repositoryLocalPath = "GenericFiles";
-                string tempPath = Utility.GetTempFolder() + repositoryXMLFileName;
+                const string genericFilesItemType = "GenericFiles";
+                string repositoryLocalPath = Utility.GetTempFolder() + repositoryXMLFileName;
 
-                int genericFilesTimeStampFromRepositoryFile = ParseRepositoryXMLTimestamp(tempPath, repositoryLocalPath);
+                int genericFilesTimeStampFromRepositoryFile = ParseRepositoryXMLTimestamp(repositoryLocalPath, genericFilesItemType);
 
                 string genericFilesLocalPath = System.IO.Path.Combine(Utility.GetTempFolder(), GENERIC_FILES_CATALOG_RESOURCE_PATH);
 

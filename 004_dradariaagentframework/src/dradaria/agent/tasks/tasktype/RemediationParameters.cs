@@ -7,7 +7,7 @@ namespace dradaria.agent.tasks.tasktype
     {
         private T_ActivityResult mActivityResult;
         private DTORequest mDtoRequest;
-        private int executionTimeOutInHours;
+        private int executionTimeOutInMinutes;
         private int resultsOutputFileUncompressedLimitSize;
         private int resultsOutputLimitSize;
         private ExecutionType m_executionTypeSelection;
@@ -36,17 +36,13 @@ namespace dradaria.agent.tasks.tasktype
             get { return resultsOutputFileUncompressedLimitSize; }
             set { resultsOutputFileUncompressedLimitSize = value; }
         }
-        /// <summary>
-        /// The backing field is named in hours but the property is named in minutes; the value
-        /// passes through unchanged.
-        /// </summary>
         public int ExecutionTimeOutInMinutes
         {
             get {
-                    return executionTimeOutInHours;
+                    return executionTimeOutInMinutes;
             }
             set {
-                    executionTimeOutInHours = value;                
+                    executionTimeOutInMinutes = value;                
             }
         }        
         public T_ActivityResult ActivityResult
