@@ -879,7 +879,7 @@ namespace dradaria.agent.framework.xmpp
                 if ( string.IsNullOrEmpty( strPost ) ) {
                     // Creating a new session
                     Logger.Trace("Sending Session Create packet.");
-                    sPacket = new XMPPHelper().BuildCreatePacket(1, HttpBindClient.iWAIT, XMPP_DOMAIN, rid);
+                    sPacket = new XMPPHelper().BuildCreatePacket(iHOLD, HttpBindClient.iWAIT, XMPP_DOMAIN, rid);
                 }
                 else {
                     sPacket = XmppHelper.BuildPacket(strPost, Sid, rid);
@@ -1287,8 +1287,8 @@ namespace dradaria.agent.framework.xmpp
         private bool IsDeepPingTime()
         {
             // New Case in the Policy Violation
-            DateTime ping = XMPPWebRequest.GetNonPingRequestTime();
-            TimeSpan delay = DateTime.Now.Subtract(ping);
+            DateTime lastNonPingRequestTime = XMPPWebRequest.GetNonPingRequestTime();
+            TimeSpan delay = DateTime.Now.Subtract(lastNonPingRequestTime);
             int iTimeOutSeconds = iWAIT * 6; //  function of the session wait period. 
             if (delay.TotalSeconds > iTimeOutSeconds)
             {
@@ -1423,7 +1423,7 @@ namespace dradaria.agent.framework.xmpp
                 try
                 {
                     XMPPMessage msg = sendQueue.Dequeue();
-                    if (msg.feature != 0)
+                    if (msg.feature != XmppFeatureType.Ping)
                     {
                         this.LogResponseMessageUUID(msg.message);
                         aMsgs.Add(msg.message);
@@ -1488,7 +1488,7 @@ namespace dradaria.agent.framework.xmpp
                     XMPPMessage msg = sendQueue.Dequeue();
                     int rid = 0;
 
-                    if (msg.feature != 0)
+                    if (msg.feature != XmppFeatureType.Ping)
                     {
                         rid = GetRID();
 
@@ -1637,23 +1637,23 @@ namespace dradaria.agent.framework.xmpp
         /// </summary>
         private bool IsPingPolicyViolation()
         {
-            DateTime dt1 = XMPPWebRequest.GetNonPingRequestTime();        // This Shows the time since last response.
+            DateTime lastNonPingRequest = XMPPWebRequest.GetNonPingRequestTime();        // This Shows the time since last response.
             // Check when the request was generated
             // Check when the response was received
-            TimeSpan tsA = System.DateTime.Now.Subtract(dt1);
+            TimeSpan tsA = System.DateTime.Now.Subtract(lastNonPingRequest);
             if ( tsA.TotalSeconds < POLLING && XMPPWebRequest.GetRequestCount() == 0 )
             {                
                 Logger.TraceFormat("[IsPingViolation True] [Time from last non-Ping:{0} seconds, GetRequestCount() == 0]", tsA.TotalSeconds);
                 return true;
             }
 
-            DateTime dt3 = XMPPWebRequest.GetLastPingTime();        // This shows the time when we sent a ping to Xmpp
-            if (dt3 == DateTime.MinValue)
+            DateTime lastPing = XMPPWebRequest.GetLastPingTime();        // This shows the time when we sent a ping to Xmpp
+            if (lastPing == DateTime.MinValue)
             {
                 return false;
             }
 
-            TimeSpan tsB = System.DateTime.Now.Subtract(dt3);
+            TimeSpan tsB = System.DateTime.Now.Subtract(lastPing);
             // If we are sending content then no need to send the pings            
             if (tsB.TotalSeconds < POLLING)
             {                
