@@ -233,13 +233,13 @@ namespace dradaria.agent.framework
 
 		public string getChecksum(int serviceId)
 		{
-			string type = null;
+			string checksum = null;
 			try
 			{
 				lock(moduleMap.SyncRoot)
 				{
 					T_MMS_Module m = (T_MMS_Module)moduleMap[serviceId];
-					type = m.SHA1digest;
+					checksum = m.SHA1digest;
 				}
 			}
 			catch(System.Exception e)
@@ -248,7 +248,7 @@ namespace dradaria.agent.framework
 				if( Logger.IsErrorEnabled )Logger.Error(e, e);
 			}
 
-			return type;
+			return checksum;
 		}
 
 		public string getSHA1digest(string fileName)

@@ -856,7 +856,7 @@ namespace dradaria.agent.framework.rpc
 
             // The service name and executable name chosen below depend on the deploy type. They
             // must match the service that hosts this process.
-            bool isAgentUpgrade = ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent;
+            bool isAgentDeployment = ApplianceConfig.Instance.DeployType == ApplianceConfig.AgentDeployType.agent;
 
             StringBuilder sb = new StringBuilder();
             sb.Append("echo %date%,%time%>>");
@@ -870,7 +870,7 @@ namespace dradaria.agent.framework.rpc
             sb.AppendLine("PING 1.2.3.4 -n 1 -w 30000 >NUL");
             sb.AppendLine("PING 192.0.2.2 -n 1 -w 30000 >NUL");
 
-            if (isAgentUpgrade)
+            if (isAgentDeployment)
             {
                 sb.Append("NET STOP \"Windows Agent Service\" >>");
                 sb.AppendLine(logging);
@@ -889,7 +889,7 @@ namespace dradaria.agent.framework.rpc
             sb.Append("tasklist /NH  /FI \"PID eq ");
             sb.Append(pid);
             sb.Append("\" | Find /i ");
-            if (isAgentUpgrade)
+            if (isAgentDeployment)
             {
                 sb.AppendLine("\"agent.exe\"");
             }
@@ -1161,8 +1161,8 @@ namespace dradaria.agent.framework.rpc
                         if (InterfaceDiscoSessionID < 1)
                         {
                             Logger.TraceFormat("GetSessionId: getting new sesssionID for type:{0}", ProxyType);
-                            int newAssetDiscoSessionID = proxy.SessionHello(ProxyType, out agstatus);
-                            if (newAssetDiscoSessionID > 0)
+                            int newInterfaceDiscoSessionID = proxy.SessionHello(ProxyType, out agstatus);
+                            if (newInterfaceDiscoSessionID > 0)
                             {
                                 if (Status2 == AgentStatus2.InvalidInterfaceSession)
                                 {
@@ -1173,7 +1173,7 @@ namespace dradaria.agent.framework.rpc
                                     Status2 = AgentStatus2.InvalidAssetSession;
                                 }
                             }
-                            InterfaceDiscoSessionID = newAssetDiscoSessionID;
+                            InterfaceDiscoSessionID = newInterfaceDiscoSessionID;
                         }
                         else
                         {

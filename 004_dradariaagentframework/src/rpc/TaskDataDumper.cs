@@ -144,25 +144,25 @@ namespace dradaria.agent.framework.rpc
 			{
 				try
 				{
-					string sb = SoapLogfileName;
-					if( File.Exists(sb) )
+					string logFile = SoapLogfileName;
+					if( File.Exists(logFile) )
 					{
 						try
 						{
-							FileInfo info = new FileInfo(sb);
+							FileInfo info = new FileInfo(logFile);
 							// The check runs before the write, so a single call can push the file
 							// past the cap. It is trimmed on the next call.
 							if( info.Length > MAX_SOAPTRACE_SIZE )
 							{
 								if( _logger != null && _logger.IsDebugEnabled )
 									_logger.Debug("LogLine: deleting large logfile");
-								File.Delete(sb);
+								File.Delete(logFile);
 							}
 						}
 						catch(Exception)  {}
 					}
 					// AppendText creates the file if it was just deleted or never existed.
-					using (StreamWriter w = File.AppendText(sb))
+					using (StreamWriter w = File.AppendText(logFile))
 					{ w.WriteLine( DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss,fff ") + str); }
 				}
 				catch( Exception e )
@@ -245,7 +245,7 @@ namespace dradaria.agent.framework.rpc
 				{
 					// The check runs per element. A window that expires partway through the array
 					// stops dumping the remaining elements.
-					if (CheckDumpDataEnabled(taskID.ToString()))
+					if (CheckDumpDataEnabled(taskID))
 					{
 						LogLine( "DumpAssetData: BEGIN" );
 
