@@ -109,12 +109,12 @@ namespace dradaria.agent.framework.AssetDiscovery
         /// 
         public static string CleanupApplicationDisplayName(string unclean, AgentLog logger)
         {  
-            string uncopyable = Convert.ToChar(0x2028).ToString();
-            string invalidPunctuation = Convert.ToChar(0x2029).ToString();
+            string lineSeparator = Convert.ToChar(0x2028).ToString();
+            string paragraphSeparator = Convert.ToChar(0x2029).ToString();
 
             // Commas are replaced before trimming, so a trailing comma turns into a trailing space
             // and is removed. A null unclean throws NullReferenceException.
-            string cleaned = unclean.Replace(',', ' ').Replace(uncopyable, System.String.Empty).Replace(invalidPunctuation, System.String.Empty).Trim();
+            string cleaned = unclean.Replace(',', ' ').Replace(lineSeparator, System.String.Empty).Replace(paragraphSeparator, System.String.Empty).Trim();
             if (cleaned.Length > 255)
             {
                 //systemwide corrupt data issue in Registry.

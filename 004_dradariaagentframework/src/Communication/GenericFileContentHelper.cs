@@ -21,12 +21,12 @@ namespace dradaria.agent.framework.Communication
 			"AVDefender",
 			"AVDefenderCleaner"
 		};
-		private static readonly GenericFileContentHelper Object = new GenericFileContentHelper();
+		private static readonly GenericFileContentHelper instance = new GenericFileContentHelper();
 		public static GenericFileContentHelper Instance
 		{
 			get
 			{
-				return Object;
+				return instance;
 			}
 		}
 		public bool IsAVDefenderFileType(string fileType)

@@ -60,10 +60,10 @@ namespace dradaria.agent.framework.Communication.APC
 
         if (!Anonymous)
         {//checks for authentication key
-          string authenticationKey = headers["AuthenticationKey"] as string;
+          string receivedKey = headers["AuthenticationKey"] as string;
           // An empty or null configured key rejects every caller, even one sending an empty
           // header.
-          if (string.Compare(authenticationKey, AuthenticationKey, false) != 0 || String.IsNullOrEmpty(AuthenticationKey))
+          if (string.Compare(receivedKey, AuthenticationKey, false) != 0 || String.IsNullOrEmpty(AuthenticationKey))
           {
             throw new RemotingException("Invalid authentication key");
           }

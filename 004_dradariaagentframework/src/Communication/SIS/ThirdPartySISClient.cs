@@ -491,17 +491,17 @@ namespace dradaria.agent.framework.Communication.SIS
         /// <summary>
         /// method to check the quota limit using reset period..
         /// </summary>
-        /// <param name="ts"></param>
+        /// <param name="hoursSinceBlock"></param>
         /// <returns></returns>
-        private bool ResetQuota(int ts)
+        private bool ResetQuota(int hoursSinceBlock)
         {
-            // Returns false (stay blocked) only when ts is below the disable period; any exception
-            // while reading the file lets the quota reset.
+            // Returns false (stay blocked) only when hoursSinceBlock is below the disable period;
+            // any exception while reading the file lets the quota reset.
             try
             {
                 if (logger.IsInfoEnabled)
                 {
-                    logger.InfoFormat("ResetQuota parameter={0}", ts);
+                    logger.InfoFormat("ResetQuota parameter={0}", hoursSinceBlock);
                 }
 
                 // The override file is read again on each call, so editing it changes the period
@@ -520,9 +520,9 @@ namespace dradaria.agent.framework.Communication.SIS
                     DISABLE_PERIOD_HOURS = lim;
                 }
 
-                // Example with 23 hours: ts of 22 keeps the block in place, and ts of 23 or more
-                // resets the quota.
-                if (ts < DISABLE_PERIOD_HOURS)
+                // Example with 23 hours: hoursSinceBlock of 22 keeps the block in place, and
+                // hoursSinceBlock of 23 or more resets the quota.
+                if (hoursSinceBlock < DISABLE_PERIOD_HOURS)
                 {
                     return false;
                 }
