@@ -225,8 +225,8 @@ namespace dradaria.agent.framework
             // The "HasInParamsValues" key holds _ContainsInParamsValues.
             _ContainsInParamsValues = info.GetBoolean("HasInParamsValues");
             _MsgId = (Guid)info.GetValue("MsgId", typeof(Guid));
-            _MethodName = (string)info.GetString("MethodName");
-            _FullFileName = (string)info.GetString("FullFileName");
+            _MethodName = info.GetString("MethodName");
+            _FullFileName = info.GetString("FullFileName");
             _TimeCreated = info.GetDateTime("TimeCreated");
             _InParamsShowValues = BuildParamsShowValues();
         }

@@ -210,20 +210,20 @@ namespace dradaria.agent.framework
 
                 using (MemoryStream memStrm = new MemoryStream())
                 {
-                    XElement replaceNode;
+                    XElement rootElement;
                     if (configVersion)
                     {
-                        replaceNode = new XElement(config);
-                        replaceNode.SetAttributeValue(configAttName, configAttValue);
+                        rootElement = new XElement(config);
+                        rootElement.SetAttributeValue(configAttName, configAttValue);
                     }
                     else
                     {
                         // Without config versioning, the root element is named after the concrete
                         // subclass type.
-                        replaceNode = new XElement(type.Name);
+                        rootElement = new XElement(type.Name);
                     }
 
-                    xDoc.Add(replaceNode);
+                    xDoc.Add(rootElement);
 
                     foreach (MemberInfo mi in type.GetMembers(BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                     {
@@ -254,7 +254,7 @@ namespace dradaria.agent.framework
                                 if (IsSupportedType(valueType))
                                 {
                                     XElement node = new XElement(mi.Name);
-                                    replaceNode.Add(node);
+                                    rootElement.Add(node);
 
                                     for (uint i = 0; i < att.XmlAttNumber; i++)
                                     {

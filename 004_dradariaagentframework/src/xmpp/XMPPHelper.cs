@@ -264,15 +264,15 @@ namespace dradaria.agent.framework.xmpp
         public string BuildAuthorisePacket(string username, string password, string XMPP_DOMAIN)
         {
             string strValue = "";
-            string McLogin = username + "@" + XMPP_DOMAIN;
+            string jid = username + "@" + XMPP_DOMAIN;
             // SASL PLAIN payload: authzid, NUL, authcid, NUL, password. For user "a1", domain "d"
             // and password "p", the bytes are "a1@d\0a1\0p" before Base64.
-            string McPassword = McLogin + '\x00' + username + '\x00' + password;
+            string saslPlainPayload = jid + '\x00' + username + '\x00' + password;
 
             //xep-0024 xmpp base 64 encode stuff
 
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-            string strResultEncode = System.Convert.ToBase64String(encoding.GetBytes(McPassword));
+            string strResultEncode = System.Convert.ToBase64String(encoding.GetBytes(saslPlainPayload));
 
             XmlDocument doc = new XmlDocument();
 

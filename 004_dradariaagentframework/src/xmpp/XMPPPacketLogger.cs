@@ -249,9 +249,9 @@ namespace dradaria.agent.framework.xmpp
             }
         }
 
-        private static void ResponseDecode(StreamWriter writer, string[] line, XmlNode n1)
+        private static void ResponseDecode(StreamWriter writer, string[] line, XmlNode bodyNode)
         {
-            XmlNode base64Node = n1.SelectSingleNode("//body");
+            XmlNode base64Node = bodyNode.SelectSingleNode("//body");
             
             string base64Body = base64Node.InnerText;
 
@@ -262,11 +262,9 @@ namespace dradaria.agent.framework.xmpp
             writer.WriteLine(line[0] + "|" + replace);
         }
 
-        private static void RequestDecode(StreamWriter writer, string[] line, XmlNode n1)
+        private static void RequestDecode(StreamWriter writer, string[] line, XmlNode bodyNode)
         {
-            XmlNodeList names = (XmlNodeList) n1.SelectNodes("//property//value");
-
-            XmlNode base64Node = n1.SelectSingleNode("//property[name='extendedResponse']");
+            XmlNode base64Node = bodyNode.SelectSingleNode("//property[name='extendedResponse']");
             
             if (base64Node != null)
             {
