@@ -1134,11 +1134,11 @@ namespace dradaria.agent.framework
                 switch (xtReader.NodeType)
                 {
                     case XmlNodeType.Element:
-                        if (xtReader.Name.ToString() == "logger")
+                        if (xtReader.Name == "logger")
                         {
                             loggerName = xtReader.GetAttribute("name");
                         }
-                        if (xtReader.Name.ToString() == "appender-ref")
+                        if (xtReader.Name == "appender-ref")
                         {
                             // If a logger has several appender-ref elements, only the last one is
                             // kept.
@@ -1146,7 +1146,7 @@ namespace dradaria.agent.framework
                         }
                         break;
                     case XmlNodeType.EndElement:
-                        if (xtReader.Name.ToString() == "logger")
+                        if (xtReader.Name == "logger")
                         {
                             if (!string.IsNullOrEmpty(loggerName) && !string.IsNullOrEmpty(appenderName))
                             {

@@ -120,7 +120,7 @@ namespace dradaria.agent.framework
 			// Only 203 (module upgrade) and 0 (agent upgrade) are accepted; any other id fails
 			// with its value in the message. Checks stop at the first failure, so ErrorMessage
 			// names only that one field.
-			if (TaskId == 203)
+			if (TaskId == util.Keys.MODULEUPGRADE_TASKID)
 			{
 				// Blank or whitespace-only paths count as empty, because they are trimmed before
 				// the length test.
@@ -150,7 +150,7 @@ namespace dradaria.agent.framework
                     return false;
                 }
 			}
-			else if (TaskId == 0)
+			else if (TaskId == util.Keys.FULLUPGRADE_TASKID)
 			{
 				// AgentInstallSize and AllowReboot are not checked, so a size of zero still
 				// passes.

@@ -550,7 +550,7 @@ namespace dradaria.agent.framework.rpc
                     // The server reply text is searched for the 8400 code to switch to ServerBusy.
                     // Later sends from either thread then cache to disk until the status is
                     // changed back elsewhere.
-                    if (message.Contains("8400"))
+                    if (message.Contains(StatusMachine.SERVER_CODE_BUSY))
                     {
                         if (Logger.IsErrorEnabled) Logger.Error("Execute: Server returned message 8400 for SubmitScanTaskResponses. Set the Agent/Probe status to SERVERBUSY");
                         StatusMachine.Instance.Status = AgentStatus.ServerBusy;
@@ -634,7 +634,7 @@ namespace dradaria.agent.framework.rpc
 
                     invalidTaskIdList = sp.submitTask(data, out invalidOrder, out returnStatus, out message);
 
-                    if (message.Contains("8400"))
+                    if (message.Contains(StatusMachine.SERVER_CODE_BUSY))
                     {
                         if (Logger.IsErrorEnabled) Logger.Error("Execute: Server returned message 8400 for SubmitScanTaskResponses. Set the Agent/Probe status to SERVERBUSY");
                         StatusMachine.Instance.Status = AgentStatus.ServerBusy;
@@ -789,8 +789,7 @@ namespace dradaria.agent.framework.rpc
         #region isInvalidTask
         public bool isInvalidTask(int taskId)
         {
-            bool retVal = mInvalidTaskList.Contains(taskId);
-            return retVal;
+            return mInvalidTaskList.Contains(taskId);
         }
         
         public void removeInvalidTask(int taskId)

@@ -17,7 +17,7 @@ namespace dradaria.agent.framework.Communication.APC.ServerSide
     /// </summary>
     public class ProbeRepositoryMaintenance
     {
-        private static AgentLog logger = new AgentLog(LogManager.GetLogger(typeof(ProbeRepositoryMaintenance)), (ILayout)null, (ILayout)null);
+        private static AgentLog logger = new AgentLog(LogManager.GetLogger(typeof(ProbeRepositoryMaintenance)), null, null);
         private static readonly ProbeRepositoryMaintenance instance = new ProbeRepositoryMaintenance();
 
         private object lockObject = new object();
@@ -259,7 +259,7 @@ namespace dradaria.agent.framework.Communication.APC.ServerSide
         {
             bool isNetworkAvailable = false;
             string hostName = Dns.GetHostName();
-            IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+            IPHostEntry hostEntry = Dns.GetHostEntry(hostName);
             foreach(IPAddress address in hostEntry.AddressList)
             {
                 if(address.AddressFamily == AddressFamily.InterNetwork)
