@@ -482,14 +482,15 @@ namespace WUAScanner
         {
           _logger.ErrorFormat("WuS::OnSearchTimer => {0}", ex.ToString());
         }
-        // If the abort fails, the wait is still ended as a timeout before the error is rethrown on
-        // the timer thread.
-        _timerTimedOut = true;
-        _searchOver = true;
         throw;
       }
-      _timerTimedOut = true;
-      _searchOver = true;
+      finally
+      {
+        // If the abort fails, the wait is still ended as a timeout before the error reaches the
+        // timer thread.
+        _timerTimedOut = true;
+        _searchOver = true;
+      }
     }
 
     private void MergeHistory(PatchMetadata patch, Dictionary<string, List<UpdateHistoryRecord>> histories)

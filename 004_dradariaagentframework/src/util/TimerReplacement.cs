@@ -167,18 +167,6 @@ namespace dradaria.agent.framework.util
 						}
 						else
 							skipNextIteration = false;
-
-						// An interrupt only cuts the sleep short. Any other exception from
-						// sleeping waits one second so the loop cannot spin.
-						try
-						{
-							Thread.Sleep(interval);
-						}
-						catch (ThreadInterruptedException ) {}
-						catch (Exception ) 
-						{
-							Thread.Sleep(1000);
-						}
 					}
 					catch (Exception e)
 					{
@@ -187,17 +175,19 @@ namespace dradaria.agent.framework.util
                         if (StatusMachine.Instance.Status != AgentStatus.Stop)
 						    if (logger != null && logger.IsErrorEnabled)
 							    logger.Error("TimerReplacement Exception:", e);
+					}
 
-						// Wait out the interval here too, so a failing handler cannot make the loop spin.
-						try
-						{
-							Thread.Sleep(interval);
-						}
-						catch (ThreadInterruptedException ) {}
-						catch (Exception ) 
-						{
-							Thread.Sleep(1000);
-						}
+					// The interval is waited out after a failing handler too, so the loop cannot
+					// spin. An interrupt only cuts the sleep short. Any other exception from
+					// sleeping waits one second.
+					try
+					{
+						Thread.Sleep(interval);
+					}
+					catch (ThreadInterruptedException ) {}
+					catch (Exception ) 
+					{
+						Thread.Sleep(1000);
 					}
 				}
 			}
