@@ -948,10 +948,17 @@ namespace Agent.Tests
                 Assert.Equal(new[] { Metric.State.Now, Metric.State.Now, Metric.State.Complete }, loaded.ApprovalsList.Select(m => m.CurrentState).ToArray());
                 Assert.Equal("p1.exe", loaded.GetMetric("p1").IndexedFileInfo.Single().Filename);
                 Assert.Equal(new[] { 1, 1, 1 }, new[] { loaded.InstallNowCount(), loaded.UninstallNowCount(), loaded.DeclinedCount() });
+
+                // A backup that cannot be written (a folder in its place; Mono copies into a
+                // folder, so one of the file's name in it too) keeps the approvals file
+                Directory.CreateDirectory(Path.Combine(Approvals.ApprovalBackUpFile(), Path.GetFileName(Approvals.PatchApprovalFile)));
+                Assert.False(Approvals.RemakeApprovalFile(new Approvals()));
+                Assert.Equal(3, ApprovalsMngr.Instance.CurrentApprovals().ApprovalsList.Count);
             }
             finally
             {
                 File.Delete(Approvals.PatchApprovalFile);
+                if (Directory.Exists(Approvals.ApprovalBackUpFile())) Directory.Delete(Approvals.ApprovalBackUpFile(), true);
             }
         }
 

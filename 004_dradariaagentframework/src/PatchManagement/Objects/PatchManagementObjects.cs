@@ -1277,8 +1277,11 @@ namespace dradaria.agent.framework.PatchManagement.Objects
             {
                 try
                 {
-                    // Replaces any existing backup file
-                    CreateApprovalFileBackUp();
+                    // Replaces any existing backup file; without a backup the file is kept
+                    if (!CreateApprovalFileBackUp())
+                    {
+                        return false;
+                    }
 
                     // Delete the approval file
                     File.Delete(PatchApprovalFile);
