@@ -159,14 +159,14 @@ namespace dradaria.agent.framework.Communication.APC.ClientSide
         }
 
 		/// <summary>
-		/// InitializeRemotingChannel runs before the lock, but it takes the same lock itself.
-		/// Reentry on the same thread is allowed by Monitor.
+		/// InitializeRemotingChannel runs inside the lock, which it takes itself as well, so no
+		/// other thread can switch the endpoint before the call. Monitor allows the reentry.
 		/// </summary>
 		public bool TestProbe(ProbeRepositoryEndpoint endpoint, out TimeSpan elapsed)
 		{
-			InitializeRemotingChannel(endpoint);
 			lock (endpointLock)
 			{
+				InitializeRemotingChannel(endpoint);
 				// Log test start
 				if (logger.IsInfoEnabled) logger.InfoFormat("Testing {0}", endpoint.ToString());
 
@@ -220,9 +220,9 @@ namespace dradaria.agent.framework.Communication.APC.ClientSide
         {
             try
             {
-                InitializeRemotingChannel(endpoint);
                 lock (endpointLock)
                 {
+                    InitializeRemotingChannel(endpoint);
 					// Component test, return test sucessful if component found
 					string ret = tcpRemotingAppDomainHandle.Execute<string>("GetServerMessage", endpoint.Host, endpoint.Port, APCRemotingChannel.Instance.ContractName);
 					return ret;
@@ -240,9 +240,9 @@ namespace dradaria.agent.framework.Communication.APC.ClientSide
 		/// </summary>
 		public bool DeleteRepositoryResource(ProbeRepositoryEndpoint endpoint, FileDescription fileDescription)
 		{
-			InitializeRemotingChannel(endpoint);
 			lock (endpointLock)
 			{
+				InitializeRemotingChannel(endpoint);
 				// Log request
 				if (logger.IsInfoEnabled) 
 					logger.InfoFormat("Deleting {0} from {1}", fileDescription.ResourcePath, endpoint.ToString());
@@ -329,10 +329,10 @@ namespace dradaria.agent.framework.Communication.APC.ClientSide
 			// Downloads the file in fixed blocks into localPath, and checks size and checksum plus
 			// the optional validate callback. A file that fails the checks is deleted and the
 			// whole download runs once more. Exceptions are logged and rethrown, not retried.
-			InitializeRemotingChannel(endpoint);
 			bool returnValue = false;
 			lock (endpointLock)
 			{
+				InitializeRemotingChannel(endpoint);
 				// Log request
 				if (logger.IsInfoEnabled)
 				{
