@@ -210,12 +210,12 @@ public class RemoteServiceUtil
             throw new ArgumentNullException("controller parameter null");
         }
 
-        // Besides the start mode, the service type is always written as Win32OwnProcess. Error
-        // control stays unchanged, and the null strings leave path, group, dependencies, account,
-        // password and display name as they are.
+        // Only the start mode changes. Service type and error control stay unchanged, and the
+        // null strings leave path, group, dependencies, account, password and display name as
+        // they are.
         bool success = ChangeServiceConfig(
             controller.ServiceHandle,
-            ServiceType.Win32OwnProcess,
+            unchecked((ServiceType)SERVICE_NO_CHANGE),
             mode,
             SERVICE_NO_CHANGE,
             null,
