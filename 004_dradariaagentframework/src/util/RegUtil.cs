@@ -309,8 +309,7 @@ public class RegistryUtil
 		IntPtr j			= IntPtr.Zero;
 		IntPtr k			= IntPtr.Zero;
 
-		// The opened handle is never closed in this method, so each call leaves one registry
-		// handle open.
+		// The opened handle is closed once the names are read.
 		if ((err=RegOpenKeyEx(hiveVal, keyPath, 0, moreFlags, out pHkey)) == ERROR_NONE)
 		{
 			err = RegQueryInfoKey(pHkey,
@@ -329,8 +328,8 @@ public class RegistryUtil
 			{
 				strArray = new String[subkeys];
 				// One buffer is reused for every name; the longest name reported by
-				// RegQueryInfoKey sizes it.
-				StringBuilder name = new StringBuilder((int)subkeyLength);
+				// RegQueryInfoKey, plus its terminating NUL, sizes it.
+				StringBuilder name = new StringBuilder((int)subkeyLength + 1);
 				// Enumerate.
 				for (UInt32 index = 0; index < subkeys; index++)
 				{
@@ -338,7 +337,7 @@ public class RegistryUtil
 					{
 						// The length is reset before each call because RegEnumKeyEx overwrites it
 						// with the returned name length.
-						UInt32 temp = subkeyLength;
+						UInt32 temp = subkeyLength + 1;
 						// If enumeration fails for one index, that slot stays null and err keeps
 						// the last failing code while the loop goes on.
 						if ((err=RegEnumKeyEx(pHkey, index, name, ref temp, i, pGroup, b, k))
@@ -355,6 +354,7 @@ public class RegistryUtil
 					}
 				}
 			}
+			RegCloseKey(pHkey);
 		}
 		return strArray;
 	}
@@ -402,7 +402,7 @@ public class RegistryUtil
 		IntPtr j			= IntPtr.Zero;
 		IntPtr k			= IntPtr.Zero;
 
-		// As with subkeys, the handle opened here is not closed before returning.
+		// As with subkeys, the handle opened here is closed once the names are read.
 		if ((err=RegOpenKeyEx(hiveVal, 
 				keyPath, 
 				0, 
@@ -427,13 +427,13 @@ public class RegistryUtil
 				// loop leaves slots null or unread.
 				strArray = new String[values];
 				StringBuilder name =
-					new StringBuilder((int)valueNameLength);
+					new StringBuilder((int)valueNameLength + 1);
 				//Enumerate.
 				for (UInt32 index=0; index<values; index++)
 				{
 					try
 					{
-						UInt32 temp = valueNameLength;
+						UInt32 temp = valueNameLength + 1;
 						// The same zero pointer fills the reserved, type, data and size arguments,
 						// so only names are fetched.
 						if ((err=RegEnumValue(pHkey, index, name, ref temp, i, i, i, i)) == ERROR_NONE)
@@ -447,6 +447,7 @@ public class RegistryUtil
 					}
 				}
 			}
+			RegCloseKey(pHkey);
 		}
 		return strArray;
 	}
@@ -550,9 +551,8 @@ public class RegistryUtil
 									length);			
 								Marshal.FreeHGlobal(data);
 								data = IntPtr.Zero;
-								// Registry strings are stored as UTF-16 without a BOM, so the
-								// detection heuristics decide how the bytes are read.
-								RegistryUtil.DetectTextEncoding(sValue, out value);
+								// RegQueryValueExW returns the string as UTF-16, without a BOM.
+								value = Encoding.Unicode.GetString(sValue);
 								if ((value != null) && (value.Length > 0))
 								{
 									// Stored strings usually end with a terminating NUL; one
