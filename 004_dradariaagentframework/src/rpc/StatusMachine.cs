@@ -39,8 +39,9 @@ namespace dradaria.agent.framework.rpc
         /// script right away, skipping the not-normal duration check.
         /// </summary>
         private string STOP_AGENT_FILE = "simulateforcestop.cfg";
-        private static StatusMachine instance = new StatusMachine();
         private static AgentLog Logger = new AgentLog(log4net.LogManager.GetLogger(typeof(StatusMachine)));
+        // Made after Logger, which the constructor hands to the ping timer.
+        private static StatusMachine instance = new StatusMachine();
         private static ServerProxy proxy = ServerProxy.Instance;
 
         #region Member Variables
