@@ -145,9 +145,10 @@ namespace AutomationManager.Workflow
                 _rawPolicyData.PolicyModel.InputParameters.Add(newStartVariable);
             }
 
-            // The parent activity is looked up by the same type, so its out arguments can differ
-            // from the collection just written to.
-            ActivityDescription parentActivity = _policyDescription.GetGlobalActivity(parameterType);
+            // The parent activity is the one of the collection just written to, so the output
+            // parameters, which hold no out arguments, are never the parent.
+            ActivityDescription parentActivity = _policyDescription.GetGlobalActivity(
+                parameterType == GlobalActivityType.GlobalVariables ? GlobalActivityType.GlobalVariables : GlobalActivityType.InputParameters);
 
             StartParametersAccessor accessor = new StartParametersAccessor();
             OutArgumentDescription outArgument = accessor.Read(newStartVariable, parentActivity);
