@@ -106,11 +106,6 @@ namespace dradaria.agent.framework.util
                     // Throws if the process is still running or has no exit code; the outer catch
                     // then sets ExitCode to -1.
                     result.ExitCode = process.ExitCode;
-
-                    // Output is not redirected, so on a normal run this text is what ends up in
-                    // ProcessErrorOutput.
-                    if (string.IsNullOrEmpty(result.ProcessErrorOutput))
-                        result.ProcessErrorOutput = @"LaunchProcess: Process could not be started";
                 }
                 else
                 {
