@@ -503,9 +503,6 @@ namespace dradaria.agent.framework.xmpp
             string strXMLResponse = "";
 
             strXMLResponse = xmlhdr + strEncodedText;
-            // Every double quote becomes a single quote, including any inside text content, before
-            // the document is loaded.
-            strXMLResponse = strXMLResponse.Replace("\"", "'");
 
             doc.Load(new StringReader(strXMLResponse));
 
